@@ -248,6 +248,15 @@ namespace alviRen
 
         public static bool getOutgoingPathExists() { return outgoingPathExists; }
 
+        public static void setOutgoingPath(string path)
+        {
+            outgoing = path;
+            outgoingPathExists = !string.IsNullOrEmpty(path) && Directory.Exists(path);
+        }
+
+        //Save the chosen outgoing-Directory in config.ini for the next start
+        public static void writePathTxt(string path) { writeConfig(path, "outgoing"); }
+
         public static void setDateipfad(string[] pArgs)
         {
             try

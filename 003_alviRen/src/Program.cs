@@ -4,7 +4,8 @@ namespace alviRen {
         ///  The main entry point for the application.
         /// </summary>
         [STAThread]
-        static void Main() {
+        static void Main(string[] args) {
+            MailDispatch.setDateipfad(args);
             ApplicationConfiguration.Initialize();
             // This instance is only used to show the folder dialog; the form that actually runs is
             // created separately.

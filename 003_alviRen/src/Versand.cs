@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO.Compression;
 using System.Text;
 using System.Windows.Forms;
+using Font = System.Drawing.Font;
 
 namespace alviRen
 {
@@ -334,11 +335,9 @@ namespace alviRen
         /// <returns>den ausgewählten Pfad</returns>
         public String askForNewOutgoing()
         {
-            folderBrowserDialog1.InitialDirectory = "C:";
             // Without a new-folder button the user can only pick a directory that already exists.
             folderBrowserDialog1.ShowNewFolderButton = false;
             folderBrowserDialog1.Description = "Geben Sie den Pfad zu dem 'Outgoing' -Verzeichnis an!";
-            folderBrowserDialog1.UseDescriptionForTitle = true;
             folderBrowserDialog1.ShowDialog();
 
             String pathDir = folderBrowserDialog1.SelectedPath;

@@ -1,0 +1,74 @@
+using System;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using alviRen;
+using Xunit;
+
+namespace Tests
+{
+    public class AlviRenTests
+    {
+        // An installation as 004 lays it out: <w>/outgoing with Anhang/, <w>/zb.sqlite beside it, 003's config.ini.
+        static string Install(WorkDir w)
+        {
+            string outgoing = w.File("outgoing");
+            Directory.CreateDirectory(Path.Combine(outgoing, "Anhang"));
+            using (var con = new SQLiteConnection("Data Source=" + w.File("zb.sqlite")))
+            {
+                con.Open();
+                new SQLiteCommand(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "zb.sql")), con).ExecuteNonQuery();
+                new SQLiteCommand("INSERT INTO empfaenger (mail, betreff, inhalt) VALUES ('kunde@example.org', 'Ihre Unterlagen', 'Guten Tag'), ('b@example.org', '', '')", con).ExecuteNonQuery();
+            }
+            File.WriteAllText(w.File("config.ini"), "outgoing=" + outgoing + Environment.NewLine);
+            return outgoing;
+        }
+
+        [Fact]
+        public void StartListsArgumentsAndRecipients()
+        {
+            using var w = new WorkDir();
+            Install(w);
+            File.WriteAllText(w.File("a.txt"), "a");
+            MailDispatch.setDateipfad(new[] { w.File("a.txt") });
+            using var form = new Versand();
+            var anhang = Priv.Get<ComboBox>(form, "anhang_tb");
+            Assert.Equal(new[] { "1 Datei[en] ausgewählt", w.File("a.txt") }, anhang.Items.Cast<string>());
+            Assert.Equal(new[] { "b@example.org", "kunde@example.org" }, Priv.Get<ComboBox>(form, "empfaenger_cb").Items.Cast<string>());
+        }
+
+        [Fact]
+        public void SendWritesOrderAndCopiesAttachments()
+        {
+            using var w = new WorkDir();
+            string outgoing = Install(w);
+            File.WriteAllText(w.File("a.txt"), "a");
+            Directory.CreateDirectory(w.File("ordner"));
+            File.WriteAllText(Path.Combine(w.File("ordner"), "b.txt"), "b");
+            MailDispatch.setDateipfad(new[] { w.File("a.txt"), w.File("ordner") });
+            using var form = new Versand();
+            var empfaenger = Priv.Get<ComboBox>(form, "empfaenger_cb");
+            var seen = Dialogs.Answer(() => empfaenger.SelectedItem = "kunde@example.org");
+            Assert.Empty(seen);
+            Assert.Equal("Ihre Unterlagen", Priv.Get<TextBox>(form, "betreff_tb").Text);
+            Priv.Get<TextBox>(form, "zipPw_tb").Text = "geheim";
+            seen = Dialogs.Answer(() => Priv.Call(form, "senden_btn_Click", null, EventArgs.Empty), DialogResult.No);
+            Assert.Equal("Nachricht versendet", seen.Single().Split('|')[0]);
+
+            string order = Directory.GetFiles(outgoing, "*.asc").Single();
+            var lines = File.ReadAllLines(order);
+            Assert.Equal("00Ekunde@example.org", lines[0]);
+            Assert.Equal("00D" + Path.Combine(outgoing, "Anhang", "a.txt"), lines[1]);
+            Assert.Equal("00D" + Path.Combine(outgoing, "Anhang", "ordner.zip"), lines[2]);
+            Assert.Equal("00HIhre Unterlagen", lines[3]);
+            Assert.StartsWith("00L{<div", lines[4]);
+            Assert.Contains("Guten Tag", lines[4]);
+            Assert.EndsWith("}", lines[4]);
+            Assert.Equal("00Zgeheim", lines[5]);
+            Assert.True(File.Exists(Path.Combine(outgoing, "Anhang", "a.txt")));
+            using var zip = System.IO.Compression.ZipFile.OpenRead(Path.Combine(outgoing, "Anhang", "ordner.zip"));
+            Assert.Equal("ordner/b.txt", zip.Entries.Single().FullName.Replace('\\', '/'));
+        }
+    }
+}

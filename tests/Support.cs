@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace Tests
+{
+    /// <summary>
+    /// Answers the modal message boxes a job shows, as a user would, and records what they said.
+    /// </summary>
+    public static class Dialogs
+    {
+        /// <summary>Runs action; each message box shown meanwhile is answered with the next of answers
+        /// (the last one repeats). Returns "caption|text" of each box.</summary>
+        public static List<string> Answer(Action action, params DialogResult[] answers)
+        {
+            var seen = new List<string>();
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    if (!f.Modal || !f.GetType().FullName.Contains("MessageBox") || !f.Visible) continue;
+                    var text = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f);
+                    seen.Add(f.Text + "|" + text);
+                    f.DialogResult = answers.Length == 0 ? DialogResult.OK : answers[Math.Min(seen.Count - 1, answers.Length - 1)];
+                }
+            };
+            timer.Start();
+            try { action(); }
+            finally { timer.Stop(); timer.Dispose(); }
+            return seen;
+        }
+    }
+
+    /// <summary>Private members of the forms, reached as the designer's handlers reach them.</summary>
+    public static class Priv
+    {
+        const BindingFlags All = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
+
+        public static T Get<T>(object o, string field) => (T)o.GetType().GetField(field, All).GetValue(o);
+
+        public static object Call(object o, string method, params object[] args) =>
+            o.GetType().GetMethod(method, All).Invoke(o, args);
+    }
+
+    /// <summary>A fresh working folder for one test; the programs read config.ini from the current folder.</summary>
+    public sealed class WorkDir : IDisposable
+    {
+        readonly string old = Environment.CurrentDirectory;
+        public readonly string Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rentarix-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+
+        public WorkDir()
+        {
+            Directory.CreateDirectory(Path);
+            Environment.CurrentDirectory = Path;
+        }
+
+        public string File(string name) => System.IO.Path.Combine(Path, name);
+
+        public void Dispose() => Environment.CurrentDirectory = old;
+    }
+}

@@ -70,5 +70,98 @@ namespace Tests
             using var zip = System.IO.Compression.ZipFile.OpenRead(Path.Combine(outgoing, "Anhang", "ordner.zip"));
             Assert.Equal("ordner/b.txt", zip.Entries.Single().FullName.Replace('\\', '/'));
         }
+    
+        [Fact]
+        public void FirstStartAsksForOutgoingAndSavesIt()
+        {
+            using var w = new WorkDir();
+            string outgoing = Install(w);
+            File.WriteAllText(w.File("config.ini"), "outgoing=" + w.File("fehlt") + Environment.NewLine);
+            MailDispatch.setDateipfad(new string[0]);
+            Dialogs.Pick = new[] { outgoing };
+            var seen = Dialogs.Answer(() => new Versand().Dispose());
+            Dialogs.Pick = null;
+            Assert.Equal(new[] { "Geben Sie das Outgoing Verzeichnis an", "dialog" }, seen.Select(x => x.Split('|')[0]));
+            Assert.Equal("outgoing=" + outgoing, File.ReadAllLines(w.File("config.ini"))[0]);
+            Assert.Empty(Dialogs.Answer(() => new Versand().Dispose()));
+            Assert.Equal(outgoing, MailDispatch.getOutgoing());
+        }
+
+        [Fact]
+        public void TemplateAsksBeforeOverwritingText()
+        {
+            using var w = new WorkDir();
+            Install(w);
+            MailDispatch.setDateipfad(new string[0]);
+            using var form = new Versand();
+            var betreff = Priv.Get<TextBox>(form, "betreff_tb");
+            var text = Priv.Get<RichTextBox>(form, "eingabeFeld");
+            betreff.Text = "alt";
+            text.Text = "alter Text";
+            var seen = Dialogs.Answer(() => Priv.Get<ComboBox>(form, "empfaenger_cb").SelectedItem = "kunde@example.org", DialogResult.No, DialogResult.Yes);
+            Assert.Equal(2, seen.Count);
+            Assert.Equal("alt", betreff.Text);
+            Assert.Equal("Guten Tag", text.Text);
+        }
+
+        [Fact]
+        public void AendernReplacesAttachments()
+        {
+            using var w = new WorkDir();
+            Install(w);
+            MailDispatch.setDateipfad(new[] { w.File("alt.txt") });
+            using var form = new Versand();
+            Dialogs.Pick = new[] { w.File("x.pdf"), w.File("y.pdf") };
+            Dialogs.Answer(() => Priv.Call(form, "anhangAendern_btn_Click", null, EventArgs.Empty));
+            Dialogs.Pick = null;
+            Assert.Equal(new[] { "2 Datei[en] ausgewählt", w.File("x.pdf"), w.File("y.pdf") }, Priv.Get<ComboBox>(form, "anhang_tb").Items.Cast<string>());
+        }
+
+        [Fact]
+        public void ToolbarFormatsSelection()
+        {
+            using var w = new WorkDir();
+            Install(w);
+            MailDispatch.setDateipfad(new string[0]);
+            using var form = new Versand();
+            var text = Priv.Get<RichTextBox>(form, "eingabeFeld");
+            text.Text = "Hallo Welt";
+            text.Select(0, 5);
+            Priv.Get<ToolStripButton>(form, "toolStripButtonBold").PerformClick();
+            Assert.True(text.SelectionFont.Bold);
+            Priv.Get<ToolStripButton>(form, "toolStripButtonBold").PerformClick();
+            Assert.False(text.SelectionFont.Bold);
+            Priv.Get<ToolStripButton>(form, "toolStripButtonHeader1").PerformClick();
+            Assert.Equal(24f, text.SelectionFont.Size);
+            Assert.True(text.SelectionFont.Bold);
+            Priv.Get<ToolStripButton>(form, "fontSmaller_btn").PerformClick();
+            Assert.Equal(22f, text.SelectionFont.Size);
+        }
+
+        [Fact]
+        public void SendRefusesIncompleteMessage()
+        {
+            using var w = new WorkDir();
+            string outgoing = Install(w);
+            MailDispatch.setDateipfad(new string[0]);
+            using var form = new Versand();
+            Priv.Get<ComboBox>(form, "empfaenger_cb").Text = "kunde.example.org";
+            Priv.Get<TextBox>(form, "betreff_tb").Text = "Betreff";
+            var seen = Dialogs.Answer(() => Priv.Call(form, "senden_btn_Click", null, EventArgs.Empty));
+            Assert.Equal("Unvollständige Nachricht", seen.Single().Split('|')[0]);
+            Assert.Empty(Directory.GetFiles(outgoing, "*.asc"));
+        }
+
+        [Fact]
+        public void AbbrechenAsksFirst()
+        {
+            using var w = new WorkDir();
+            Install(w);
+            MailDispatch.setDateipfad(new string[0]);
+            using var form = new Versand();
+            form.Show();
+            Assert.Single(Dialogs.Answer(() => Priv.Call(form, "exit_btn_Click", null, EventArgs.Empty), DialogResult.Cancel));
+            Assert.True(form.Visible);
+        }
     }
 }

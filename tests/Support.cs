@@ -12,6 +12,9 @@ namespace Tests
     /// </summary>
     public static class Dialogs
     {
+        /// <summary>What the next file or folder dialog picks; null cancels it.</summary>
+        public static string[] Pick;
+
         /// <summary>Runs action; each message box shown meanwhile is answered with the next of answers
         /// (the last one repeats). Returns "caption|text" of each box.</summary>
         public static List<string> Answer(Action action, params DialogResult[] answers)
@@ -22,7 +25,18 @@ namespace Tests
             {
                 foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
                 {
-                    if (!f.Modal || !f.GetType().FullName.Contains("MessageBox") || !f.Visible) continue;
+                    if (!f.Modal || !f.Visible) continue;
+                    if (f.GetType().Name == "DialogForm")
+                    {
+                        // A file or folder dialog: picks Pick (none: Cancel).
+                        var owner = f.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f);
+                        seen.Add("dialog|" + owner.GetType().Name);
+                        if (Pick != null) (owner is FolderBrowserDialog ? typeof(FolderBrowserDialog) : typeof(FileDialog)).GetField(owner is FolderBrowserDialog ? "selectedPath" : "fileNames", BindingFlags.NonPublic | BindingFlags.Instance)
+                            .SetValue(owner, owner is FolderBrowserDialog ? (object)Pick[0] : Pick);
+                        f.DialogResult = Pick != null ? DialogResult.OK : DialogResult.Cancel;
+                        continue;
+                    }
+                    if (!f.GetType().FullName.Contains("MessageBox")) continue;
                     var text = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f);
                     seen.Add(f.Text + "|" + text);
                     f.DialogResult = answers.Length == 0 ? DialogResult.OK : answers[Math.Min(seen.Count - 1, answers.Length - 1)];

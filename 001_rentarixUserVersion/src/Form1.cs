@@ -193,7 +193,7 @@ namespace rentarix_User_Version
             if (File.Exists(configPath))//Wenn die config.ini vorhanden ist, soll sie aus- und eingelesen werden
             {
                 bool serverPathGeaendert = false;
-                using (System.IO.StreamReader file = new System.IO.StreamReader(configPath))
+                using (System.IO.StringReader file = new System.IO.StringReader(File.ReadAllText(configPath)))
                 {
                     //Einlesen der einzelnen Zeilen der config.ini zu den bestehenden Konfigurationen:
                     while ((line = file.ReadLine()) != null)
@@ -602,11 +602,11 @@ namespace rentarix_User_Version
 
                     if (listmessage.CheckedItems.Count != 0)
                     {
-                        SubIte_Text = listmessage.CheckedItems[0].SubItems[1].ToString(); // Wert der AttributSpalte für diese Zeile
+                        SubIte_Text = listmessage.CheckedItems[0].SubItems[1].Text; // Wert der AttributSpalte für diese Zeile
                     }
                     else
                     {
-                        SubIte_Text = listmessage.SelectedItems[0].SubItems[1].ToString(); // Wert der AttributSpalte für diese Zeile
+                        SubIte_Text = listmessage.SelectedItems[0].SubItems[1].Text; // Wert der AttributSpalte für diese Zeile
                     }
 
                     SubIte_Text = SubIte_Text.Replace("ListViewSubItem: {", "");
@@ -891,7 +891,7 @@ namespace rentarix_User_Version
                         file = Environment.CurrentDirectory + "\\temp.xml";
                     }
                 }
-                else if (!dateipfad.Contains("\\"))
+                else if (!Path.IsPathRooted(dateipfad))
                 {
                     file = Environment.CurrentDirectory + "\\" + dateipfad;
                 }
@@ -925,10 +925,10 @@ namespace rentarix_User_Version
                 string[] h = dateipfad.Split("file:///");
                 dateipfad = h[1];
             }
-            Process.Start(server_path + "\\lanrera.exe", dateipfad);
-            Thread.Sleep(4000);
+            File.Delete(Environment.CurrentDirectory + "\\rechnung.asc");
+            Process.Start(server_path + "\\lanrera.exe", "\"" + dateipfad + "\"").WaitForExit();
 
-            if (File.Exists(Environment.CurrentDirectory + "\\rechnung.asc") || File.Exists(server_path + "\\rechnung.asc"))
+            if (File.Exists(Environment.CurrentDirectory + "\\rechnung.asc"))
             {
                 ascKonverter(Environment.CurrentDirectory, "rechnung.asc");
             }
@@ -942,7 +942,7 @@ namespace rentarix_User_Version
         private void lanreraAufruf(string dateipfad)
         {
             
-            string fileOutPath = server_path;
+            string fileOutPath = Environment.CurrentDirectory;
 
 
             if (dateipfad.Contains("file:///"))
@@ -950,7 +950,8 @@ namespace rentarix_User_Version
                 string[] h = dateipfad.Split("file:///");
                 dateipfad = h[1];
             }
-            Process.Start(server_path + "\\lanrera.exe", dateipfad);
+            File.Delete(Environment.CurrentDirectory + "\\rechnung.asc");
+            Process.Start(server_path + "\\lanrera.exe", "\"" + dateipfad + "\"").WaitForExit();
 
             DirectoryInfo d = new DirectoryInfo(@fileOutPath);
             FileInfo[] Files = d.GetFiles("*.asc");
@@ -1067,7 +1068,7 @@ namespace rentarix_User_Version
                         int id = dr.GetInt32(0);
                         foreach (ListViewItem item in listmessage.Items)
                         {
-                            string subIteText = item.SubItems[1].ToString();
+                            string subIteText = item.SubItems[1].Text;
                             subIteText = subIteText.Replace("ListViewSubItem: {", "");
                             subIteText = subIteText.Trim('}');
 
@@ -1101,7 +1102,7 @@ namespace rentarix_User_Version
                         int id = dr.GetInt32(0);
                         foreach (ListViewItem item in listmessage.Items)
                         {
-                            string subIteText = item.SubItems[1].ToString();
+                            string subIteText = item.SubItems[1].Text;
                             subIteText = subIteText.Replace("ListViewSubItem: {", "");
                             subIteText = subIteText.Trim('}');
 
@@ -1130,7 +1131,7 @@ namespace rentarix_User_Version
             eRechnungWaehlen.Multiselect = false; //keine Mehrfachauswahl
             eRechnungWaehlen.Tag = "";
             eRechnungWaehlen.Title = "Manuelle Konvertierung";
-            eRechnungWaehlen.ShowDialog(this);
+            if (eRechnungWaehlen.ShowDialog(this) != DialogResult.OK) return;
             //Abfrage nach der Datei
             string gewaehlteDatei = eRechnungWaehlen.FileName;
 
@@ -1157,12 +1158,14 @@ namespace rentarix_User_Version
                 string gewaehlterDateinameOhnePfad = Path.GetFileName(gewaehlteDatei);
                 string gewaehlteDateiImZielverzeichis = Environment.CurrentDirectory + "\\incoming\\" + gewaehlterDateinameOhnePfad;
                 string incomingPfad = Environment.CurrentDirectory + "\\incoming\\";
-                File.Copy(gewaehlteDatei, gewaehlteDateiImZielverzeichis);
-                Process prozess = Process.Start("lanrera.exe", gewaehlteDateiImZielverzeichis);
+                Directory.CreateDirectory(incomingPfad);
+                File.Copy(gewaehlteDatei, gewaehlteDateiImZielverzeichis, true);
+                Process prozess = Process.Start("lanrera.exe", "\"" + gewaehlteDateiImZielverzeichis + "\"");
                 prozess.WaitForExit();
 
                 if (File.Exists("rechnung.asc"))
                 {
+                    File.Delete(incomingPfad + "\\rechnung.asc");
                     File.Move("rechnung.asc", incomingPfad + "\\rechnung.asc");
                     ascKonverter(Environment.CurrentDirectory + "\\incoming\\", "rechnung.asc");
                     Thread.Sleep(5000);
@@ -2797,6 +2800,7 @@ namespace rentarix_User_Version
 
         private void externÖffnenToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            extern_oeffnen();
         }
 
         private void eintrag_loeschen()
@@ -2821,7 +2825,7 @@ namespace rentarix_User_Version
 
                         for (int i = 0; i < count; i++)
                         {
-                            string SubIte_Text = listmessage.CheckedItems[i].SubItems[1].ToString();
+                            string SubIte_Text = listmessage.CheckedItems[i].SubItems[1].Text;
                             SubIte_Text = SubIte_Text.Replace("ListViewSubItem: {", "");
                             SubIte_Text = SubIte_Text.Trim('}');
 
@@ -2839,6 +2843,7 @@ namespace rentarix_User_Version
                                     {
                                         try
                                         {
+                                            new FileInfo(config_d).IsReadOnly = false;
                                             File.Delete(config_d);
                                         }
                                         catch (Exception ex)
@@ -2887,7 +2892,7 @@ namespace rentarix_User_Version
                     for (int i = 0; i < count; i++)
                     {
                         string config_d = "";
-                        string SubIte_Text = listmessage.CheckedItems[i].SubItems[1].ToString();
+                        string SubIte_Text = listmessage.CheckedItems[i].SubItems[1].Text;
                         SubIte_Text = SubIte_Text.Replace("ListViewSubItem: {", "");
                         SubIte_Text = SubIte_Text.Trim('}');
                         try
@@ -2930,7 +2935,7 @@ namespace rentarix_User_Version
 
                     for (int i = 0; i < count; i++)
                     {
-                        string SubIte_Text = listmessage.CheckedItems[i].SubItems[1].ToString();
+                        string SubIte_Text = listmessage.CheckedItems[i].SubItems[1].Text;
                         SubIte_Text = SubIte_Text.Replace("ListViewSubItem: {", "");
                         SubIte_Text = SubIte_Text.Trim('}');
                         SQLiteCommand comm1 = new SQLiteCommand(@"SELECT * from eml WHERE id = @id", con);
@@ -2982,6 +2987,8 @@ namespace rentarix_User_Version
             if (wirklich == DialogResult.OK)
             {
                 askForServer_path();
+                emails = server_path + "\\emls";
+                xrechnungen = server_path + "\\Incoming";
                 configBearbeiten(server_path, "server_path");
                 einlesen(1); //zeigt eingelesene Email nach Server-Path-Änderung
             }
@@ -3097,7 +3104,7 @@ namespace rentarix_User_Version
                                     string[] splitter2 = splitter1[1].Split("\">");
                                     
                                     string xxx = server_path + "\\messages\\anhang\\" + file;
-                                    string x = " - <a\nhref=\"file:///" + xxx + "\">";
+                                    string x = " - <a\nhref=\"file:///" + xxx.TrimStart('/') + "\">";
 
                                     //lines[0] ist schon der Dateiname - als zweiter Anteil kommt die .eml hinzu:
                                     htmlContent = htmlContent + file + x + xxx + "</a><br>";

@@ -171,7 +171,7 @@ namespace misaLin
             catch (Exception Except)
             {
                 email.fail = true;
-                System.Windows.MessageBox.Show(Except.ToString());
+                System.Windows.Forms.MessageBox.Show(Except.ToString());
                 return "";
             }
         }

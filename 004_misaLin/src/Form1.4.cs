@@ -361,7 +361,7 @@ namespace misaLin
         private void Form1_Load(object sender, EventArgs e)
         {
             // Der Timer prüft ob in den Überwachten Ordnern neue Mails oder Dateien liege, die verschickt werden müssen
-            Timer t = new Timer();
+            System.Windows.Forms.Timer t = new System.Windows.Forms.Timer();
             // The folder check runs every 15 seconds on the UI thread, and converting blocks for
             // 10 to 14 seconds while it waits. The form stays unresponsive for that time.
             t.Interval = 15000;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
-using System.Runtime.Intrinsics.Arm;
 using System.Runtime.Versioning;
 using System.Text;
 using System.Windows.Forms;
@@ -107,7 +106,7 @@ namespace misaLin
                             return fi.FullName;
 
                         // HTML-Datei laden
-                        HtmlDocument doc = new HtmlDocument();
+                        HtmlAgilityPack.HtmlDocument doc = new HtmlAgilityPack.HtmlDocument();
                         doc.Load(fi.FullName, Encoding.UTF8);
 
                         // Alle Nodes für Links finden

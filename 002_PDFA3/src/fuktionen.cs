@@ -287,11 +287,14 @@ namespace PDFA3
             }
 
             String xmlfile = "";
+            // Whether the converter that ran wants the XML embedded into a PDF.
+            bool pdfa = asc2zugferd211.pdfa;
             if (format.Equals("211"))
             {
                 if (ubl.ToLower().Equals("ja"))
                 {
                     xmlfile = asc2zugferd3.start(currentDir, ascii);
+                    pdfa = asc2zugferd3.pdfa;
                 }
                 else
                 {
@@ -307,6 +310,7 @@ namespace PDFA3
                 if (ubl.ToLower().Equals("ja"))
                 {
                     xmlfile = asc2zugferd3.start(currentDir, ascii);
+                    pdfa = asc2zugferd3.pdfa;
                 }
                 else
                 {
@@ -333,7 +337,7 @@ namespace PDFA3
                     // Each attachment is copied into the working directory because AddFile with a
                     // bare name resolves relative to it. The entry is stored without folders. Save
                     // runs after every add, then the copy is removed.
-                    foreach (var att in asc2zugferd211.document)
+                    foreach (string att in asc2zugferd211.document)
                     {
                         File.Copy(att, System.Environment.CurrentDirectory + "\\" + Path.GetFileName(att));
                         zipFile.AddFile(Path.GetFileName(att));
@@ -372,7 +376,7 @@ namespace PDFA3
                 PDFmakeA3compliant(file1, "lanrera GmbH", Environment.UserName, true);
             }
 
-            if (!xmlfile.Equals("") && asc2zugferd211.pdfa)
+            if (!xmlfile.Equals("") && pdfa)
             {
 
                 // The bytes are read before the temporary XML is deleted. A failed delete is

@@ -22,12 +22,9 @@ using org.apache.pdfbox.pdmodel;
 using org.apache.pdfbox.pdmodel.common.filespecification;
 using org.apache.pdfbox.pdmodel.common;
 
-using edi4all;
 using System.Collections;
 
-using edi4all.foundation.zugferd;
 
-using edi4alltranslate;
 using PDFA3;
 namespace PDFA3
 {

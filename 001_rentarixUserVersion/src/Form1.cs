@@ -1131,7 +1131,7 @@ namespace rentarix_User_Version
             eRechnungWaehlen.Multiselect = false; //keine Mehrfachauswahl
             eRechnungWaehlen.Tag = "";
             eRechnungWaehlen.Title = "Manuelle Konvertierung";
-            if (eRechnungWaehlen.ShowDialog(this) != DialogResult.OK) return;
+            eRechnungWaehlen.ShowDialog(this);
             //Abfrage nach der Datei
             string gewaehlteDatei = eRechnungWaehlen.FileName;
 

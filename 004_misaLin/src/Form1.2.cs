@@ -151,7 +151,8 @@ namespace misaLin
         }
         private void ueberpruefeAufZugferd(string dateipfad)
         {
-            System.Diagnostics.Process.Start("lanrera.exe", dateipfad);
+            // In Anführungszeichen, sonst verliert Mono die "\" des Pfads.
+            System.Diagnostics.Process.Start("lanrera.exe", "\"" + dateipfad + "\"").WaitForExit();
 
             System.Threading.Thread.Sleep(4000);
             if (File.Exists(Environment.CurrentDirectory + "\\rechnung.asc"))
@@ -169,7 +170,7 @@ namespace misaLin
         {
             string PATH = Environment.CurrentDirectory;
 
-            System.Diagnostics.Process.Start("lanrera.exe", dateipfad);
+            System.Diagnostics.Process.Start("lanrera.exe", "\"" + dateipfad + "\"").WaitForExit();
 
             DirectoryInfo DirInfo = new DirectoryInfo(System.Environment.CurrentDirectory);
             FileInfo[] Files = DirInfo.GetFiles("*.asc");
@@ -274,10 +275,7 @@ namespace misaLin
                             // Annahme: Die ID ist das erste SubItem in der ListView
                           var itemId = ((System.Windows.Forms.ListViewItem.ListViewSubItem)(((System.Windows.Forms.ListViewItem)(item)).SubItems[1]));
 
-                            string EmailID = itemId.ToString();
-                            EmailID = EmailID.Replace("ListViewSubItem: {","");
-
-                            EmailID = EmailID.Trim('}');
+                            string EmailID = itemId.Text;
 
                             // Vergleichen, ob die ID in der Datenbank mit der ID in der ListView übereinstimmt
                             if (int.TryParse(EmailID, out int dbId) && dbId == id)
@@ -331,10 +329,7 @@ namespace misaLin
                         {
                             // Annahme: Die ID ist das erste SubItem in der ListView
                             var itemId = ((System.Windows.Forms.ListViewItem.ListViewSubItem)(((System.Windows.Forms.ListViewItem)(item)).SubItems[1]));
-                            string EmailID = itemId.ToString();
-                            EmailID = EmailID.Replace("ListViewSubItem: {","");
-
-                            EmailID = EmailID.Trim('}');
+                            string EmailID = itemId.Text;
 
                             // Vergleichen, ob die ID in der Datenbank mit der ID in der ListView übereinstimmt
                             if (int.TryParse(EmailID, out int dbId) && dbId == id)
@@ -420,7 +415,7 @@ namespace misaLin
                     // Kopieren Sie die Datei
                     System.IO.File.Copy(filename, destinationPath);
 
-                var process = Process.Start("lanrera.exe", destinationPath);
+                var process = Process.Start("lanrera.exe", "\"" + destinationPath + "\"");
                 process.WaitForExit();
 
 

@@ -135,6 +135,7 @@ namespace misaLin
         }
         private void externÖffnenToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            extern_oeffnen();
         }
 
        
@@ -162,11 +163,7 @@ namespace misaLin
 
                     for (int l = 0; l < cnt; l++)
                     {
-                        // The id is recovered from the sub-item's ToString form, "ListViewSubItem:
-                        // {id}". It works only while that format holds.
-                        string anzahl = listmessage.CheckedItems[l].SubItems[1].ToString();
-                        anzahl = anzahl.Replace("ListViewSubItem: {", "");
-                        anzahl = anzahl.Trim('}');
+                        string anzahl = listmessage.CheckedItems[l].SubItems[1].Text;
 
                         #region datei loeschen
 
@@ -250,9 +247,7 @@ namespace misaLin
                 for (int l = 0; l < cnt; l++)
                 {
                     string datei = "";
-                    string anzahl = listmessage.CheckedItems[l].SubItems[1].ToString();
-                    anzahl = anzahl.Replace("ListViewSubItem: {", "");
-                    anzahl = anzahl.Trim('}');
+                    string anzahl = listmessage.CheckedItems[l].SubItems[1].Text;
 
                     try
                     {
@@ -301,9 +296,7 @@ namespace misaLin
 
                 for (int l = 0; l < cnt; l++)
                 {
-                    string anzahl = listmessage.CheckedItems[l].SubItems[1].ToString();
-                    anzahl = anzahl.Replace("ListViewSubItem: {", "");
-                    anzahl = anzahl.Trim('}');
+                    string anzahl = listmessage.CheckedItems[l].SubItems[1].Text;
 
                     SQLiteCommand cmd = new SQLiteCommand("SELECT * from eml WHERE id = @id", con);
                     cmd.Parameters.AddWithValue("@id", anzahl);

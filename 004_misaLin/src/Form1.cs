@@ -265,6 +265,7 @@ namespace misaLin
                             if (line.Contains("false"))
                             {
                                 pdf_öffnen = false;
+                                konvertiertePDFsÖffnenToolStripMenuItem.Checked = false;
                             }
                         }
                         else if (line.Contains("sqlite_pfad"))
@@ -712,14 +713,12 @@ namespace misaLin
                     string id = "";
                     if (listmessage.CheckedItems.Count != 0)
                     {
-                        id = listmessage.CheckedItems[0].SubItems[1].ToString();
+                        id = listmessage.CheckedItems[0].SubItems[1].Text;
                     }
                     else
                     {
-                        id = listmessage.SelectedItems[0].SubItems[1].ToString();
+                        id = listmessage.SelectedItems[0].SubItems[1].Text;
                     }
-                    id = id.Replace("ListViewSubItem: {", "");
-                    id = id.Trim('}');
                     SQLiteCommand command = new SQLiteCommand("UPDATE eml set gelesen = 1 WHERE id = @id", connection);
                     command.Parameters.AddWithValue("@id", id);
                     SQLiteDataReader oDR = command.ExecuteReader();

@@ -452,11 +452,10 @@ namespace misaLin
                     for (int i = 0; i < count; i++)
                     {
                         nachrichtenId = whitelistdata.SelectedItems[i].Tag.ToString();
-                        // ToString on a ListViewSubItem returns "ListViewSubItem: {text}". A cell
-                        // holding "0" therefore becomes 1, and any other text, including "1",
+                        // A cell holding "0" becomes 1, and any other text, including "1",
                         // becomes 0.
-                        string ndrWert = whitelistdata.SelectedItems[i].SubItems[7].ToString();
-                        if (ndrWert == "ListViewSubItem: {0}")
+                        string ndrWert = whitelistdata.SelectedItems[i].SubItems[7].Text;
+                        if (ndrWert == "0")
                         {
                             updateStatus = "1";
                         }
@@ -485,8 +484,8 @@ namespace misaLin
                     for (int i = 0; i < count; i++)
                     {
                         nachrichtenId = whitelistdata.SelectedItems[i].Tag.ToString();
-                        string ndrWert = whitelistdata.SelectedItems[i].SubItems[7].ToString();
-                        if (ndrWert == "ListViewSubItem: {0}")
+                        string ndrWert = whitelistdata.SelectedItems[i].SubItems[7].Text;
+                        if (ndrWert == "0")
                         {
                             updateStatus = "1";
                         }
@@ -525,8 +524,8 @@ namespace misaLin
                     {
                         nachrichtenId = whitelistdata.SelectedItems[i].Tag.ToString();
                         // A cell text of "0" gives 1. Anything else gives 0.
-                        string mdnWert = whitelistdata.SelectedItems[i].SubItems[6].ToString();
-                        if (mdnWert == "ListViewSubItem: {0}")
+                        string mdnWert = whitelistdata.SelectedItems[i].SubItems[6].Text;
+                        if (mdnWert == "0")
                         {
                             updateStatus = "1";
                         }
@@ -555,8 +554,8 @@ namespace misaLin
                     for (int i = 0; i < count; i++)
                     {
                         nachrichtenId = whitelistdata.SelectedItems[i].Tag.ToString();
-                        string mdnWert = whitelistdata.SelectedItems[i].SubItems[6].ToString();
-                        if (mdnWert == "ListViewSubItem: {0}")
+                        string mdnWert = whitelistdata.SelectedItems[i].SubItems[6].Text;
+                        if (mdnWert == "0")
                         {
                             updateStatus = "1";
                         }
@@ -652,8 +651,8 @@ namespace misaLin
                     {
                         nachrichtenId = whitelistdata.SelectedItems[i].Tag.ToString();
                         // A cell text of "0" gives 1. Anything else gives 0.
-                        string activeWert = whitelistdata.SelectedItems[i].SubItems[4].ToString();
-                        if (activeWert == "ListViewSubItem: {0}")
+                        string activeWert = whitelistdata.SelectedItems[i].SubItems[4].Text;
+                        if (activeWert == "0")
                         {
                             updateStatus = "1";
                         }
@@ -751,8 +750,8 @@ namespace misaLin
                     for (int i = 0; i < count; i++)
                     {
                         nachrichtenId = whitelistdata.SelectedItems[i].Tag.ToString();
-                        string activeWert = whitelistdata.SelectedItems[i].SubItems[4].ToString();
-                        if (activeWert == "ListViewSubItem: {0}")
+                        string activeWert = whitelistdata.SelectedItems[i].SubItems[4].Text;
+                        if (activeWert == "0")
                         {
                             updateStatus = "1";
                         }
@@ -1045,8 +1044,8 @@ namespace misaLin
                     {
                         nachrichtenId = whitelistdata.SelectedItems[i].Tag.ToString();
                         // A cell text of "0" gives 1. Anything else gives 0.
-                        string viewWert = whitelistdata.SelectedItems[i].SubItems[5].ToString();
-                        if (viewWert == "ListViewSubItem: {0}")
+                        string viewWert = whitelistdata.SelectedItems[i].SubItems[5].Text;
+                        if (viewWert == "0")
                         {
                             updateStatus = "1";
                         }
@@ -1075,8 +1074,8 @@ namespace misaLin
                     for (int i = 0; i < count; i++)
                     {
                         nachrichtenId = whitelistdata.SelectedItems[i].Tag.ToString();
-                        string viewWert = whitelistdata.SelectedItems[i].SubItems[5].ToString();
-                        if (viewWert == "ListViewSubItem: {0}")
+                        string viewWert = whitelistdata.SelectedItems[i].SubItems[5].Text;
+                        if (viewWert == "0")
                         {
                             updateStatus = "1";
                         }

@@ -51,6 +51,7 @@ namespace misaLin
                 MessageBox.Show("rentarix BASICS kann nicht gestartet werden, da das Programm bereits einmal gestartet ist. Bei weiteren Fragen wenden Sie sich an Ihren Systemadministrator");
                 Environment.Exit(0);
             }
+            WindowsFonts.LiberationFontResolver.Install();
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(new Form1());

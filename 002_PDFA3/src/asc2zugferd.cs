@@ -42,7 +42,7 @@ namespace PDFA3
         /// </summary>
         public static bool v010 = false;
 
-        public static bool pdfa = false;
+        public static bool pdfa = true;
 
         public static string line;
         public static string spalten;

@@ -287,14 +287,11 @@ namespace PDFA3
             }
 
             String xmlfile = "";
-            // Whether the converter that ran wants the XML embedded into a PDF.
-            bool pdfa = asc2zugferd211.pdfa;
             if (format.Equals("211"))
             {
                 if (ubl.ToLower().Equals("ja"))
                 {
                     xmlfile = asc2zugferd3.start(currentDir, ascii);
-                    pdfa = asc2zugferd3.pdfa;
                 }
                 else
                 {
@@ -310,7 +307,6 @@ namespace PDFA3
                 if (ubl.ToLower().Equals("ja"))
                 {
                     xmlfile = asc2zugferd3.start(currentDir, ascii);
-                    pdfa = asc2zugferd3.pdfa;
                 }
                 else
                 {
@@ -321,6 +317,9 @@ namespace PDFA3
             {
                 xmlfile = asc2zugferd.start(currentDir, ascii);
             }
+
+            // Whether the converter that ran wants its XML embedded into a PDF.
+            bool pdfa = format.Equals("1") ? asc2zugferd.pdfa : ubl.ToLower().Equals("ja") && !format.Equals("2") ? asc2zugferd3.pdfa : asc2zugferd211.pdfa;
 
             if (asc2zugferd211.auszip)
             {

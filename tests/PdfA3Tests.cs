@@ -1,0 +1,235 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml.Linq;
+using Ionic.Zip;
+using PdfSharp.Pdf;
+using PdfSharp.Pdf.IO;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// 002_PDFA3's jobs, each run as 001 and 004 run it: lanrera.exe started in the working folder with its
+    /// arguments (its state is static per process, and its error paths end the process).
+    /// </summary>
+    public class PdfA3Tests
+    {
+        // An XRechnung invoice in the record format (one position, 19 % VAT).
+        static readonly string[] Rechnung =
+        {
+            "00PXRECHNUNG3", "001Rechnung", "002RE-2024-001", "00305.03.2024", "00401.03.2024;31.03.2024",
+            "009Zahlbar innerhalb 30 Tagen ohne Abzug", "010Vielen Dank für Ihren Auftrag", "011B-4711",
+            "0284000001000005;Kunde GmbH;;Kundenstr. 1;DE;10115;Berlin", "030DE123456789;;030123456;;kunde@example.com",
+            "0344000001000005;Kunde GmbH;;Lieferweg 2;DE;10117;Berlin",
+            "0434000001000012;Lieferant AG;Vertrieb;Hauptstr. 5;DE;80331;München",
+            "044SELLER1;DE02120300000000202051;BYLADEM1001;991-12345-67;Überweisung",
+            "045DE987654321;Max Muster;089123456;;info@lieferant.example", "05119", "052EUR", "05330", "05404.04.2024",
+            "0684012345678901", "0704711", "072Artikel A;Beschreibung A", "073Stück", "0822", "08620.00", "09110.00", "09919",
+            "14523.80", "14820.00", "14920.00", "1513.80", "15619", "15720.00", "1583.80", "16020.00",
+        };
+
+        /// <summary>Writes the invoice with another profile and the control records put before it, changed by edit.</summary>
+        static void Ascii(string path, string profil, string[] extra = null, Func<string, string> edit = null)
+        {
+            string text = string.Join("\n", new[] { "00P" + profil }.Concat(extra ?? new string[0]).Concat(Rechnung.Skip(1))) + "\n";
+            File.WriteAllText(path, edit == null ? text : edit(text), new UTF8Encoding(false));
+        }
+
+        static void Ini(WorkDir w, string ubl, string a3) =>
+            File.WriteAllText(w.File("lanrera.ini"), "[general]\r\nubl=" + ubl + "\r\na3=" + a3 + "\r\n");
+
+        static void Pdf(string path)
+        {
+            var doc = new PdfDocument();
+            doc.AddPage();
+            doc.Save(path);
+        }
+
+        static void Lanrera(string workDir, params string[] args)
+        {
+            var psi = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "lanrera.exe"), string.Join(" ", args.Select(a => "\"" + a + "\"")))
+            {
+                WorkingDirectory = workDir, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true,
+            };
+            using (var p = Process.Start(psi))
+            {
+                p.StandardInput.Close();
+                p.StandardOutput.ReadToEnd();
+                Assert.True(p.WaitForExit(60000));
+            }
+        }
+
+        /// <summary>The files a PDF embeds, read back through /Names /EmbeddedFiles.</summary>
+        static Dictionary<string, byte[]> Embedded(string pdf)
+        {
+            var doc = PdfReader.Open(pdf, PdfDocumentOpenMode.Import);
+            var names = doc.Internals.Catalog.Elements.GetDictionary("/Names").Elements.GetDictionary("/EmbeddedFiles").Elements.GetArray("/Names");
+            var files = new Dictionary<string, byte[]>();
+            for (int i = 0; i < names.Elements.Count; i += 2)
+            {
+                var spec = (PdfDictionary)((PdfSharp.Pdf.Advanced.PdfReference)names.Elements[i + 1]).Value;
+                var ef = spec.Elements.GetDictionary("/EF").Elements.GetDictionary("/F");
+                files[((PdfString)names.Elements[i]).Value] = ef.Stream.UnfilteredValue;
+            }
+            return files;
+        }
+
+        static XElement Xml(byte[] data) => XDocument.Load(new MemoryStream(data)).Root;
+
+        static string Value(XElement root, string localName) => root.Descendants().First(e => e.Name.LocalName == localName).Value;
+
+        /// <summary>The invoice number of a CII invoice.</summary>
+        static string Id(byte[] cii) =>
+            Xml(cii).Descendants().First(e => e.Name.LocalName == "ExchangedDocument").Elements().First(e => e.Name.LocalName == "ID").Value;
+
+        [Theory]
+        [InlineData("XRECHNUNG3", "nein", "CrossIndustryInvoice", "GrandTotalAmount")]
+        [InlineData("ZUGFERD100", "nein", "CrossIndustryDocument", "GrandTotalAmount")]
+        [InlineData("XRECHNUNG3", "ja", "Invoice", "PayableAmount")]
+        public void AsciiToXml(string profil, string ubl, string root, string total)
+        {
+            using var w = new WorkDir();
+            Ini(w, ubl, "nein");
+            Ascii(w.File("r.asc"), profil);
+            Lanrera(w.Path, "r.asc", "out.xml");
+            var xml = Xml(File.ReadAllBytes(w.File("out.xml")));
+            Assert.Equal(root, xml.Name.LocalName);
+            Assert.Contains(xml.Descendants(), e => e.Name.LocalName == "ID" && e.Value == "RE-2024-001");
+            Assert.Equal("23.80", Value(xml, total));
+        }
+
+        [Fact]
+        public void PdfBecomesPdfA3WithEmbeddedInvoice()
+        {
+            using var w = new WorkDir();
+            Ascii(w.File("z.asc"), "ZUGFERD22");
+            Pdf(w.File("in.pdf"));
+            Lanrera(w.Path, "z.asc", "in.pdf");
+
+            var files = Embedded(w.File("in.pdf"));
+            Assert.Equal(new[] { "factur-x.xml" }, files.Keys);
+            Assert.Equal("RE-2024-001", Id(files["factur-x.xml"]));
+
+            var doc = PdfReader.Open(w.File("in.pdf"), PdfDocumentOpenMode.Import);
+            var catalog = doc.Internals.Catalog.Elements;
+            var spec = (PdfDictionary)((PdfSharp.Pdf.Advanced.PdfReference)catalog.GetArray("/AF").Elements.Single()).Value;
+            Assert.Equal("/Alternative", spec.Elements.GetName("/AFRelationship"));
+            XNamespace rdf = "http://www.w3.org/1999/02/22-rdf-syntax-ns#", pdfaid = "http://www.aiim.org/pdfa/ns/id/",
+                fx = "urn:factur-x:pdfa:CrossIndustryDocument:invoice:1p0#", pdf = "http://ns.adobe.com/pdf/1.3/";
+            var xmp = Xml(catalog.GetDictionary("/Metadata").Stream.UnfilteredValue);
+            Assert.Equal("3", xmp.Descendants(pdfaid + "part").Single().Value);
+            Assert.Equal("U", xmp.Descendants(pdfaid + "conformance").Single().Value);
+            Assert.Equal("factur-x.xml", xmp.Descendants(fx + "DocumentFileName").Single().Value);
+            Assert.Contains(xmp.Descendants(), e => e.Name.LocalName == "prefix" && e.Value == "fx");
+            Assert.Equal("lanrera GmbH Version: 2.3.0", xmp.Descendants(pdf + "Producer").Single().Value);
+            Assert.Equal("lanrera GmbH Version: 2.3.0", doc.Info.Producer);
+        }
+
+        [Fact]
+        public void PdfBackToAscii()
+        {
+            using var w = new WorkDir();
+            Ascii(w.File("z.asc"), "ZUGFERD22");
+            Pdf(w.File("in.pdf"));
+            Lanrera(w.Path, "z.asc", "in.pdf");
+            Lanrera(w.Path, "in.pdf");
+            var asc = File.ReadAllLines(w.File("rechnung.asc"));
+            Assert.Contains("002RE-2024-001", asc);
+            Assert.Contains("0284000001000005;Kunde GmbH;;Kundenstr. 1;DE;10115;Berlin", asc);
+            Assert.Contains("08620.00", asc);
+            Assert.Contains("14523.80", asc);
+        }
+
+        [Fact]
+        public void UblXmlBackToAscii()
+        {
+            using var w = new WorkDir();
+            Ini(w, "ja", "nein");
+            Ascii(w.File("r.asc"), "XRECHNUNG3");
+            Lanrera(w.Path, "r.asc", "out.xml");
+            Lanrera(w.Path, "out.xml");
+            var asc = File.ReadAllLines(w.File("rechnung.asc"));
+            Assert.Equal(new[] { "00E", "00P" }, asc.Take(2));
+            Assert.Contains("002RE-2024-001", asc);
+            Assert.Contains("14523.80", asc);
+        }
+
+        [Fact]
+        public void AttachmentsZippedWithPassword()
+        {
+            using var w = new WorkDir();
+            Ini(w, "nein", "nein");
+            Directory.CreateDirectory(w.File("anh"));
+            File.WriteAllText(w.File("anh/anlage.txt"), "Anlage eins");
+            Ascii(w.File("r.asc"), "XRECHNUNG3", new[] { "00Zgeheim", "00D" + w.File("anh/anlage.txt") });
+            Lanrera(w.Path, "r.asc", "out.xml");
+
+            using var zip = ZipFile.Read(Directory.GetFiles(w.Path, "*.zip").Single());
+            var entry = zip.Entries.Single();
+            Assert.Equal("anlage.txt", entry.FileName);
+            Assert.True(entry.UsesEncryption);
+            Assert.Throws<BadPasswordException>(() => entry.Extract(new MemoryStream()));
+            var content = new MemoryStream();
+            entry.ExtractWithPassword(content, "geheim");
+            Assert.Equal("Anlage eins", Encoding.UTF8.GetString(content.ToArray()));
+        }
+
+        [Fact]
+        public void ExtraDocumentEmbedded()
+        {
+            using var w = new WorkDir();
+            Directory.CreateDirectory(w.File("anh"));
+            File.WriteAllText(w.File("anh/ls.txt"), "Lieferschein");
+            Ascii(w.File("z.asc"), "ZUGFERD22", edit: t => t.Replace("011B-4711\n", "011B-4711\n025LS-1;" + w.File("anh/ls.txt") + "\n"));
+            Pdf(w.File("in.pdf"));
+            Lanrera(w.Path, "z.asc", "in.pdf");
+
+            var files = Embedded(w.File("in.pdf"));
+            Assert.Equal(new[] { w.File("anh/ls.txt"), "factur-x.xml" }, files.Keys);
+            Assert.Equal("Lieferschein", Encoding.UTF8.GetString(files[w.File("anh/ls.txt")]));
+            Assert.Contains(Xml(files["factur-x.xml"]).Descendants(), e => e.Name.LocalName == "URIID" && e.Value == "#ef=ls.txt");
+        }
+
+        [Fact]
+        public void OutputFolderAndBatch()
+        {
+            using var w = new WorkDir();
+            // Output folder: the PDF named by 00F is taken from there.
+            Directory.CreateDirectory(w.File("aus"));
+            Pdf(w.File("aus/in.pdf"));
+            Ascii(w.File("z.asc"), "ZUGFERD22", new[] { "00Fin.pdf" });
+            Lanrera(w.Path, "z.asc", w.Path + "\\aus");
+            Assert.Equal("RE-2024-001", Id(Embedded(w.File("aus/in.pdf"))["factur-x.xml"]));
+
+            // Batch: every file of the folder, each with the PDF its 00F names.
+            Directory.CreateDirectory(w.File("stapel"));
+            foreach (string n in new[] { "1", "2" })
+            {
+                Pdf(w.File("aus/" + n + ".pdf"));
+                string pdf = w.File("aus").Replace('/', '\\') + "\\" + n + ".pdf";
+                Ascii(w.File("stapel/" + n + ".asc"), "ZUGFERD22", new[] { "00F" + pdf }, t => t.Replace("RE-2024-001", "RE-" + n));
+            }
+            Lanrera(w.File("stapel"), w.File("stapel") + "\\*");
+            foreach (string n in new[] { "1", "2" })
+                Assert.Equal("RE-" + n, Id(Embedded(w.File("aus/" + n + ".pdf"))["factur-x.xml"]));
+        }
+
+        [Fact]
+        public void ErrorPaths()
+        {
+            using var w = new WorkDir();
+            Lanrera(w.Path);
+            Assert.EndsWith("Fehler beim Öffnen der ASCII-Datei. Datei fehlt.", File.ReadAllLines(w.File("error.log")).Single());
+
+            Ini(w, "nein", "nein");
+            Ascii(w.File("r.asc"), "XRECHNUNG3", edit: t => t.Replace("002RE-2024-001\n", ""));
+            Lanrera(w.Path, "r.asc");
+            Assert.Single(Directory.GetFiles(w.Path, "FEHLER*.xml"));
+            Assert.Contains(File.ReadAllLines(w.File("error.log")), l => l.EndsWith("Segmentnummer 002 (Belegnummer) fehlt."));
+        }
+    }
+}

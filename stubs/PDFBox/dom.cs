@@ -126,8 +126,10 @@ namespace javax.xml.parsers
                 dtd = value ? DtdProcessing.Prohibit : DtdProcessing.Ignore;
         }
 
+        /// <summary>System.Xml does no XInclude processing.</summary>
         public void setXIncludeAware(bool state) { }
 
+        /// <summary>Without a DTD read there are no entities to expand.</summary>
         public void setExpandEntityReferences(bool expand) { }
 
         public DocumentBuilder newDocumentBuilder() => new DocumentBuilder(this);

@@ -224,5 +224,65 @@ namespace Tests
             Assert.Contains("Muster GmbH", text);
             Assert.Contains("Kunde AG", text);
         }
+
+        // lanrera.exe (002) with what it loads, as an installation holds it.
+        static void Lanrera(string dir)
+        {
+            foreach (string f in Directory.GetFiles(AppContext.BaseDirectory).Where(f => f.EndsWith(".dll") || f.EndsWith(".so") || Path.GetFileName(f).StartsWith("lanrera.exe")))
+                File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
+        }
+
+        const string XRechnung = @"<?xml version=""1.0"" encoding=""UTF-8""?>
+<ubl:Invoice xmlns:ubl=""urn:oasis:names:specification:ubl:schema:xsd:Invoice-2"" xmlns:cac=""urn:oasis:names:specification:ubl:schema:xsd:CommonAggregateComponents-2"" xmlns:cbc=""urn:oasis:names:specification:ubl:schema:xsd:CommonBasicComponents-2"">
+<cbc:CustomizationID>urn:cen.eu:en16931:2017#compliant#urn:xeinkauf.de:kosit:xrechnung_3.0</cbc:CustomizationID>
+<cbc:ID>RE-4711</cbc:ID>
+<cbc:IssueDate>2025-02-01</cbc:IssueDate>
+<cbc:InvoiceTypeCode>380</cbc:InvoiceTypeCode>
+<cbc:DocumentCurrencyCode>EUR</cbc:DocumentCurrencyCode>
+<cac:AccountingSupplierParty><cac:Party><cac:PartyName><cbc:Name>Muster GmbH</cbc:Name></cac:PartyName><cac:PostalAddress><cbc:StreetName>Hauptstraße 1</cbc:StreetName><cbc:CityName>Musterstadt</cbc:CityName><cbc:PostalZone>12345</cbc:PostalZone><cac:Country><cbc:IdentificationCode>DE</cbc:IdentificationCode></cac:Country></cac:PostalAddress></cac:Party></cac:AccountingSupplierParty>
+<cac:AccountingCustomerParty><cac:Party><cac:PartyName><cbc:Name>Kunde AG</cbc:Name></cac:PartyName><cac:PostalAddress><cbc:StreetName>Weg 2</cbc:StreetName><cbc:CityName>Kundenstadt</cbc:CityName><cbc:PostalZone>54321</cbc:PostalZone><cac:Country><cbc:IdentificationCode>DE</cbc:IdentificationCode></cac:Country></cac:PostalAddress></cac:Party></cac:AccountingCustomerParty>
+<cac:InvoiceLine><cbc:ID>1</cbc:ID><cbc:InvoicedQuantity unitCode=""C62"">1</cbc:InvoicedQuantity><cbc:LineExtensionAmount currencyID=""EUR"">100.00</cbc:LineExtensionAmount><cac:Item><cbc:Name>Beratung</cbc:Name></cac:Item><cac:Price><cbc:PriceAmount currencyID=""EUR"">100.00</cbc:PriceAmount></cac:Price></cac:InvoiceLine>
+</ubl:Invoice>";
+
+        [Fact]
+        public void XRechnungAttachmentConvertedByLanrera()
+        {
+            using var w = new WorkDir();
+            string srv = w.File("srv");
+            Mail(srv, "Rechnung 4711", 0, "rechnung.xml");
+            File.WriteAllText(Path.Combine(srv, "messages", "anhang", "rechnung.xml"), XRechnung);
+            Lanrera(srv);
+            using var form = Start(w, srv);
+            Item(form, "1").Checked = true;
+
+            Assert.Empty(Dialogs.Answer(() => Click(form, "button4_Click")));
+            string text = PdfText(Directory.GetFiles(Path.Combine(srv, "Incoming"), "*.pdf").Single());
+            Assert.Contains("Rechnung (RE-4711)", text);
+            Assert.Contains("Muster GmbH", text);
+            Assert.Contains("Kunde AG", text);
+        }
+
+        [Fact]
+        public void XmlChosenTwiceConvertedByLanreraInWorkingFolder()
+        {
+            using var w = new WorkDir();
+            string srv = w.File("srv");
+            Mail(srv, "Angebot", 1);
+            Lanrera(w.Path);
+            File.WriteAllText(w.File("rechnung.xml"), XRechnung);
+            using var form = Start(w, srv);
+
+            Dialogs.Pick = new[] { w.File("rechnung.xml") };
+            try
+            {
+                for (int i = 0; i < 2; i++)
+                    Assert.Equal(new[] { "dialog|OpenFileDialog" }, Dialogs.Answer(() => Click(form, "eRechnungManuellKonvertierenButton_Click")));
+            }
+            finally { Dialogs.Pick = null; }
+            var pdfs = Directory.GetFiles(Path.Combine(srv, "Incoming"), "*.pdf");
+            Assert.Equal(2, pdfs.Length);
+            Assert.Contains("Rechnung (RE-4711)", PdfText(pdfs[1]));
+            Assert.Equal(new[] { "rechnung.xml", "rechnung1.xml" }, Directory.GetFiles(w.File("incoming/ablage")).Select(Path.GetFileName).OrderBy(n => n));
+        }
     }
 }

@@ -926,7 +926,7 @@ namespace rentarix_User_Version
                 dateipfad = h[1];
             }
             File.Delete(Environment.CurrentDirectory + "\\rechnung.asc");
-            Process.Start(server_path + "\\lanrera.exe", "\"" + dateipfad + "\"").WaitForExit();
+            Process.Start(Path.Combine(server_path, "lanrera.exe"), "\"" + dateipfad + "\"").WaitForExit();
 
             if (File.Exists(Environment.CurrentDirectory + "\\rechnung.asc"))
             {
@@ -951,7 +951,7 @@ namespace rentarix_User_Version
                 dateipfad = h[1];
             }
             File.Delete(Environment.CurrentDirectory + "\\rechnung.asc");
-            Process.Start(server_path + "\\lanrera.exe", "\"" + dateipfad + "\"").WaitForExit();
+            Process.Start(Path.Combine(server_path, "lanrera.exe"), "\"" + dateipfad + "\"").WaitForExit();
 
             DirectoryInfo d = new DirectoryInfo(@fileOutPath);
             FileInfo[] Files = d.GetFiles("*.asc");

@@ -504,7 +504,7 @@ namespace misaLin
                 // Konverter aufrufen und Datei übergeben 
                 if (type.ToLower().Contains("zugferd"))
                 {
-                    Process.Start("lanrera.exe", Environment.CurrentDirectory + "\\Outgoing\\" + xmlfile);
+                    Process.Start("lanrera.exe", "\"" + Environment.CurrentDirectory + "\\Outgoing\\" + xmlfile + "\"");
                     // No completion check is made on the converter. The fixed waits (14 s here, 10
                     // s below) must be long enough for it to finish writing its output.
                     System.Threading.Thread.Sleep(14000);
@@ -512,12 +512,12 @@ namespace misaLin
                 else if (type.ToLower().Contains("xrechnung")) {
                     // lanrera.exe xmlfile xrechnung-filename
                     Process.Start("lanrera.exe", 
-                        Environment.CurrentDirectory + "\\Outgoing\\" + xmlfile + " " + Environment.CurrentDirectory + "\\Outgoing\\xrechnung\\" + result);
+                        "\"" + Environment.CurrentDirectory + "\\Outgoing\\" + xmlfile + "\" \"" + Environment.CurrentDirectory + "\\Outgoing\\xrechnung\\" + result + "\"");
                     System.Threading.Thread.Sleep(10000);
                 }
                 else {
-                    Process.Start(Environment.CurrentDirectory + "\\lanrera.exe",
-                        Environment.CurrentDirectory + "\\Outgoing\\" + xmlfile);
+                    Process.Start(Environment.CurrentDirectory + "/lanrera.exe",
+                        "\"" + Environment.CurrentDirectory + "\\Outgoing\\" + xmlfile + "\"");
                     System.Threading.Thread.Sleep(10000);
 
                     DirectoryInfo dir = new DirectoryInfo(Environment.CurrentDirectory);
@@ -588,7 +588,7 @@ namespace misaLin
                 {
                     datenbank = datenbank.Replace(Environment.CurrentDirectory, "");
                     datenbank = datenbank.Replace(Environment.CurrentDirectory.ToLower(), "");
-                    datenbank = datenbank.Trim('\\');
+                    datenbank = datenbank.Trim('\\', '/');
                     sqlite_pfad = datenbank;
                 }
 

@@ -970,7 +970,8 @@ namespace misaLin
                     }
 
                     String tmpdirect=""; String tmp="";
-                    using (StreamReader sr = new StreamReader(System.Environment.CurrentDirectory + "/tmp/html/" + timestamp + "_checked.html"))
+                    string checkedHtml = System.Environment.CurrentDirectory + "/tmp/html/" + timestamp + (File.Exists(System.Environment.CurrentDirectory + "/tmp/html/" + timestamp + "_checked.html") ? "_checked.html" : ".html");
+                    using (StreamReader sr = new StreamReader(checkedHtml))
                     {
                         inhalt = tmp + "<br>" + sr.ReadToEnd();
                     }

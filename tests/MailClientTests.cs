@@ -22,7 +22,7 @@ namespace Tests
             File.Copy(Path.Combine(AppContext.BaseDirectory, "misaLin.config.ini"), w.File("config.ini"));
             Sql(w.File("rentarix.sqlite"), File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "rentarix.sql")));
             Sql(w.File("zb.sqlite"), File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "zb.sql")));
-            foreach (string d in new[] { "emls", "Incoming", "incoming", "Quarantaene", "messages/anhang", "log" })
+            foreach (string d in new[] { "emls", "Incoming", "Quarantaene", "messages/anhang", "log" })
                 Directory.CreateDirectory(w.File(d));
             // These paths are set once per process from the working folder: each test is a new start.
             Form1.configPath = Environment.CurrentDirectory + "\\config.ini";
@@ -56,6 +56,29 @@ namespace Tests
                 "--__=_Part_Boundary_12345", "Content-Transfer-Encoding: base64",
                 "Content-Type: application/octet-stream; name=\"anhang.html\"", "Content-Disposition: inline; filename=\"anhang.html\"", "",
                 Convert.ToBase64String(Encoding.UTF8.GetBytes(liste)), "", "--__=_Part_Boundary_12345--", ""), Encoding.UTF8);
+        }
+
+        // lanrera.exe (002) in the working folder, with the libraries it loads beside it.
+        static void Lanrera(WorkDir w)
+        {
+            foreach (string f in Directory.GetFiles(AppContext.BaseDirectory))
+                if (f.EndsWith(".dll") || f.EndsWith(".so") || f.EndsWith(".dll.config") || Path.GetFileName(f).StartsWith("lanrera.exe"))
+                    File.Copy(f, w.File(Path.GetFileName(f)));
+        }
+
+        // The text a PDF draws.
+        static string PdfText(string pdf)
+        {
+            var text = new StringBuilder();
+            void Collect(PdfSharp.Pdf.Content.Objects.CObject o)
+            {
+                if (o is PdfSharp.Pdf.Content.Objects.CString s) text.Append(s.Value).Append(' ');
+                else if (o is PdfSharp.Pdf.Content.Objects.COperator op) Collect(op.Operands);
+                else if (o is PdfSharp.Pdf.Content.Objects.CSequence seq) foreach (var c in seq) Collect(c);
+            }
+            foreach (var page in PdfSharp.Pdf.IO.PdfReader.Open(pdf, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import).Pages)
+                Collect(PdfSharp.Pdf.Content.ContentReader.ReadContent(page));
+            return text.ToString();
         }
 
         static Form1 Start()
@@ -230,6 +253,47 @@ namespace Tests
             Assert.True(File.Exists(w.File("emls/Angebot.eml")));
             Assert.Equal(new[] { "1" }, Items(form).Select(i => i.SubItems[1].Text));
             Assert.Equal(1L, Sql(w.File("rentarix.sqlite"), "SELECT count(*) FROM eml"));
+        }
+
+        [Fact]
+        public void AttachmentDownloadTurnsXRechnungIntoPdf()
+        {
+            using var w = new WorkDir();
+            Install(w);
+            Lanrera(w);
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "misaLin-xrechnung.xml"), w.File("messages/anhang/rechnung.xml"));
+            Mail(w, "Rechnung RE-2024-001", 0, "rechnung.xml");
+            using var form = Start();
+            Assert.Equal(new[] { "|Keine Nachrichten ausgewählt" }, Dialogs.Answer(() => Click(form, "button4_Click")));
+            Items(form)[0].Checked = true;
+
+            Assert.Empty(Dialogs.Answer(() => Click(form, "aktualisierenToolStripMenuItem_Click")));
+            string text = PdfText(Directory.GetFiles(w.File("Incoming"), "*.pdf").Single());
+            Assert.Contains("Lieferant AG", text);
+            Assert.Contains("RE-2024-001", text);
+        }
+
+        [Fact]
+        public void EInvoiceMenuConvertsXmlAndAsc()
+        {
+            using var w = new WorkDir();
+            Install(w);
+            Lanrera(w);
+            using var form = Start();
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "misaLin-xrechnung.xml"), w.File("rechnung.xml"));
+            Dialogs.Pick = new[] { w.File("rechnung.xml") };
+            try { Assert.Equal(new[] { "dialog|OpenFileDialog" }, Dialogs.Answer(() => Click(form, "eRechnungManuellKonvertierenButton_Click"))); }
+            finally { Dialogs.Pick = null; }
+            Assert.Contains("Lieferant AG", PdfText(Directory.GetFiles(w.File("Incoming"), "*.pdf").Single()));
+            Assert.True(File.Exists(w.File("Incoming/ablage/rechnung.xml")));
+            Assert.True(File.Exists(w.File("Incoming/rechnung.asc")));
+
+            // The ASCII records lanrera wrote are drawn directly.
+            foreach (string pdf in Directory.GetFiles(w.File("Incoming"), "*.pdf")) File.Delete(pdf);
+            Dialogs.Pick = new[] { w.File("Incoming/rechnung.asc") };
+            try { Assert.Equal(new[] { "dialog|OpenFileDialog" }, Dialogs.Answer(() => Click(form, "eRechnungManuellKonvertierenButton_Click"))); }
+            finally { Dialogs.Pick = null; }
+            Assert.Contains("Kunde GmbH", PdfText(Directory.GetFiles(w.File("Incoming"), "*.pdf").Single()));
         }
 
         [Fact]

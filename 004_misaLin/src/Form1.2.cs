@@ -404,8 +404,8 @@ namespace misaLin
                     string fileName = System.IO.Path.GetFileName(filename);
          
                     // Zielpfad für die Kopie
-                    string destinationPath = Environment.CurrentDirectory + "\\incoming\\" +fileName;
-                    string kopie = Environment.CurrentDirectory + "\\incoming\\";
+                    string destinationPath = Environment.CurrentDirectory + "\\Incoming\\" +fileName;
+                    string kopie = Environment.CurrentDirectory + "\\Incoming\\";
                     // Vorhandene Zieldatei entfernen
                     if (System.IO.File.Exists(destinationPath))
                     {
@@ -426,16 +426,16 @@ namespace misaLin
                         System.IO.File.Delete(kopie + "\\rechnung.asc");
                     }
                     System.IO.File.Move("rechnung.asc", kopie+"\\rechnung.asc");
-                    ascKonverter(Environment.CurrentDirectory + "\\incoming\\", "rechnung.asc");
+                    ascKonverter(Environment.CurrentDirectory + "\\Incoming\\", "rechnung.asc");
                         System.Threading.Thread.Sleep(5000);
                     
                     if (!Directory.Exists("ablage"))
                     {
-                        Directory.CreateDirectory(Environment.CurrentDirectory+"\\incoming\\ablage");
+                        Directory.CreateDirectory(Environment.CurrentDirectory+"\\Incoming\\ablage");
                     }
-                    DirectoryInfo DirInfo = new DirectoryInfo(Environment.CurrentDirectory + "/incoming/ablage/");
+                    DirectoryInfo DirInfo = new DirectoryInfo(Environment.CurrentDirectory + "/Incoming/ablage/");
 
-                    System.IO.File.Move(destinationPath, Environment.CurrentDirectory + "\\incoming\\ablage\\" + email.GetUniqueFilename(DirInfo, fileName));
+                    System.IO.File.Move(destinationPath, Environment.CurrentDirectory + "\\Incoming\\ablage\\" + email.GetUniqueFilename(DirInfo, fileName));
                 }
                
             }

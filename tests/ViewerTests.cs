@@ -207,6 +207,43 @@ namespace Tests
         }
 
         [Fact]
+        public void KonfigurationSwitchesToAnotherMainInstallation()
+        {
+            using var w = new WorkDir();
+            string srv = w.File("srv"), neu = w.File("neu");
+            Mail(srv, "Angebot", 1);
+            Mail(neu, "Rechnung 4711", 0);
+            using var form = Start(w, srv);
+
+            Dialogs.Pick = new[] { neu };
+            try { Dialogs.Answer(() => Click(form, "konfigurationToolStripMenuItem_Click"), DialogResult.OK); }
+            finally { Dialogs.Pick = null; }
+            Assert.Equal("Rechnung 4711", Items(form).Single().SubItems[2].Text);
+            Assert.Contains("server_path=" + neu, File.ReadAllLines(w.File("config.ini")));
+            // The mail files are those of the new installation too.
+            Item(form, "1").Checked = true;
+            Dialogs.Answer(() => Click(form, "button1_Click"), DialogResult.Yes, DialogResult.Yes);
+            Assert.False(File.Exists(Path.Combine(neu, "emls", "Rechnung 4711.eml")));
+        }
+
+        [Fact]
+        public void JunkDateienLoeschenEmptiesTmpAndInvoicePdfs()
+        {
+            using var w = new WorkDir();
+            string srv = w.File("srv");
+            Mail(srv, "Angebot", 1);
+            using var form = Start(w, srv);
+            File.WriteAllText(w.File("tmp/Angebot.eml"), "");
+            Directory.CreateDirectory(Path.Combine(srv, "Incoming"));
+            File.WriteAllText(Path.Combine(srv, "Incoming", "2025020110000000.pdf"), "");
+
+            var seen = Dialogs.Answer(() => Click(form, "cacheLeerenToolStripMenuItem_Click_1"), DialogResult.OK);
+            Assert.Equal("Junk löschen", seen.Single().Split('|')[0]);
+            Assert.Empty(Directory.GetFiles(w.File("tmp")));
+            Assert.Empty(Directory.GetFiles(Path.Combine(srv, "Incoming")));
+        }
+
+        [Fact]
         public void AscDrawnAsInvoicePdf()
         {
             using var w = new WorkDir();

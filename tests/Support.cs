@@ -33,6 +33,7 @@ namespace Tests
                         seen.Add("dialog|" + owner.GetType().Name);
                         if (Pick != null) (owner is FolderBrowserDialog ? typeof(FolderBrowserDialog) : typeof(FileDialog)).GetField(owner is FolderBrowserDialog ? "selectedPath" : "fileNames", BindingFlags.NonPublic | BindingFlags.Instance)
                             .SetValue(owner, owner is FolderBrowserDialog ? (object)Pick[0] : Pick);
+                        if (owner is FileDialog) typeof(FileDialog).GetField("disable_form_closed_event", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(owner, true);
                         f.DialogResult = Pick != null ? DialogResult.OK : DialogResult.Cancel;
                         continue;
                     }

@@ -1131,7 +1131,7 @@ namespace rentarix_User_Version
             eRechnungWaehlen.Multiselect = false; //keine Mehrfachauswahl
             eRechnungWaehlen.Tag = "";
             eRechnungWaehlen.Title = "Manuelle Konvertierung";
-            eRechnungWaehlen.ShowDialog(this);
+            if (eRechnungWaehlen.ShowDialog(this) != DialogResult.OK) return;
             //Abfrage nach der Datei
             string gewaehlteDatei = eRechnungWaehlen.FileName;
 

@@ -81,6 +81,33 @@ namespace Tests
             return text.ToString();
         }
 
+        // Answers the input boxes (a modal form with one text box) shown while action runs with wert.
+        static void Eingabe(Action action, string wert)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                    if (f.Modal && f.Visible && f.Controls.OfType<TextBox>().Count() == 1)
+                    {
+                        f.Controls.OfType<TextBox>().Single().Text = wert;
+                        f.DialogResult = DialogResult.OK;
+                    }
+            };
+            timer.Start();
+            try { action(); }
+            finally { timer.Stop(); timer.Dispose(); }
+        }
+
+        // The window a menu of Form1 opens, as its handler makes it.
+        static T Menu<T>(Form1 form, string handler) where T : Form
+        {
+            Assert.Empty(Dialogs.Answer(() => Click(form, handler)));
+            return Application.OpenForms.OfType<T>().Last();
+        }
+
+        static ListViewItem Zeile(ListView liste, string id) => liste.Items.Cast<ListViewItem>().Single(i => i.Text == id);
+
         static Form1 Start()
         {
             Form1 form = null;
@@ -311,6 +338,155 @@ namespace Tests
 
             Assert.Contains("Version 01.1.025", Dialogs.Answer(() => Click(form, "überUnsToolStripMenuItem_Click")).Single());
             Assert.Equal(new[] { "rentaRix|Soll die Anwendung wirklich beendet werden?" }, Dialogs.Answer(() => Click(form, "beenden_Click"), DialogResult.No));
+        }
+    
+        // zb.sqlite with two senders: one waiting for its code with a mail in quarantine, one hidden.
+        static void Absender(WorkDir w)
+        {
+            string zb = w.File("zb.sqlite");
+            Sql(zb, "INSERT INTO whitelist (id, returnpath, received, mfrom, code, active, datum) VALUES (1, 'lieferant@example.org', 'from mx', 'lieferant@example.org', 12345, 0, '01.02.2025')");
+            Sql(zb, "INSERT INTO whitelist (id, mfrom, code, active, view) VALUES (2, 'versteckt@example.org', 4711, 1, 1)");
+            Sql(zb, "INSERT INTO mailliste (whitelist_id, betreff, datum, mailname, absender, empfaenger) VALUES (1, 'Angebot', '01.02.2025 09:59:00', '2025020109590000.eml', 'lieferant@example.org', 'user1@localhost')");
+            File.WriteAllText(w.File("Quarantaene/2025020109590000.eml"), "Subject: Angebot\r\n\r\nGuten Tag");
+        }
+
+        [Fact]
+        public void WhitelistListsAndTogglesReleasingQuarantine()
+        {
+            using var w = new WorkDir();
+            Install(w);
+            Absender(w);
+            using var form = Start();
+            using var liste = Menu<Whitelist>(form, "whitelistAufrufenToolStripMenuItem_Click");
+            var daten = Priv.Get<ListView>(liste, "whitelistdata");
+            Assert.Equal(new[] { "1" }, daten.Items.Cast<ListViewItem>().Select(i => i.Text));
+            Click(liste, "btn_anzeigen_Click");
+            Assert.Equal(new[] { "1", "2" }, daten.Items.Cast<ListViewItem>().Select(i => i.Text));
+
+            string zb = w.File("zb.sqlite");
+            Zeile(daten, "1").Selected = true;
+            Assert.Empty(Dialogs.Answer(() => Click(liste, "freigeben_Click")));
+            Assert.Equal(1L, Sql(zb, "SELECT active FROM whitelist WHERE id = 1"));
+            Assert.Equal("Guten Tag", File.ReadAllText(w.File("emls/Angebot.eml")).Split('\n').Last());
+            Assert.Empty(Directory.GetFiles(w.File("Quarantaene")));
+            Assert.Equal(0L, Sql(zb, "SELECT count(*) FROM mailliste"));
+            Assert.Equal("lieferant@example.org", Sql(w.File("rentarix.sqlite"), "SELECT von FROM eml WHERE betreff = 'Angebot'"));
+            Click(liste, "freigeben_Click");
+            Assert.Equal(0L, Sql(zb, "SELECT active FROM whitelist WHERE id = 1"));
+
+            Click(liste, "btn_mdn_Click");
+            Click(liste, "nDRÄndernToolStripMenuItem_Click");
+            Assert.Equal("1|1", Sql(zb, "SELECT mdn || '|' || ndr FROM whitelist WHERE id = 1"));
+            Click(liste, "btn_ndr_Click");
+            Click(liste, "btn_changeView_Click");
+            Assert.Equal("0|1", Sql(zb, "SELECT ndr || '|' || view FROM whitelist WHERE id = 1"));
+            Assert.Empty(daten.Items);
+        }
+
+        [Fact]
+        public void WhitelistEditsCertificateZipPasswordDeletesAndPicksDatabase()
+        {
+            using var w = new WorkDir();
+            Install(w);
+            Absender(w);
+            using var form = Start();
+            var liste = Menu<Whitelist>(form, "whitelistAufrufenToolStripMenuItem_Click");
+            var daten = Priv.Get<ListView>(liste, "whitelistdata");
+            string zb = w.File("zb.sqlite");
+            Zeile(daten, "1").Selected = true;
+
+            Eingabe(() => Click(liste, "zertifikatÄndernToolStripMenuItem_Click"), "OpenPGP_lieferant@example.org.asc");
+            Eingabe(() => Click(liste, "zIPPasswortÄndernToolStripMenuItem_Click"), "geheim");
+            Assert.Equal("OpenPGP_lieferant@example.org.asc|geheim", Sql(zb, "SELECT zertifikat || '|' || zippassw FROM whitelist WHERE id = 1"));
+            Assert.Equal("geheim", Zeile(daten, "1").SubItems[9].Text);
+
+            Assert.Single(Dialogs.Answer(() => Click(liste, "button2_Click"), DialogResult.Yes));
+            Assert.Equal(0L, Sql(zb, "SELECT count(*) FROM whitelist WHERE id = 1"));
+            Assert.Equal(0L, Sql(zb, "SELECT count(*) FROM mailliste"));
+
+            // Reload: a new window in place of this one.
+            Click(liste, "aktualisieren_Click");
+            Assert.True(liste.IsDisposed);
+            using var neu = Application.OpenForms.OfType<Whitelist>().Single();
+            File.Copy(zb, w.File("andere.sqlite"));
+            Dialogs.Pick = new[] { w.File("andere.sqlite") };
+            try { Assert.Equal(new[] { "dialog|OpenFileDialog" }, Dialogs.Answer(() => Click(neu, "dateipfadSQLite_Click"))); }
+            finally { Dialogs.Pick = null; }
+            Assert.Equal(w.File("andere.sqlite"), Ini(w, "sqlite_pfad"));
+            Assert.Equal(w.File("andere.sqlite"), Form1.sqlite_pfad);
+        }
+
+        [Fact]
+        public void PostfaecherSavesMailboxAndSmtpAndWritesSignature()
+        {
+            using var w = new WorkDir();
+            Install(w);
+            using var form = Start();
+            using (var postfach = Menu<postfaecher>(form, "postfächerBearbeitenToolStripMenuItem_Click"))
+            {
+                Assert.Equal("127.0.0.1", Priv.Get<TextBox>(postfach, "txtSmtp").Text);
+                Click(postfach, "btn_change_Click");
+                Priv.Get<TextBox>(postfach, "emailTxt").Text = "user1@localhost";
+                Priv.Get<TextBox>(postfach, "imapTxt").Text = "127.0.0.1";
+                Priv.Get<TextBox>(postfach, "portTxt").Text = "10143";
+                Priv.Get<TextBox>(postfach, "benutzerTxt").Text = "user1@localhost";
+                Priv.Get<TextBox>(postfach, "passwortTxt").Text = "pass1";
+                Priv.Get<TextBox>(postfach, "txtSMTPPort").Text = "10025";
+                var seen = Dialogs.Answer(() => Click(postfach, "btn_change_Click"), DialogResult.No);
+                Assert.StartsWith("Neustart|", seen.Single());
+
+                Eingabe(() => Click(postfach, "button1_Click"), "<b>Mit freundlichen Grüßen</b>");
+                Assert.Equal("<b>Mit freundlichen Grüßen</b>", File.ReadAllText(w.File("signatur.html")).Trim());
+            }
+            Assert.Equal("1|1|user1@localhost|127.0.0.1|10143|user1@localhost|pass1|1", Sql(w.File("zb.sqlite"), "SELECT id || '|' || active || '|' || email || '|' || imap || '|' || port || '|' || user || '|' || passw || '|' || autoResponse FROM email"));
+            Assert.Equal(new[] { "user1@localhost", "pass1", "10025" }, new[] { Ini(w, "euser"), Ini(w, "epassw"), Ini(w, "mailport") });
+            using (var postfach = Menu<postfaecher>(form, "postfächerBearbeitenToolStripMenuItem_Click"))
+                Assert.Equal("10143", Priv.Get<TextBox>(postfach, "portTxt").Text);
+        }
+
+        [Fact]
+        public void EmpfaengerlisteAddsEditsAndDeletesRecipients()
+        {
+            using var w = new WorkDir();
+            Install(w);
+            using var form = Start();
+            using var fenster = Menu<empfang>(form, "empfängerlisteToolStripMenuItem_Click");
+            Priv.Get<TextBox>(fenster, "mailTxt").Text = "kunde@example.org";
+            Priv.Get<TextBox>(fenster, "betreffTxt").Text = "Ihre Rechnung";
+            Priv.Get<TextBox>(fenster, "inhaltTxt").Text = "Guten Tag";
+            Click(fenster, "btn_speichern_Click");
+            string zb = w.File("zb.sqlite");
+            Assert.Equal("kunde@example.org|Ihre Rechnung|Guten Tag", Sql(zb, "SELECT mail || '|' || betreff || '|' || inhalt FROM empfaenger"));
+
+            var daten = Priv.Get<ListView>(fenster, "empfaengerdata");
+            daten.Items[0].Selected = true;
+            Assert.Equal("Ihre Rechnung", Priv.Get<TextBox>(fenster, "betreffTxt").Text);
+            Priv.Get<TextBox>(fenster, "betreffTxt").Text = "Ihre Unterlagen";
+            Click(fenster, "btn_speichern_Click");
+            Assert.Equal("1|Ihre Unterlagen", Sql(zb, "SELECT count(*) || '|' || betreff FROM empfaenger"));
+
+            daten.Items[0].Selected = true;
+            Assert.Single(Dialogs.Answer(() => Click(fenster, "btn_loeschen_Click"), DialogResult.Yes));
+            Assert.Equal(0L, Sql(zb, "SELECT count(*) FROM empfaenger"));
+            Assert.Empty(daten.Items);
+        }
+
+        [Fact]
+        public void KonfigurationWritesTheChosenKeyOnly()
+        {
+            using var w = new WorkDir();
+            Install(w);
+            using var form = Start();
+            using var fenster = Menu<config>(form, "configToolStripMenuItem_Click");
+            var daten = Priv.Get<ListView>(fenster, "configdata");
+            Assert.Equal(File.ReadAllLines(w.File("config.ini")).Where(l => l != "").Select(l => l.Split('=')[0]), daten.Items.Cast<ListViewItem>().Select(i => i.Text));
+
+            Zeile(daten, "b2x").Selected = true;
+            Priv.Get<TextBox>(fenster, "wertTxt").Text = "true";
+            Assert.Single(Dialogs.Answer(() => Click(fenster, "btn_speichern_Click")));
+            Assert.Equal("true", Ini(w, "b2x"));
+            Assert.Equal("", Ini(w, "b2xpath"));
+            Assert.Equal("true", Zeile(daten, "b2x").SubItems[1].Text);
         }
     }
 }

@@ -366,7 +366,7 @@ namespace misaLin
             eRechnungWaehlen.Multiselect = false;
             eRechnungWaehlen.Tag = "";
             eRechnungWaehlen.Title = "Manuelle Konvertierung";
-            eRechnungWaehlen.ShowDialog(this);
+            if (eRechnungWaehlen.ShowDialog(this) != DialogResult.OK) return;
 
             string filename = eRechnungWaehlen.FileName;
             if (string.IsNullOrEmpty(filename))

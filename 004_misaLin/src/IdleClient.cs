@@ -129,7 +129,7 @@ namespace misaLin
                                     mailadr = mailadr.Substring(0, end);
                                 }
                             }
-                                string inputData = messageF.Body.ToString();
+                                string inputData = Regex.Replace(messageF.Body.ToString(), "\r?\n", "\r\n");
                             if (inputData.Contains("OpenPGP encrypted message"))
                             {
                                 string input_merk = inputData;

@@ -27,6 +27,7 @@ namespace Tests
     /// </summary>
     public class MailFlowTests
     {
+
         const string Ich = "misalin@localhost", Partner = "partner@localhost", Kunde = "kunde@localhost";
         static readonly int ImapPort = int.Parse(Environment.GetEnvironmentVariable("IMAP_PORT") ?? "10143");
         static readonly int SmtpPort = int.Parse(Environment.GetEnvironmentVariable("SMTP_PORT") ?? "10025");
@@ -54,6 +55,9 @@ namespace Tests
             Form1.emails = w.File("emls");
             Form1.xrechnungen = w.File("Incoming");
             Form1.links = Form1.venabled = Form1.mdn = Form1.testkz = false;
+            // 003's tests register CodePagesEncodingProvider for the whole process; its Windows build can't answer
+            // Encoding.GetEncoding(0) under Mono, which SharpZipLib (004's zip unpacking) asks. 004's process has none.
+            typeof(EncodingProvider).GetField("s_providers", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             foreach (string u in new[] { Ich, Partner, Kunde })
                 using (var c = Imap(u))
                 {

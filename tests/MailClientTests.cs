@@ -10,6 +10,7 @@ using System.Threading;
 using System.Windows.Forms;
 using misaLin;
 using Xunit;
+using static Tests.Suite;
 
 namespace Tests
 {
@@ -31,15 +32,6 @@ namespace Tests
             WindowsFonts.LiberationFontResolver.Install();
         }
 
-        static object Sql(string db, string sql, params object[] werte)
-        {
-            using var con = new SQLiteConnection("Data Source=" + db);
-            con.Open();
-            var cmd = new SQLiteCommand(sql, con);
-            for (int i = 0; i < werte.Length; i++) cmd.Parameters.AddWithValue("@" + i, werte[i]);
-            return cmd.ExecuteScalar();
-        }
-
         // A mail as email.Mailsave stores it: emls/<betreff>.eml (HTML body, base64 part anhang.html listing the
         // files in messages/anhang) and its eml row.
         static void Mail(WorkDir w, string betreff, int gelesen, params string[] anhaenge)
@@ -56,14 +48,6 @@ namespace Tests
                 "--__=_Part_Boundary_12345", "Content-Transfer-Encoding: base64",
                 "Content-Type: application/octet-stream; name=\"anhang.html\"", "Content-Disposition: inline; filename=\"anhang.html\"", "",
                 Convert.ToBase64String(Encoding.UTF8.GetBytes(liste)), "", "--__=_Part_Boundary_12345--", ""), Encoding.UTF8);
-        }
-
-        // lanrera.exe (002) in the working folder, with the libraries it loads beside it.
-        static void Lanrera(WorkDir w)
-        {
-            foreach (string f in Directory.GetFiles(AppContext.BaseDirectory))
-                if (f.EndsWith(".dll") || f.EndsWith(".so") || f.EndsWith(".dll.config") || Path.GetFileName(f).StartsWith("lanrera.exe"))
-                    File.Copy(f, w.File(Path.GetFileName(f)));
         }
 
         // The text a PDF draws.
@@ -287,7 +271,7 @@ namespace Tests
         {
             using var w = new WorkDir();
             Install(w);
-            Lanrera(w);
+            Lanrera(w.Path);
             File.Copy(Path.Combine(AppContext.BaseDirectory, "misaLin-xrechnung.xml"), w.File("messages/anhang/rechnung.xml"));
             Mail(w, "Rechnung RE-2024-001", 0, "rechnung.xml");
             using var form = Start();
@@ -305,7 +289,7 @@ namespace Tests
         {
             using var w = new WorkDir();
             Install(w);
-            Lanrera(w);
+            Lanrera(w.Path);
             using var form = Start();
             File.Copy(Path.Combine(AppContext.BaseDirectory, "misaLin-xrechnung.xml"), w.File("rechnung.xml"));
             Dialogs.Pick = new[] { w.File("rechnung.xml") };

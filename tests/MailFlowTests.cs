@@ -17,6 +17,7 @@ using MailKit.Security;
 using MimeKit;
 using misaLin;
 using Xunit;
+using static Tests.Suite;
 
 namespace Tests
 {
@@ -65,15 +66,6 @@ namespace Tests
                     if (c.Inbox.Count > 0) { c.Inbox.AddFlags(UniqueIdRange.All, MessageFlags.Deleted, true); c.Inbox.Expunge(); }
                 }
             return w;
-        }
-
-        static object Sql(string db, string sql, params object[] werte)
-        {
-            using var con = new SQLiteConnection("Data Source=" + db);
-            con.Open();
-            var cmd = new SQLiteCommand(sql, con);
-            for (int i = 0; i < werte.Length; i++) cmd.Parameters.AddWithValue("@" + i, werte[i]);
-            return cmd.ExecuteScalar();
         }
 
         static void Partnerzeile(string spalten = "", params object[] werte) =>
@@ -285,9 +277,7 @@ namespace Tests
         public void VersandauftraegeAusOutgoingGehenPerSmtpHinaus()
         {
             using var w = Install();
-            foreach (string f in Directory.GetFiles(AppContext.BaseDirectory))
-                if (f.EndsWith(".dll") || f.EndsWith(".so") || Path.GetFileName(f).StartsWith("lanrera.exe"))
-                    File.Copy(f, w.File(Path.GetFileName(f)));
+            Lanrera(w.Path);
             // The layout of the README: 003 writes its orders into the lower-case outgoing, a link to Outgoing.
             Process.Start("ln", "-s Outgoing " + w.File("outgoing")).WaitForExit();
             File.Copy(Path.Combine(AppContext.BaseDirectory, "partner.pub.asc"), w.File("Certs/partner.pub.asc"));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -76,5 +77,27 @@ namespace Tests
         public string File(string name) => System.IO.Path.Combine(Path, name);
 
         public void Dispose() => Environment.CurrentDirectory = old;
+    }
+
+    /// <summary>What the parts' installations share.</summary>
+    public static class Suite
+    {
+        /// <summary>lanrera.exe (002) with the libraries it loads, copied into dir as an installation holds it.</summary>
+        public static void Lanrera(string dir)
+        {
+            foreach (string f in Directory.GetFiles(AppContext.BaseDirectory))
+                if (f.EndsWith(".dll") || f.EndsWith(".so") || f.EndsWith(".dll.config") || System.IO.Path.GetFileName(f).StartsWith("lanrera.exe"))
+                    System.IO.File.Copy(f, System.IO.Path.Combine(dir, System.IO.Path.GetFileName(f)), true);
+        }
+
+        /// <summary>Runs sql on the SQLite file db with the values as @0, @1, ...; returns the first value.</summary>
+        public static object Sql(string db, string sql, params object[] werte)
+        {
+            using var con = new SQLiteConnection("Data Source=" + db);
+            con.Open();
+            var cmd = new SQLiteCommand(sql, con);
+            for (int i = 0; i < werte.Length; i++) cmd.Parameters.AddWithValue("@" + i, werte[i]);
+            return cmd.ExecuteScalar();
+        }
     }
 }

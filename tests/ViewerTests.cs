@@ -10,6 +10,7 @@ using PdfSharp.Pdf.Content.Objects;
 using PdfSharp.Pdf.IO;
 using rentarix_User_Version;
 using Xunit;
+using static Tests.Suite;
 
 namespace Tests
 {
@@ -260,13 +261,6 @@ namespace Tests
             Assert.Contains("Rechnungssteller:", text);
             Assert.Contains("Muster GmbH", text);
             Assert.Contains("Kunde AG", text);
-        }
-
-        // lanrera.exe (002) with what it loads, as an installation holds it.
-        static void Lanrera(string dir)
-        {
-            foreach (string f in Directory.GetFiles(AppContext.BaseDirectory).Where(f => f.EndsWith(".dll") || f.EndsWith(".so") || Path.GetFileName(f).StartsWith("lanrera.exe")))
-                File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
         }
 
         const string XRechnung = @"<?xml version=""1.0"" encoding=""UTF-8""?>

@@ -32,24 +32,6 @@ namespace Tests
             WindowsFonts.LiberationFontResolver.Install();
         }
 
-        // A mail as email.Mailsave stores it: emls/<betreff>.eml (HTML body, base64 part anhang.html listing the
-        // files in messages/anhang) and its eml row.
-        static void Mail(WorkDir w, string betreff, int gelesen, params string[] anhaenge)
-        {
-            Sql(w.File("rentarix.sqlite"), "INSERT INTO eml (betreff, von, an, datum, maildate, gelesen) VALUES (@0, 'lieferant@example.org', 'user1@localhost', '01.02.2025 10:00:00', '01.02.2025 09:59:00', @1)", betreff, gelesen);
-            string cwd = Environment.CurrentDirectory;
-            string liste = string.Concat(anhaenge.Select(a => a + " - <a href=\"" + cwd + "\\messages\\anhang\\" + a + "\">" + cwd + "\\messages\\anhang\\" + a + "</a><br>"));
-            File.WriteAllText(w.File("emls/" + betreff + ".eml"), string.Join("\r\n",
-                "Return-Path: lieferant@example.org", "Content-Type: multipart/mixed; boundary=\"__=_Part_Boundary_12345\"",
-                "MIME-Version: 1.0", "From: lieferant@example.org", "Subject: " + betreff, "To: user1@localhost", "CC: ",
-                "Date: Sat, 01 Feb 2025 10:00:00 +01:00", "", "This is a multi-part message in MIME format.", "",
-                "--__=_Part_Boundary_12345", "Content-Type: text/html; charset=\"utf-8\"", "Content-Transfer-Encoding: quoted-printable", "",
-                "<html><body>Guten Tag, " + betreff + "</body></html>", "", "",
-                "--__=_Part_Boundary_12345", "Content-Transfer-Encoding: base64",
-                "Content-Type: application/octet-stream; name=\"anhang.html\"", "Content-Disposition: inline; filename=\"anhang.html\"", "",
-                Convert.ToBase64String(Encoding.UTF8.GetBytes(liste)), "", "--__=_Part_Boundary_12345--", ""), Encoding.UTF8);
-        }
-
         // The text a PDF draws.
         static string PdfText(string pdf)
         {
@@ -126,8 +108,8 @@ namespace Tests
             int port = ((IPEndPoint)frei.LocalEndpoint).Port;
             frei.Stop();
             Sql(w.File("zb.sqlite"), "INSERT INTO email (id, email, imap, port, user, passw) VALUES (1, 'user1@localhost', '127.0.0.1', @0, 'user1@localhost', 'pass1')", port);
-            Mail(w, "Angebot", 1);
-            Mail(w, "Rechnung 4711", 0);
+            Mail(w.Path, "Angebot", 1);
+            Mail(w.Path, "Rechnung 4711", 0);
 
             Form1 form = null;
             var seen = Dialogs.Answer(() => { form = new Form1(); Pump(3000); });
@@ -147,8 +129,8 @@ namespace Tests
         {
             using var w = new WorkDir();
             Install(w);
-            Mail(w, "Angebot", 1);
-            Mail(w, "Rechnung 4711", 0);
+            Mail(w.Path, "Angebot", 1);
+            Mail(w.Path, "Rechnung 4711", 0);
             using var form = Start();
 
             Click(form, "alleNachrichtenAuswählenToolStripMenuItem_Click");
@@ -167,7 +149,7 @@ namespace Tests
         {
             using var w = new WorkDir();
             Install(w);
-            Mail(w, "Rechnung 4711", 0, "rechnung.pdf");
+            Mail(w.Path, "Rechnung 4711", 0, "rechnung.pdf");
             using var form = Start();
             Items(form)[0].Selected = true;
 
@@ -228,8 +210,8 @@ namespace Tests
         {
             using var w = new WorkDir();
             Install(w);
-            Mail(w, "Angebot", 1);
-            Mail(w, "Rechnung 4711", 0);
+            Mail(w.Path, "Angebot", 1);
+            Mail(w.Path, "Rechnung 4711", 0);
             using var form = Start();
             Assert.Equal(new[] { "|Keine Nachrichten ausgewählt" }, Dialogs.Answer(() => Click(form, "button5_Click")));
 
@@ -252,8 +234,8 @@ namespace Tests
         {
             using var w = new WorkDir();
             Install(w);
-            Mail(w, "Angebot", 1);
-            Mail(w, "Rechnung 4711", 0);
+            Mail(w.Path, "Angebot", 1);
+            Mail(w.Path, "Rechnung 4711", 0);
             File.SetAttributes(w.File("emls/Rechnung 4711.eml"), FileAttributes.ReadOnly);
             using var form = Start();
             Items(form)[0].Checked = true;
@@ -273,7 +255,7 @@ namespace Tests
             Install(w);
             Lanrera(w.Path);
             File.Copy(Path.Combine(AppContext.BaseDirectory, "misaLin-xrechnung.xml"), w.File("messages/anhang/rechnung.xml"));
-            Mail(w, "Rechnung RE-2024-001", 0, "rechnung.xml");
+            Mail(w.Path, "Rechnung RE-2024-001", 0, "rechnung.xml");
             using var form = Start();
             Assert.Equal(new[] { "|Keine Nachrichten ausgewählt" }, Dialogs.Answer(() => Click(form, "button4_Click")));
             Items(form)[0].Checked = true;

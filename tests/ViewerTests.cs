@@ -17,34 +17,6 @@ namespace Tests
     public class ViewerTests
     {
         // 004's main installation (server_path): rentarix.sqlite with the schema 004_misaLin/rentarix.sql and
-        // emls/<betreff>.eml as 004 saves them: read-only, an HTML body and a base64 part anhang.html that lists
-        // the attachments stored in messages/anhang.
-        static void Mail(string srv, string betreff, int gelesen, params string[] anhaenge)
-        {
-            Directory.CreateDirectory(Path.Combine(srv, "emls"));
-            Directory.CreateDirectory(Path.Combine(srv, "messages", "anhang"));
-            using (var con = new SQLiteConnection("Data Source=" + Path.Combine(srv, "rentarix.sqlite")))
-            {
-                con.Open();
-                new SQLiteCommand(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "rentarix.sql")), con).ExecuteNonQuery();
-                var cmd = new SQLiteCommand("INSERT INTO eml (betreff, von, an, datum, maildate, gelesen) VALUES (@betreff, 'lieferant@example.org', 'kunde@example.org', '01.02.2025 10:00:00', 'Sat, 01 Feb 2025 09:59:00 +0100', @gelesen)", con);
-                cmd.Parameters.AddWithValue("@betreff", betreff);
-                cmd.Parameters.AddWithValue("@gelesen", gelesen);
-                cmd.ExecuteNonQuery();
-            }
-            string liste = string.Concat(anhaenge.Select(a => a + " - <a href=\"" + srv + "\\messages\\anhang\\" + a + "\">" + srv + "\\messages\\anhang\\" + a + "</a><br>"));
-            string eml = Path.Combine(srv, "emls", betreff + ".eml");
-            File.WriteAllText(eml, string.Join("\r\n",
-                "Return-Path: lieferant@example.org", "Content-Type: multipart/mixed; boundary=\"__=_Part_Boundary_12345\"",
-                "MIME-Version: 1.0", "From: lieferant@example.org", "Subject: " + betreff, "To: kunde@example.org", "CC: ",
-                "Date: Sat, 01 Feb 2025 09:59:00 +01:00", "", "This is a multi-part message in MIME format.", "",
-                "--__=_Part_Boundary_12345", "Content-Type: text/html; charset=\"utf-8\"", "Content-Transfer-Encoding: quoted-printable", "",
-                "<html><body>Guten Tag, " + betreff + "</body></html>", "", "",
-                "--__=_Part_Boundary_12345", "Content-Transfer-Encoding: base64",
-                "Content-Type: application/octet-stream; name=\"anhang.html\"", "Content-Disposition: inline; filename=\"anhang.html\"", "",
-                Convert.ToBase64String(Encoding.UTF8.GetBytes(liste)), "", "--__=_Part_Boundary_12345--", ""), Encoding.UTF8);
-            File.SetAttributes(eml, FileAttributes.ReadOnly);
-        }
 
         // 001's working folder: config.ini pointing at the main installation, tmp/; the form as Program starts it.
         static Form1 Start(WorkDir w, string serverPath)

@@ -337,10 +337,11 @@ namespace Tests
             {
                 using var postfach = new postfaecher();
                 Priv.Call(postfach, "btnmailtest_Click", null, EventArgs.Empty);
-                var test = Post(Ich, "Verbindungstest - Authentifizierungscode 4711");
-                Assert.Contains("Verbindung zum Postausgangsserver", test.ToString());
-                // The program fetches its test mail and shows it after "Aktualisieren".
-                Assert.True(Bis(() => Liste(form).Any(b => b.StartsWith("Verbindungstest"))));
+                // The test mail comes back from the server as a new sender's mail; the program answers it with the code,
+                // fetches that answer at once (so the test reads the stored copy) and shows it after "Aktualisieren".
+                Assert.True(Bis(() => Liste(form).Any(b => b.StartsWith("Verbindungstest - Authentifizierungscode 4711"))));
+                Assert.Contains("From: misalin@localhost<br>To: misalin@localhost<br>Subject: Verbindungstest<br>",
+                    File.ReadAllText(Directory.GetFiles(w.File("emls"), "Verbindungstest*.eml").Single()));
             });
             Assert.Equal(new[] { "Verbindungstest wird gestartet" }, boxen.Take(1).Select(b => b.Split('|')[1]));
             Assert.Contains(boxen, b => b.Contains("E-Mail wurde versendet"));

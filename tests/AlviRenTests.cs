@@ -36,6 +36,8 @@ namespace Tests
             var anhang = Priv.Get<ComboBox>(form, "anhang_tb");
             Assert.Equal(new[] { "1 Datei[en] ausgewählt", w.File("a.txt") }, anhang.Items.Cast<string>());
             Assert.Equal(new[] { "b@example.org", "kunde@example.org" }, Priv.Get<ComboBox>(form, "empfaenger_cb").Items.Cast<string>());
+            // The "Senden an" shortcut (Mono has no SendTo folder: it lands in the working folder).
+            Assert.Contains("Target=" + System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName, File.ReadAllLines(w.File("rentarix Versand.lnk")));
         }
 
         [Fact]
@@ -150,6 +152,26 @@ namespace Tests
             var seen = Dialogs.Answer(() => Priv.Call(form, "senden_btn_Click", null, EventArgs.Empty));
             Assert.Equal("Unvollständige Nachricht", seen.Single().Split('|')[0]);
             Assert.Empty(Directory.GetFiles(outgoing, "*.asc"));
+
+            // After a send and "Nein" the form is empty: a subject alone goes to no one.
+            Dialogs.Answer(() => Priv.Get<ComboBox>(form, "empfaenger_cb").SelectedItem = "kunde@example.org", DialogResult.Yes);
+            Dialogs.Answer(() => Priv.Call(form, "senden_btn_Click", null, EventArgs.Empty), DialogResult.No);
+            Priv.Get<TextBox>(form, "betreff_tb").Text = "Betreff";
+            seen = Dialogs.Answer(() => Priv.Call(form, "senden_btn_Click", null, EventArgs.Empty));
+            Assert.Equal("Unvollständige Nachricht", seen.Single().Split('|')[0]);
+            Assert.Single(Directory.GetFiles(outgoing, "*.asc"));
+
+            // A file that no longer exists: its message, then no order and no copies.
+            File.WriteAllText(w.File("a.txt"), "a");
+            MailDispatch.setDateipfad(new[] { w.File("fehlt.txt"), w.File("a.txt") });
+            using var zweite = new Versand();
+            Priv.Get<ComboBox>(zweite, "empfaenger_cb").Text = "kunde@example.org";
+            Priv.Get<TextBox>(zweite, "betreff_tb").Text = "Betreff";
+            seen = Dialogs.Answer(() => Priv.Call(zweite, "senden_btn_Click", null, EventArgs.Empty));
+            Assert.Equal("Fehlercode 545", seen.Single().Split('|')[0]);
+            Application.DoEvents(); // the quit message Application.Exit posts, which would end the next dialog
+            Assert.Single(Directory.GetFiles(outgoing, "*.asc"));
+            Assert.Empty(Directory.GetFiles(Path.Combine(outgoing, "Anhang")));
         }
 
         [Fact]

@@ -142,6 +142,13 @@ namespace Tests
             Click(form, "button2_Click");
             Click(form, "ungeleseneMailsAuswählenToolStripMenuItem_Click");
             Assert.Equal(new[] { "2" }, Checked(form));
+
+            // A click ticks the mail under the pointer, not the one selected before.
+            Click(form, "markierungAufhebenToolStripMenuItem_Click");
+            Items(form)[0].Selected = true;
+            var b = Items(form)[1].Bounds;
+            Priv.Call(form, "Listmessage_MouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, b.X + 5, b.Y + b.Height / 2, 0));
+            Assert.Equal(new[] { "1" }, Checked(form));
         }
 
         [Fact]
@@ -287,6 +294,16 @@ namespace Tests
             try { Assert.Equal(new[] { "dialog|OpenFileDialog" }, Dialogs.Answer(() => Click(form, "eRechnungManuellKonvertierenButton_Click"))); }
             finally { Dialogs.Pick = null; }
             Assert.Contains("Kunde GmbH", PdfText(Directory.GetFiles(w.File("Incoming"), "*.pdf").Single()));
+
+            // A PDF without invoice data, while an earlier rechnung.asc lies in the working folder: a message, nothing drawn.
+            File.Copy(w.File("Incoming/rechnung.asc"), w.File("rechnung.asc"));
+            var plain = new PdfSharp.Pdf.PdfDocument();
+            plain.AddPage();
+            plain.Save(w.File("brief.pdf"));
+            Dialogs.Pick = new[] { w.File("brief.pdf") };
+            try { Assert.Equal(new[] { "dialog|OpenFileDialog", "|PDF-Datei nicht als ZUGFeRD-Datei erkannt" }, Dialogs.Answer(() => Click(form, "eRechnungManuellKonvertierenButton_Click"))); }
+            finally { Dialogs.Pick = null; }
+            Assert.Single(Directory.GetFiles(w.File("Incoming"), "*.pdf"));
         }
 
         [Fact]

@@ -112,6 +112,12 @@ namespace Tests
             Click(form, "button2_Click");
             Assert.Equal(new[] { "3", "2", "1" }, Items(form).Select(i => i.SubItems[1].Text));
             Assert.Empty(Checked(form));
+
+            // A click ticks the mail under the pointer, not the one selected before.
+            Item(form, "3").Selected = true;
+            var b = Item(form, "1").Bounds;
+            Priv.Call(form, "Listmessage_MouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, b.X + 5, b.Y + b.Height / 2, 0));
+            Assert.Equal(new[] { "1" }, Checked(form));
         }
 
         [Fact]
@@ -263,6 +269,15 @@ namespace Tests
             Assert.Contains("Rechnung (RE-4711)", text);
             Assert.Contains("Muster GmbH", text);
             Assert.Contains("Kunde AG", text);
+
+            // A PDF without invoice data, after that invoice: a message, nothing drawn.
+            var plain = new PdfSharp.Pdf.PdfDocument();
+            plain.AddPage();
+            plain.Save(w.File("brief.pdf"));
+            Dialogs.Pick = new[] { w.File("brief.pdf") };
+            try { Assert.Equal(new[] { "dialog|OpenFileDialog", "|PDF-Datei nicht als ZUGFeRD-Datei erkannt" }, Dialogs.Answer(() => Click(form, "eRechnungManuellKonvertierenButton_Click"))); }
+            finally { Dialogs.Pick = null; }
+            Assert.Single(Directory.GetFiles(Path.Combine(srv, "Incoming"), "*.pdf"));
         }
 
         [Fact]

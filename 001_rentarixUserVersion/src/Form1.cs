@@ -952,6 +952,11 @@ namespace rentarix_User_Version
             }
             File.Delete(Environment.CurrentDirectory + "\\rechnung.asc");
             Process.Start(Path.Combine(server_path, "lanrera.exe"), "\"" + dateipfad + "\"").WaitForExit();
+            if (!File.Exists(Environment.CurrentDirectory + "\\rechnung.asc"))
+            {
+                MessageBox.Show("PDF-Datei nicht als ZUGFeRD-Datei erkannt");
+                return;
+            }
 
             DirectoryInfo d = new DirectoryInfo(@fileOutPath);
             FileInfo[] Files = d.GetFiles("*.asc");
@@ -2771,7 +2776,7 @@ namespace rentarix_User_Version
         {
             try
             {
-                listmessage.SelectedItems[0].Checked = true;//markiert die Mail, die mit der rechten Maustaste angeklickt wurde
+                listmessage.GetItemAt(e.X, e.Y).Checked = true;//markiert die Mail, die mit der rechten Maustaste angeklickt wurde
             }
             catch
             {

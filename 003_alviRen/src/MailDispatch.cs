@@ -28,9 +28,7 @@ namespace alviRen
             if (!File.Exists(@"config.ini"))
             {
                 MessageBox.Show("Die Konfigurationsdatei fehlt. Wenden Sie sich an Ihren Administrator", "Installationsverzeichnis unvollständig", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                // Application.Exit does not stop this method, so the StreamReader below still runs
-                // on the missing file and throws.
-                Application.Exit();
+                Environment.Exit(0);
             }
 
             //Read and filter configs
@@ -145,8 +143,8 @@ namespace alviRen
         }
 
         /// <summary>
-        /// Returns an array the same length as the input with matching indexes; skipped or failed
-        /// entries stay null. Returns null when any copy fails.
+        /// Returns an array the same length as the input with matching indexes; skipped entries
+        /// stay null. Returns null when any file is missing or any copy fails.
         /// </summary>
         public static string[] anhaengeVerwalten(string[] alteAnhaenge)
         {
@@ -209,8 +207,7 @@ namespace alviRen
                     //show an error message to the user
                     else {
                         MessageBox.Show("Bei der Datei '" +path +"' ist etwas schiefgelaufen.\nÜberprüfen Sie die Datei und versuchen Sie es erneut.", "Fehlercode 545");
-                        // An unknown path stops the loop, leaving later entries null.
-                        break;
+                        return null;
                     }
                 }
                 i++;
@@ -230,8 +227,7 @@ namespace alviRen
                 // Each line is a three-character tag plus value: 00E recipient, one 00D per
                 // attachment, then subject, text and zip password.
                 sw.WriteLine("00E" + empfaenger);
-                // Throws if anhaengePfad is null, as returned by anhaengeVerwalten on a copy
-                // failure; null entries become a bare 00D line.
+                // Null entries become a bare 00D line.
                 foreach (string a in anhaengePfad) {
                     sw.WriteLine("00D" + a);
                 }

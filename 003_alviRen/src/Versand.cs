@@ -13,6 +13,7 @@ namespace alviRen
         {
             InitializeComponent();
             InitToolstripEvents();
+            MailDispatch.addLinkToContext();
             initData();
         }
 
@@ -284,6 +285,7 @@ namespace alviRen
                 if (anhaenge == null)
                 {
                     Application.Exit();
+                    return;
                 }
 
                 DialogResult dialogResult;
@@ -295,6 +297,7 @@ namespace alviRen
                 }
                 else
                 {
+                    this.empfaenger_cb.SelectedIndex = -1;
                     this.empfaenger_cb.Text = "";
                     this.anhang_tb.Items.Clear();
                     // Restores the count entry at index 0 so the attachment list keeps its usual

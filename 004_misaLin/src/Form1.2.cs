@@ -151,6 +151,7 @@ namespace misaLin
         }
         private void ueberpruefeAufZugferd(string dateipfad)
         {
+            File.Delete(Environment.CurrentDirectory + "\\rechnung.asc");
             // In Anführungszeichen, sonst verliert Mono die "\" des Pfads.
             System.Diagnostics.Process.Start("lanrera.exe", "\"" + dateipfad + "\"").WaitForExit();
 
@@ -170,7 +171,13 @@ namespace misaLin
         {
             string PATH = Environment.CurrentDirectory;
 
+            File.Delete(PATH + "\\rechnung.asc");
             System.Diagnostics.Process.Start("lanrera.exe", "\"" + dateipfad + "\"").WaitForExit();
+            if (!File.Exists(PATH + "\\rechnung.asc"))
+            {
+                MessageBox.Show("PDF-Datei nicht als ZUGFeRD-Datei erkannt");
+                return;
+            }
 
             DirectoryInfo DirInfo = new DirectoryInfo(System.Environment.CurrentDirectory);
             FileInfo[] Files = DirInfo.GetFiles("*.asc");

@@ -103,8 +103,8 @@ namespace misaLin
         {
             try
             {
-                // A click with no current selection throws here, and the exception is ignored.
-                listmessage.SelectedItems[0].Checked = true;
+                // A click beside the rows throws here, and the exception is ignored.
+                listmessage.GetItemAt(e.X, e.Y).Checked = true;
             }
             catch 
             {

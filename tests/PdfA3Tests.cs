@@ -32,6 +32,12 @@ namespace Tests
             "14523.80", "14820.00", "14920.00", "1513.80", "15619", "15720.00", "1583.80", "16020.00",
         };
 
+        /// <summary>Edit: the invoice with two positions (2 × 425.00 Stück, 3.5 × 62.00 Stunde, 068 "GTIN;position") and their totals.</summary>
+        static string ZweiPositionen(string t) => t.Remove(t.IndexOf("\n068") + 1)
+            + "0684012345000017;1\n0704711\n072Artikel A\n073Stück\n0822\n086850.00\n091425.00\n09919\n"
+            + "0684012345000024;2\n0704712\n072Montage\n073Stunde\n0823.5\n086217.00\n09162.00\n09919\n"
+            + "1451269.73\n1481067.00\n1491067.00\n151202.73\n15619\n1571067.00\n158202.73\n1601067.00\n";
+
         /// <summary>Writes the invoice with another profile and the control records put before it, changed by edit.</summary>
         static void Ascii(string path, string profil, string[] extra = null, Func<string, string> edit = null)
         {
@@ -100,6 +106,33 @@ namespace Tests
             Assert.Equal(root, xml.Name.LocalName);
             Assert.Contains(xml.Descendants(), e => e.Name.LocalName == "ID" && e.Value == "RE-2024-001");
             Assert.Equal("23.80", Value(xml, total));
+        }
+
+        [Fact]
+        public void UblTaxTotalDueDateAndUnits()
+        {
+            using var w = new WorkDir();
+            Ini(w, "ja", "nein");
+            Ascii(w.File("r.asc"), "XRECHNUNG3", edit: ZweiPositionen);
+            Lanrera(w.Path, "r.asc", "out.xml");
+            var xml = Xml(File.ReadAllBytes(w.File("out.xml")));
+            var steuer = xml.Elements().Single(e => e.Name.LocalName == "TaxTotal");
+            Assert.Equal("202.73", steuer.Elements().First(e => e.Name.LocalName == "TaxAmount").Value);
+            Assert.Equal("1067.00", Value(steuer.Elements().Single(e => e.Name.LocalName == "TaxSubtotal"), "TaxableAmount"));
+            Assert.Equal("2024-03-31", Value(xml, "DueDate"));
+            Assert.Equal(new[] { "C62", "C62", "HUR", "HUR" }, xml.Descendants().Select(e => (string)e.Attribute("unitCode")).Where(u => u != null));
+        }
+
+        [Fact]
+        public void Zugferd1EveryPositionPricedWithGtin()
+        {
+            using var w = new WorkDir();
+            Ini(w, "nein", "nein");
+            Ascii(w.File("r.asc"), "ZUGFERD100", edit: ZweiPositionen);
+            Lanrera(w.Path, "r.asc", "out.xml");
+            var pos = Xml(File.ReadAllBytes(w.File("out.xml"))).Descendants().Where(e => e.Name.LocalName == "IncludedSupplyChainTradeLineItem");
+            Assert.Equal(new[] { "425.0000", "62.0000" }, pos.Select(p => p.Descendants().FirstOrDefault(e => e.Name.LocalName == "NetPriceProductTradePrice")?.Value));
+            Assert.Equal(new[] { "4012345000017", "4012345000024" }, pos.Select(p => Value(p, "GlobalID")));
         }
 
         [Fact]
@@ -205,17 +238,34 @@ namespace Tests
             Lanrera(w.Path, "z.asc", w.Path + "\\aus");
             Assert.Equal("RE-2024-001", Id(Embedded(w.File("aus/in.pdf"))["factur-x.xml"]));
 
-            // Batch: every file of the folder, each with the PDF its 00F names.
+            // Output folder and no PDF (a3=nein): the XML stays there.
+            Ini(w, "nein", "nein");
+            Ascii(w.File("r.asc"), "XRECHNUNG3");
+            Lanrera(w.Path, "r.asc", w.Path + "\\aus");
+            Assert.Equal("RE-2024-001", Id(File.ReadAllBytes(Directory.GetFiles(w.File("aus"), "ausgabe*.xml").Single())));
+
+            // Batch: every file of the folder, each with the PDF its 00F names, as if run alone: the first one
+            // listed lacks 002 and names a 025 document; neither its failure nor its document reaches the others.
             Directory.CreateDirectory(w.File("stapel"));
-            foreach (string n in new[] { "1", "2" })
+            var namen = new[] { "1", "2", "3" };
+            foreach (string n in namen)
+                File.WriteAllText(w.File("stapel/" + n + ".asc"), "");
+            string erste = new DirectoryInfo(w.File("stapel")).GetFiles()[0].Name;
+            foreach (string n in namen)
             {
                 Pdf(w.File("aus/" + n + ".pdf"));
                 string pdf = w.File("aus").Replace('/', '\\') + "\\" + n + ".pdf";
-                Ascii(w.File("stapel/" + n + ".asc"), "ZUGFERD22", new[] { "00F" + pdf }, t => t.Replace("RE-2024-001", "RE-" + n));
+                Ascii(w.File("stapel/" + n + ".asc"), "ZUGFERD22", new[] { "00F" + pdf }, t => n + ".asc" == erste
+                    ? t.Replace("002RE-2024-001\n", "025LS-1;" + w.File("r.asc") + "\n") : t.Replace("RE-2024-001", "RE-" + n));
             }
             Lanrera(w.File("stapel"), w.File("stapel") + "\\*");
-            foreach (string n in new[] { "1", "2" })
-                Assert.Equal("RE-" + n, Id(Embedded(w.File("aus/" + n + ".pdf"))["factur-x.xml"]));
+            Assert.Single(Directory.GetFiles(w.File("stapel"), "FEHLER*.xml"));
+            foreach (string n in namen.Where(n => n + ".asc" != erste))
+            {
+                var files = Embedded(w.File("aus/" + n + ".pdf"));
+                Assert.Equal(new[] { "factur-x.xml" }, files.Keys);
+                Assert.Equal("RE-" + n, Id(files["factur-x.xml"]));
+            }
         }
 
         [Fact]
@@ -224,6 +274,8 @@ namespace Tests
             using var w = new WorkDir();
             Lanrera(w.Path);
             Assert.EndsWith("Fehler beim Öffnen der ASCII-Datei. Datei fehlt.", File.ReadAllLines(w.File("error.log")).Single());
+            Lanrera(w.Path, "fehlt.asc");
+            Assert.EndsWith(": Datei fehlt.asc konnte nicht gefunden werden.", File.ReadAllLines(w.File("error.log")).Last());
 
             Ini(w, "nein", "nein");
             Ascii(w.File("r.asc"), "XRECHNUNG3", edit: t => t.Replace("002RE-2024-001\n", ""));

@@ -1117,8 +1117,55 @@ namespace PDFA3
                                 if (nachrart.Equals("INVOIC"))
                                 {
                                     // Before the first position there is nothing to close. From
-                                    // the second position on, the previous position's agreement,
+                                    // the second position on, the previous position's agreement
+                                    // (built here first if 091 came since the last one, as on 070),
                                     // delivery, settlement and product are written and closed.
+                                    if (!positionsvereinbarung)
+                                    {
+                                        positionsvereinbarung = true;
+                                        posvereinbarung = "<ram:SpecifiedSupplyChainTradeAgreement>\r\n";
+                                        if (!kundenbestellnummer.Equals(""))
+                                        {
+                                            posvereinbarung += "<ram:BuyerOrderReferencedDocument>\r\n";
+                                            posvereinbarung = posvereinbarung + "<ram:ID>" + WebUtility.HtmlEncode(kundenbestellnummer) + "</ram:ID>\r\n";
+                                            posvereinbarung += "</ram:BuyerOrderReferencedDocument>\r\n";
+                                        }
+                                        posvereinbarung += "<ram:GrossPriceProductTradePrice>\r\n";
+                                        if (!bruttopreis.Equals(""))
+                                        {
+                                            posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"EUR\">" + edi4allmain.k2p(bruttopreis, 4) + "</ram:ChargeAmount>\r\n";
+                                            posvereinbarung += "<ram:AppliedTradeAllowanceCharge>\r\n";
+                                            posvereinbarung += "<ram:ChargeIndicator><udt:Indicator>false</udt:Indicator></ram:ChargeIndicator>\r\n";
+                                            if (!rabattprozent.Equals(""))
+                                            {
+                                                posvereinbarung = posvereinbarung + "<ram:CalculationPercent>" + edi4allmain.k2p(rabattprozent, 2) + "</ram:CalculationPercent>\r\n";
+                                            }
+                                            else
+                                            {
+                                                posvereinbarung += "<ram:CalculationPercent>0.00</ram:CalculationPercent>\r\n";
+                                            }
+                                            posvereinbarung = posvereinbarung + "<ram:BasisAmount currencyID=\"EUR\">" + edi4allmain.k2p(bruttopreis, 4) + "</ram:BasisAmount>\r\n";
+                                            if (!rabattbetrag.Equals(""))
+                                            {
+                                                posvereinbarung = posvereinbarung + "<ram:ActualAmount currencyID=\"EUR\">" + edi4allmain.k2p(rabattbetrag, 4) + "</ram:ActualAmount>\r\n";
+                                            }
+                                            else
+                                            {
+                                                posvereinbarung += "<ram:ActualAmount currencyID=\"EUR\">0.00</ram:ActualAmount>\r\n";
+                                            }
+                                            posvereinbarung = posvereinbarung + "<ram:Reason>" + WebUtility.HtmlEncode(rabattgrund) + "</ram:Reason>\r\n";
+                                            posvereinbarung += "</ram:AppliedTradeAllowanceCharge>\r\n";
+                                        }
+                                        else
+                                        {
+                                            posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"EUR\">" + edi4allmain.k2p(nettopreis, 4) + "</ram:ChargeAmount>\r\n";
+                                        }
+                                        posvereinbarung += "</ram:GrossPriceProductTradePrice>\r\n";
+                                        posvereinbarung += "<ram:NetPriceProductTradePrice>\r\n";
+                                        posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"EUR\">" + edi4allmain.k2p(nettopreis, 4) + "</ram:ChargeAmount>\r\n";
+                                        posvereinbarung += "</ram:NetPriceProductTradePrice>\r\n";
+                                        posvereinbarung += "</ram:SpecifiedSupplyChainTradeAgreement>\r\n";
+                                    }
                                     if (poscnt > 0)
                                     {
                                         positionen = positionen + posvereinbarung + poslieferung + posabrechnung + posartikel;
@@ -1166,8 +1213,9 @@ namespace PDFA3
                                 }
                                 poscnt++;
                                 // The GTIN is taken after the previous position is written. It
-                                // belongs to the position that this line starts.
-                                gtin = line.Substring(3);
+                                // belongs to the position that this line starts; a ";position
+                                // number" after it is split off.
+                                gtin = line.Substring(3).Split(';')[0];
                             }
                             // Line 070 is the buyer's article number. Without a 068 before it, it
                             // starts a new position itself. With a 068 before it, it only clears
@@ -1352,8 +1400,8 @@ namespace PDFA3
                                 posartikel += "</ram:SpecifiedTradeProduct>\r\n";
                             }
                             // Line 091 is the net price. It clears positionsvereinbarung, so a
-                            // following 104, 070 or 145 builds the position agreement with this
-                            // price.
+                            // following 104, 068, 070 or 145 builds the position agreement with
+                            // this price.
                             if (line.StartsWith("091"))
                             {
                                 positionsvereinbarung = false;

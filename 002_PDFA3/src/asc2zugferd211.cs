@@ -9,8 +9,7 @@ namespace PDFA3
 
 	/// <summary>
 	/// Converts one segment-coded text file into a cross-industry invoice XML. All state lives in
-	/// static fields, so a second run in the same process starts with whatever the previous run
-	/// left in them. That includes posara, document, the sw flags, ex and the klammer flags.
+	/// static fields; start resets those one run sets and the next one reads (posara only grows).
 	/// </summary>
 	internal class asc2zugferd211
     {
@@ -87,6 +86,10 @@ namespace PDFA3
 		/// </summary>
 		public static string start(string currentDir, string data)
         {
+			// The flags one file sets and the next one would read start again from their declared values.
+			ex = true;
+			v010 = swzb = klammer = klammer85 = klammer9 = klammer10 = sw002 = sw003 = sw028 = sw051 = sw067 = sw068 = sw082 = sw086 = sw091 = sw099 = sw145 = sw149 = sw151 = sw156 = sw157 = sw158 = sw160 = false;
+			nachrart = nachrart2 = meinheit = "";
 			string logfile = currentDir + "\\log\\proto.log";
 			try
 			{

@@ -8,8 +8,8 @@ namespace PDFA3
     class asc2zugferd3
     {
         /// <summary>
-        /// All state here is static and start never resets it. A second call in the same process
-        /// keeps the flags, the message type and posara from the previous run.
+        /// All state here is static; start resets those fields one run sets and the next one reads
+        /// (posara only grows).
         /// </summary>
         public static string asp = "";
         public static string aspv = "";
@@ -78,6 +78,10 @@ namespace PDFA3
 
         public static string start(string currentDir, string data)
         {
+            // The flags one file sets and the next one would read start again from their declared values.
+            ex = true;
+            klammer = klammer85 = klammer9 = klammer10 = sw002 = sw003 = sw028 = sw030 = sw068 = sw082 = sw091 = sw099 = sw145 = sw149 = sw151 = sw156 = sw157 = sw158 = false;
+            nachrart = nachrart2 = "";
             try
             {
                 string documentng = DateTime.Now.ToString("yyyyMMddHHmmssff");
@@ -385,7 +389,7 @@ namespace PDFA3
                                 {
                                     string[] wert = line.Substring(3).Split(new char[] { ';' });
                                     edi4allmain.dat2jmt(wert[0]);
-                                    enddatum = edi4allmain.dat2jmt(wert[1]);
+                                    enddatum = wert[1];
                                 }
                                 else
                                 {
@@ -1243,7 +1247,7 @@ namespace PDFA3
 
                             if (line.StartsWith("073"))
                             {
-                                einheit = line.Substring(3);
+                                einheit = edi4allmain.mewahl(line.Substring(3));
                             }
 
                             if (line.StartsWith("082"))
@@ -1386,26 +1390,9 @@ namespace PDFA3
                                 sw151 = true;
                                 steuersumme = "<cac:TaxTotal>\r\n";
                                 steuersumme = steuersumme + "<cbc:TaxAmount currencyID=\"" + waehrung + "\">" + edi4allmain.k2p(line.Substring(3), 2) + "</cbc:TaxAmount>\r\n";
-                                steuersumme += "<cac:TaxSubtotal>\r\n";
-                                // TaxableAmount uses nettosumme as read so far, so 149 must
-                                // precede 151. LegalMonetaryTotal likewise reads 145, 148 and 150
-                                // at this point.
-                                steuersumme = steuersumme + "<cbc:TaxableAmount currencyID=\"" + waehrung + "\">" + edi4allmain.k2p(nettosumme, 2) + "</cbc:TaxableAmount>\r\n";
-                                steuersumme = steuersumme + "<cbc:TaxAmount currencyID=\"" + waehrung + "\">" + edi4allmain.k2p(line.Substring(3), 2) + "</cbc:TaxAmount>\r\n";
-                                steuersumme += "<cac:TaxCategory>\r\n";
-                                // Only the exact rate texts "0", "0,00" and "0.00" from 051 give
-                                // category E. Anything else gives S.
-                                if (steuersatz.Equals("0") || steuersatz.Equals("0,00") || steuersatz.Equals("0.00"))
-                                    steuersumme += "<cbc:ID>E</cbc:ID>\r\n";
-                                else
-                                    steuersumme += "<cbc:ID>S</cbc:ID>\r\n";
-                                steuersumme = steuersumme + "<cbc:Percent>" + edi4allmain.k2p(steuersatz, 2) + "</cbc:Percent>\r\n";
-                                steuersumme += "<cac:TaxScheme>\r\n";
-                                steuersumme += "<cbc:ID>VAT</cbc:ID>\r\n";
-                                steuersumme += "</cac:TaxScheme>\r\n";
-                                steuersumme += "</cac:TaxCategory>\r\n";
-                                steuersumme += "</cac:TaxSubtotal>\r\n";
-                                steuersumme += "</cac:TaxTotal>";
+                                // The TaxTotal stays open: each 158 adds its rate's TaxSubtotal, and
+                                // it is closed when written. LegalMonetaryTotal reads 145, 148, 149
+                                // and 150 at this point.
 
                                 gesamtsumme = "<cac:LegalMonetaryTotal>\r\n";
                                 gesamtsumme = gesamtsumme + "<cbc:LineExtensionAmount currencyID=\"" + waehrung + "\">" + edi4allmain.k2p(positionssumme, 2) + "</cbc:LineExtensionAmount>\r\n";
@@ -1436,12 +1423,8 @@ namespace PDFA3
 
                             if (line.StartsWith("158"))
                             {
-                                // steuerblock is appended to, so each 158 adds another TaxTotal.
-                                // 156 and 157 must come before each 158.
-                                steuerblock += "<cac:TaxTotal>\r\n";
-                                // The outer TaxAmount repeats the tax base from 157. The tax
-                                // amount from 158 is used only in the subtotal.
-                                steuerblock = steuerblock + "<cbc:TaxAmount currencyID=\"" + waehrung + "\">" + edi4allmain.k2p(steuerbasis, 2) + "</cbc:TaxAmount>\r\n";
+                                // steuerblock is appended to, so each 158 adds another TaxSubtotal
+                                // to the TaxTotal from 151. 156 and 157 must come before each 158.
                                 steuerblock += "<cac:TaxSubtotal>\r\n";
                                 steuerblock = steuerblock + "<cbc:TaxableAmount currencyID=\"" + waehrung + "\">" + edi4allmain.k2p(steuerbasis, 2) + "</cbc:TaxableAmount>\r\n";
                                 steuerblock = steuerblock + "<cbc:TaxAmount currencyID=\"" + waehrung + "\">" + edi4allmain.k2p(line.Substring(3), 2) + "</cbc:TaxAmount>\r\n";
@@ -1463,7 +1446,6 @@ namespace PDFA3
                                 steuerblock += "</cac:TaxScheme>\r\n";
                                 steuerblock += "</cac:TaxCategory>\r\n";
                                 steuerblock += "</cac:TaxSubtotal>\r\n";
-                                steuerblock += "</cac:TaxTotal>";
 
                                 sw158 = true;
                             }
@@ -1546,6 +1528,7 @@ namespace PDFA3
                         {
                             tw.WriteLine(steuersumme);
                             tw.WriteLine(steuerblock);
+                            tw.WriteLine("</cac:TaxTotal>");
                             tw.WriteLine(gesamtsumme);
 
                             tw.WriteLine(positionen);

@@ -167,6 +167,8 @@ namespace PDFA3
                 }
                 else
                 {
+                    // A missing file is left to umwandeln, which logs it.
+                    if (File.Exists(ascii))
                     using (StreamReader st = new StreamReader(ascii, Encoding.Default, false))
                     {
                         while ((line = st.ReadLine()) != null)
@@ -202,6 +204,10 @@ namespace PDFA3
         {
             String line = "";
             string ubl = IniReadValue("general", "ubl");
+            // Each file starts without the previous file's documents, profile, zip password and zip switch.
+            adddoc.Clear();
+            profil = zippassw = "";
+            asc2zugferd211.auszip = false;
 
             try
             {
@@ -375,7 +381,8 @@ namespace PDFA3
                 PDFmakeA3compliant(file1, "lanrera GmbH", Environment.UserName, true);
             }
 
-            if (!xmlfile.Equals("") && pdfa)
+            // Without a named PDF, file1 is only the folder, and the XML stays as written.
+            if (!xmlfile.Equals("") && pdfa && !file1.EndsWith("\\"))
             {
 
                 // The bytes are read before the temporary XML is deleted. A failed delete is
@@ -432,7 +439,7 @@ namespace PDFA3
 
                 // Each extra document switches profil to "PDF", so PDFattachZugferdFile takes its
                 // generic branch, and the PDF is saved after every single attachment. profil stays
-                // "PDF" for the rest of the process. One unreadable file logs an error and ends
+                // "PDF" for the rest of this file. One unreadable file logs an error and ends
                 // the whole run.
                 foreach (string f in adddoc)
                 {

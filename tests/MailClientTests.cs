@@ -297,9 +297,7 @@ namespace Tests
 
             // A PDF without invoice data, while an earlier rechnung.asc lies in the working folder: a message, nothing drawn.
             File.Copy(w.File("Incoming/rechnung.asc"), w.File("rechnung.asc"));
-            var plain = new PdfSharp.Pdf.PdfDocument();
-            plain.AddPage();
-            plain.Save(w.File("brief.pdf"));
+            PdfA3Tests.Pdf(w.File("brief.pdf"));
             Dialogs.Pick = new[] { w.File("brief.pdf") };
             try { Assert.Equal(new[] { "dialog|OpenFileDialog", "|PDF-Datei nicht als ZUGFeRD-Datei erkannt" }, Dialogs.Answer(() => Click(form, "eRechnungManuellKonvertierenButton_Click"))); }
             finally { Dialogs.Pick = null; }

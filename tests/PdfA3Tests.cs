@@ -48,7 +48,8 @@ namespace Tests
         static void Ini(WorkDir w, string ubl, string a3) =>
             File.WriteAllText(w.File("lanrera.ini"), "[general]\r\nubl=" + ubl + "\r\na3=" + a3 + "\r\n");
 
-        static void Pdf(string path)
+        /// <summary>A PDF with one empty page and no invoice data.</summary>
+        internal static void Pdf(string path)
         {
             var doc = new PdfDocument();
             doc.AddPage();

@@ -271,9 +271,7 @@ namespace Tests
             Assert.Contains("Kunde AG", text);
 
             // A PDF without invoice data, after that invoice: a message, nothing drawn.
-            var plain = new PdfSharp.Pdf.PdfDocument();
-            plain.AddPage();
-            plain.Save(w.File("brief.pdf"));
+            PdfA3Tests.Pdf(w.File("brief.pdf"));
             Dialogs.Pick = new[] { w.File("brief.pdf") };
             try { Assert.Equal(new[] { "dialog|OpenFileDialog", "|PDF-Datei nicht als ZUGFeRD-Datei erkannt" }, Dialogs.Answer(() => Click(form, "eRechnungManuellKonvertierenButton_Click"))); }
             finally { Dialogs.Pick = null; }

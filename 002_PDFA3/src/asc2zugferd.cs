@@ -185,6 +185,69 @@ namespace PDFA3
                     StreamWriter xml = new StreamWriter(fst, Encoding.Default);
                     using (StreamReader eingabe = new StreamReader(data, Encoding.Default, false))
                     {
+                        // Line 068, or 070 without a 068 before it, starts a position: from the second
+                        // position on, the previous one is written and closed, then the next one opened.
+                        void neuePosition()
+                        {
+                            // If 091 came since the last agreement was built, the
+                            // previous position's agreement is built here from the
+                            // prices and discounts still held. That happens before the
+                            // previous position is flushed.
+                            if (!positionsvereinbarung)
+                            {
+                                positionsvereinbarung = true;
+                                posvereinbarung = "<ram:SpecifiedSupplyChainTradeAgreement>\r\n";
+                                if (!kundenbestellnummer.Equals(""))
+                                {
+                                    posvereinbarung += "<ram:BuyerOrderReferencedDocument>\r\n";
+                                    posvereinbarung = posvereinbarung + "<ram:ID>" + WebUtility.HtmlEncode(kundenbestellnummer) + "</ram:ID>\r\n";
+                                    posvereinbarung += "</ram:BuyerOrderReferencedDocument>\r\n";
+                                }
+                                posvereinbarung += "<ram:GrossPriceProductTradePrice>\r\n";
+                                if (!bruttopreis.Equals(""))
+                                {
+                                    posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"EUR\">" + edi4allmain.k2p(bruttopreis, 4) + "</ram:ChargeAmount>\r\n";
+                                    posvereinbarung += "<ram:AppliedTradeAllowanceCharge>\r\n";
+                                    posvereinbarung += "<ram:ChargeIndicator><udt:Indicator>false</udt:Indicator></ram:ChargeIndicator>\r\n";
+                                    if (!rabattprozent.Equals(""))
+                                    {
+                                        posvereinbarung = posvereinbarung + "<ram:CalculationPercent>" + edi4allmain.k2p(rabattprozent, 2) + "</ram:CalculationPercent>\r\n";
+                                    }
+                                    else
+                                    {
+                                        posvereinbarung += "<ram:CalculationPercent>0.00</ram:CalculationPercent>\r\n";
+                                    }
+                                    posvereinbarung = posvereinbarung + "<ram:BasisAmount currencyID=\"EUR\">" + edi4allmain.k2p(bruttopreis, 4) + "</ram:BasisAmount>\r\n";
+                                    if (!rabattbetrag.Equals(""))
+                                    {
+                                        posvereinbarung = posvereinbarung + "<ram:ActualAmount currencyID=\"EUR\">" + edi4allmain.k2p(rabattbetrag, 4) + "</ram:ActualAmount>\r\n";
+                                    }
+                                    else
+                                    {
+                                        posvereinbarung += "<ram:ActualAmount currencyID=\"EUR\">0.00</ram:ActualAmount>\r\n";
+                                    }
+                                    posvereinbarung = posvereinbarung + "<ram:Reason>" + WebUtility.HtmlEncode(rabattgrund) + "</ram:Reason>\r\n";
+                                    posvereinbarung += "</ram:AppliedTradeAllowanceCharge>\r\n";
+                                }
+                                else
+                                {
+                                    posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"EUR\">" + edi4allmain.k2p(nettopreis, 4) + "</ram:ChargeAmount>\r\n";
+                                }
+                                posvereinbarung += "</ram:GrossPriceProductTradePrice>\r\n";
+                                posvereinbarung += "<ram:NetPriceProductTradePrice>\r\n";
+                                posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"EUR\">" + edi4allmain.k2p(nettopreis, 4) + "</ram:ChargeAmount>\r\n";
+                                posvereinbarung += "</ram:NetPriceProductTradePrice>\r\n";
+                                posvereinbarung += "</ram:SpecifiedSupplyChainTradeAgreement>\r\n";
+                            }
+                            if (poscnt > 0)
+                            {
+                                positionen = positionen + posvereinbarung + poslieferung + posabrechnung + posartikel;
+                                positionen += "</ram:IncludedSupplyChainTradeLineItem>\r\n";
+                            }
+                            positionen += "<ram:IncludedSupplyChainTradeLineItem>\r\n";
+                            positionen += "<ram:AssociatedDocumentLineDocument>\r\n";
+                            positionen += "</ram:AssociatedDocumentLineDocument>\r\n";
+                        }
                         // Each line is tested against every code in turn, not with else-if. A line
                         // runs the branch for its own three-character prefix and no other.
                         while ((line = eingabe.ReadLine()) != null)
@@ -1116,64 +1179,7 @@ namespace PDFA3
                                 positionOffen = true;
                                 if (nachrart.Equals("INVOIC"))
                                 {
-                                    // Before the first position there is nothing to close. From
-                                    // the second position on, the previous position's agreement
-                                    // (built here first if 091 came since the last one, as on 070),
-                                    // delivery, settlement and product are written and closed.
-                                    if (!positionsvereinbarung)
-                                    {
-                                        positionsvereinbarung = true;
-                                        posvereinbarung = "<ram:SpecifiedSupplyChainTradeAgreement>\r\n";
-                                        if (!kundenbestellnummer.Equals(""))
-                                        {
-                                            posvereinbarung += "<ram:BuyerOrderReferencedDocument>\r\n";
-                                            posvereinbarung = posvereinbarung + "<ram:ID>" + WebUtility.HtmlEncode(kundenbestellnummer) + "</ram:ID>\r\n";
-                                            posvereinbarung += "</ram:BuyerOrderReferencedDocument>\r\n";
-                                        }
-                                        posvereinbarung += "<ram:GrossPriceProductTradePrice>\r\n";
-                                        if (!bruttopreis.Equals(""))
-                                        {
-                                            posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"EUR\">" + edi4allmain.k2p(bruttopreis, 4) + "</ram:ChargeAmount>\r\n";
-                                            posvereinbarung += "<ram:AppliedTradeAllowanceCharge>\r\n";
-                                            posvereinbarung += "<ram:ChargeIndicator><udt:Indicator>false</udt:Indicator></ram:ChargeIndicator>\r\n";
-                                            if (!rabattprozent.Equals(""))
-                                            {
-                                                posvereinbarung = posvereinbarung + "<ram:CalculationPercent>" + edi4allmain.k2p(rabattprozent, 2) + "</ram:CalculationPercent>\r\n";
-                                            }
-                                            else
-                                            {
-                                                posvereinbarung += "<ram:CalculationPercent>0.00</ram:CalculationPercent>\r\n";
-                                            }
-                                            posvereinbarung = posvereinbarung + "<ram:BasisAmount currencyID=\"EUR\">" + edi4allmain.k2p(bruttopreis, 4) + "</ram:BasisAmount>\r\n";
-                                            if (!rabattbetrag.Equals(""))
-                                            {
-                                                posvereinbarung = posvereinbarung + "<ram:ActualAmount currencyID=\"EUR\">" + edi4allmain.k2p(rabattbetrag, 4) + "</ram:ActualAmount>\r\n";
-                                            }
-                                            else
-                                            {
-                                                posvereinbarung += "<ram:ActualAmount currencyID=\"EUR\">0.00</ram:ActualAmount>\r\n";
-                                            }
-                                            posvereinbarung = posvereinbarung + "<ram:Reason>" + WebUtility.HtmlEncode(rabattgrund) + "</ram:Reason>\r\n";
-                                            posvereinbarung += "</ram:AppliedTradeAllowanceCharge>\r\n";
-                                        }
-                                        else
-                                        {
-                                            posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"EUR\">" + edi4allmain.k2p(nettopreis, 4) + "</ram:ChargeAmount>\r\n";
-                                        }
-                                        posvereinbarung += "</ram:GrossPriceProductTradePrice>\r\n";
-                                        posvereinbarung += "<ram:NetPriceProductTradePrice>\r\n";
-                                        posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"EUR\">" + edi4allmain.k2p(nettopreis, 4) + "</ram:ChargeAmount>\r\n";
-                                        posvereinbarung += "</ram:NetPriceProductTradePrice>\r\n";
-                                        posvereinbarung += "</ram:SpecifiedSupplyChainTradeAgreement>\r\n";
-                                    }
-                                    if (poscnt > 0)
-                                    {
-                                        positionen = positionen + posvereinbarung + poslieferung + posabrechnung + posartikel;
-                                        positionen += "</ram:IncludedSupplyChainTradeLineItem>\r\n";
-                                    }
-                                    positionen += "<ram:IncludedSupplyChainTradeLineItem>\r\n";
-                                    positionen += "<ram:AssociatedDocumentLineDocument>\r\n";
-                                    positionen += "</ram:AssociatedDocumentLineDocument>\r\n";
+                                    neuePosition();
                                 }
                                 else if (nachrart.Equals("ORDRSP") && poscnt == 0)
                                 {
@@ -1226,64 +1232,7 @@ namespace PDFA3
                                 {
                                     if (nachrart.Equals("INVOIC"))
                                     {
-                                        // If 091 came since the last agreement was built, the
-                                        // previous position's agreement is built here from the
-                                        // prices and discounts still held. That happens before the
-                                        // previous position is flushed.
-                                        if (!positionsvereinbarung)
-                                        {
-                                            positionsvereinbarung = true;
-                                            posvereinbarung = "<ram:SpecifiedSupplyChainTradeAgreement>\r\n";
-                                            if (!kundenbestellnummer.Equals(""))
-                                            {
-                                                posvereinbarung += "<ram:BuyerOrderReferencedDocument>\r\n";
-                                                posvereinbarung = posvereinbarung + "<ram:ID>" + WebUtility.HtmlEncode(kundenbestellnummer) + "</ram:ID>\r\n";
-                                                posvereinbarung += "</ram:BuyerOrderReferencedDocument>\r\n";
-                                            }
-                                            posvereinbarung += "<ram:GrossPriceProductTradePrice>\r\n";
-                                            if (!bruttopreis.Equals(""))
-                                            {
-                                                posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"EUR\">" + edi4allmain.k2p(bruttopreis, 4) + "</ram:ChargeAmount>\r\n";
-                                                posvereinbarung += "<ram:AppliedTradeAllowanceCharge>\r\n";
-                                                posvereinbarung += "<ram:ChargeIndicator><udt:Indicator>false</udt:Indicator></ram:ChargeIndicator>\r\n";
-                                                if (!rabattprozent.Equals(""))
-                                                {
-                                                    posvereinbarung = posvereinbarung + "<ram:CalculationPercent>" + edi4allmain.k2p(rabattprozent, 2) + "</ram:CalculationPercent>\r\n";
-                                                }
-                                                else
-                                                {
-                                                    posvereinbarung += "<ram:CalculationPercent>0.00</ram:CalculationPercent>\r\n";
-                                                }
-                                                posvereinbarung = posvereinbarung + "<ram:BasisAmount currencyID=\"EUR\">" + edi4allmain.k2p(bruttopreis, 4) + "</ram:BasisAmount>\r\n";
-                                                if (!rabattbetrag.Equals(""))
-                                                {
-                                                    posvereinbarung = posvereinbarung + "<ram:ActualAmount currencyID=\"EUR\">" + edi4allmain.k2p(rabattbetrag, 4) + "</ram:ActualAmount>\r\n";
-                                                }
-                                                else
-                                                {
-                                                    posvereinbarung += "<ram:ActualAmount currencyID=\"EUR\">0.00</ram:ActualAmount>\r\n";
-                                                }
-                                                posvereinbarung = posvereinbarung + "<ram:Reason>" + WebUtility.HtmlEncode(rabattgrund) + "</ram:Reason>\r\n";
-                                                posvereinbarung += "</ram:AppliedTradeAllowanceCharge>\r\n";
-                                            }
-                                            else
-                                            {
-                                                posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"EUR\">" + edi4allmain.k2p(nettopreis, 4) + "</ram:ChargeAmount>\r\n";
-                                            }
-                                            posvereinbarung += "</ram:GrossPriceProductTradePrice>\r\n";
-                                            posvereinbarung += "<ram:NetPriceProductTradePrice>\r\n";
-                                            posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"EUR\">" + edi4allmain.k2p(nettopreis, 4) + "</ram:ChargeAmount>\r\n";
-                                            posvereinbarung += "</ram:NetPriceProductTradePrice>\r\n";
-                                            posvereinbarung += "</ram:SpecifiedSupplyChainTradeAgreement>\r\n";
-                                        }
-                                        if (poscnt > 0)
-                                        {
-                                            positionen = positionen + posvereinbarung + poslieferung + posabrechnung + posartikel;
-                                            positionen += "</ram:IncludedSupplyChainTradeLineItem>\r\n";
-                                        }
-                                        positionen += "<ram:IncludedSupplyChainTradeLineItem>\r\n";
-                                        positionen += "<ram:AssociatedDocumentLineDocument>\r\n";
-                                        positionen += "</ram:AssociatedDocumentLineDocument>\r\n";
+                                        neuePosition();
                                     }
                                     // The count goes up only when 070 started the position. A 068
                                     // has already counted it otherwise.

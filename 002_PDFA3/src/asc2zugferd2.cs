@@ -7,6 +7,7 @@ using System.Collections;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.Net;
+using System.Globalization;
 
 
 
@@ -34,8 +35,8 @@ namespace PDFA3
         /// </summary>
         public static string nachrart = "";
         /// <summary>
-        /// This flag is static and start never resets it. Once a 010 segment has been seen, a later
-        /// call skips the header closing that 013 would otherwise add.
+        /// This flag is static and start resets it at the beginning of each call. Once a 010 segment
+        /// has been seen in a call, a later 013 segment skips the header closing it would otherwise add.
         /// </summary>
         public static bool v010 = false;
 
@@ -55,6 +56,7 @@ namespace PDFA3
                 #region variablen
 
                 int countsatz = 0;
+                v010 = false;
                 string datedeadline = "";
                 string size = "";
 
@@ -193,11 +195,10 @@ namespace PDFA3
 
 
 
-                    // Encoding.Default is the system ANSI code page, so the bytes written follow
-                    // that code page.
-                    StreamWriter file1 = new StreamWriter(fs1, Encoding.Default);
+                    // The output is written as UTF-8 without BOM, matching the XML declaration.
+                    StreamWriter file1 = new StreamWriter(fs1, new UTF8Encoding(false));
 
-                    // The input is decoded with the same system code page and without BOM
+                    // The input is decoded with the system code page and without BOM
                     // detection, so the export is expected in that encoding.
                     using (StreamReader sr = new StreamReader(data, Encoding.Default, false))
                     {
@@ -788,7 +789,7 @@ namespace PDFA3
                                 string kk8 = "";
 
                                 // With a ';' in the payload, fields 0, 2 and 4 are read as tax ID,
-                                // phone and e-mail, so at least five fields are needed. Without a
+                                // phone and e-mail; a missing field keeps its earlier value. Without a
                                 // ';', the whole payload is the tax ID, and phone and e-mail keep
                                 // their earlier values.
                                 if (line.Contains(';'))
@@ -796,8 +797,8 @@ namespace PDFA3
                                     string[] kk = line.Substring(3).Split(';');
 
                                     rffeu = kk[0];
-                                    telefon = kk[2];
-                                    email = "<ram:URIID>" + WebUtility.HtmlEncode(kk[4]) + "</ram:URIID>\r\n";
+                                    if (kk.Length > 2) telefon = kk[2];
+                                    if (kk.Length > 4) email = "<ram:URIID>" + WebUtility.HtmlEncode(kk[4]) + "</ram:URIID>\r\n";
 
                                 }
                                 else
@@ -1164,7 +1165,7 @@ namespace PDFA3
                                     if (pn > 0)
                                     {
 
-                                        posi4 = posi4 + pose2 + posi2 + posi3 + posi1;
+                                        posi4 = posi4 + posi1 + pose2 + posi2 + posi3;
                                         posi4 += "</ram:IncludedSupplyChainTradeLineItem>\r\n";
                                     }
 
@@ -1277,7 +1278,7 @@ namespace PDFA3
                                         if (pn > 0)
                                         {
 
-                                            posi4 = posi4 + pose2 + posi2 + posi3 + posi1;
+                                            posi4 = posi4 + posi1 + pose2 + posi2 + posi3;
                                             posi4 += "</ram:IncludedSupplyChainTradeLineItem>\r\n";
                                         }
 
@@ -1436,9 +1437,8 @@ namespace PDFA3
                                     posi1 = posi1 + "<ram:Description>" + WebUtility.HtmlEncode(Itemnumberbuyer) + "</ram:Description>\r\n";
                                 }
 
-                                // The product group needs a ';' in its payload. Without one,
-                                // reading the description field throws, and nothing in this method
-                                // catches that exception.
+                                // The product group is split on ';' into type code and
+                                // description. Without a ';', the description is written empty.
                                 if (!productgroup.Equals(""))
                                 {
                                     string[] f95 = productgroup.Split(';');
@@ -1448,7 +1448,7 @@ namespace PDFA3
 
 
                                     posi1 = posi1 + "<ram:TypeCode>" + WebUtility.HtmlEncode(f95[0]) + "</ram:TypeCode>\r\n";
-                                    posi1 = posi1 + "<ram:Description>" + WebUtility.HtmlEncode(f95[1]) + "</ram:Description>\r\n";
+                                    posi1 = posi1 + "<ram:Description>" + WebUtility.HtmlEncode(f95.Length > 1 ? f95[1] : "") + "</ram:Description>\r\n";
                                     posi1 += "</ram:ApplicableProductCharacteristic>\r\n";
                                 }
 
@@ -1879,7 +1879,7 @@ namespace PDFA3
                                 {
                                     // The 145 segment closes the current line item. Its parts are
                                     // concatenated as product, agreement, delivery and settlement,
-                                    // which is a different order from the close performed at 068
+                                    // which is the same order as the close performed at 068
                                     // and 070.
                                     posi4 = posi4 + posi1 + pose2 + posi2 + posi3;
                                     posi4 += "</ram:IncludedSupplyChainTradeLineItem>\r\n";
@@ -1939,7 +1939,7 @@ namespace PDFA3
                                     // or the values are converted from empty strings.
                                     setl8 = setl8 + "<ram:BasisAmount>" + edi4allmain.k2p(delnettobtr, 2) + "</ram:BasisAmount>\r\n";
                                     setl8 = setl8 + "<ram:LineTotalBasisAmount>" + edi4allmain.k2p(floatdelnettowert, 2) + "</ram:LineTotalBasisAmount>\r\n";
-                                    setl8 = setl8 + "<ram:AllowanceChargeBasisAmount>" + edi4allmain.k2p(delnettobtr, 2) + edi4allmain.k2p(zuschlagnetto, 4) + "</ram:AllowanceChargeBasisAmount>\r\n";
+                                    setl8 = setl8 + "<ram:AllowanceChargeBasisAmount>" + (zuschlagnetto.Equals("") ? edi4allmain.k2p(delnettobtr, 2) : (decimal.Parse(edi4allmain.k2p(delnettobtr, 2), CultureInfo.InvariantCulture) + decimal.Parse(edi4allmain.k2p(zuschlagnetto, 4), CultureInfo.InvariantCulture)).ToString("0.00", CultureInfo.InvariantCulture)) + "</ram:AllowanceChargeBasisAmount>\r\n";
                                     setl8 += "<ram:CategoryCode>S</ram:CategoryCode>\r\n";
 
                                     // A missing rate is written as 0.00. The same default applies
@@ -2099,6 +2099,8 @@ namespace PDFA3
                         catch (Exception TW)
                         {
                             Console.WriteLine("Z1569 " + TW.ToString());
+                            file1.Close();
+                            return "";
                         }
 
                     }
@@ -2115,7 +2117,7 @@ namespace PDFA3
                 }
                 catch (IOException)
                 {
-                    return datei;
+                    return "";
                 }
 
             }

@@ -29,9 +29,9 @@ namespace PDFA3
                 if (dat_in.Length > 8 && dat_in.IndexOf('.') == 2) { dat_out = dat_in.Substring(6, 4) + dat_in.Substring(3, 2) + dat_in.Substring(0, 2); return dat_out; }
                 // With a two-digit year the year is taken as is, e.g. "05.03.24" gives "240305".
                 if (dat_in.Length == 8 && dat_in.IndexOf('.') == 2) { dat_out = dat_in.Substring(6, 2) + dat_in.Substring(3, 2) + dat_in.Substring(0, 2); return dat_out; }
-                // A year-first input is assumed to be yyyy.MM.dd; Substring(8, 4) throws if fewer
-                // than 12 characters are present, e.g. for "2024.03.05".
-                if (dat_in.Length > 8 && dat_in.IndexOf('.') == 4) { dat_out = dat_in.Substring(0, 4) + dat_in.Substring(5, 2) + dat_in.Substring(8, 4); return dat_out; }
+                // A year-first input is assumed to be yyyy.MM.dd, e.g. "2024.03.05" gives
+                // "20240305".
+                if (dat_in.Length > 8 && dat_in.IndexOf('.') == 4) { dat_out = dat_in.Substring(0, 4) + dat_in.Substring(5, 2) + dat_in.Substring(8, 2); return dat_out; }
                 if (dat_in.Length == 8 && dat_in.IndexOf('.') == 4) { dat_out = "20" + dat_in.Substring(0, 2) + dat_in.Substring(5, 2) + dat_in.Substring(8, 4); return dat_out; }
             }
             else if (dat_in.Contains("-"))                     // JJJJMMTT;HHMM
@@ -45,7 +45,7 @@ namespace PDFA3
             else if (dat_in.Contains("/"))                     // JJJJMMTT;HHMM
             {
                 if (dat_in.Length > 8 && dat_in.IndexOf('/') == 2) { dat_out = dat_in.Substring(6, 4) + dat_in.Substring(3, 2) + dat_in.Substring(0, 2); return dat_out; }
-                if (dat_in.Length > 8 && dat_in.IndexOf('/') == 4) { dat_out = dat_in.Substring(0, 4) + dat_in.Substring(3, 2) + dat_in.Substring(6, 4); return dat_out; }
+                if (dat_in.Length > 8 && dat_in.IndexOf('/') == 4) { dat_out = dat_in.Substring(0, 4) + dat_in.Substring(5, 2) + dat_in.Substring(8, 2); return dat_out; }
             }
             else
             {
@@ -65,7 +65,7 @@ namespace PDFA3
             {
                 // Pads a one-digit day so the day always ends before index 2, e.g. "1.02.2024"
                 // becomes "01.02.2024".
-                if (dat_in.IndexOf('.') == 2) { dat_in = "0" + dat_in; }
+                if (dat_in.IndexOf('.') == 1) { dat_in = "0" + dat_in; }
                 if (dat_in.IndexOf('.') == 5) { dat_in = dat_in.Substring(3) + "0" + dat_in.Substring(4); }
                 if (dat_in.Length > 8) { dat_out = dat_in.Substring(6, 2) + dat_in.Substring(dat_in.Length - 2) + dat_in.Substring(3, 2) + dat_in.Substring(0, 2); }
                 else { dat_out = "20" + dat_in.Substring(dat_in.Length - 2) + dat_in.Substring(3, 2) + dat_in.Substring(0, 2); }
@@ -112,7 +112,7 @@ namespace PDFA3
                 return "";
             }
             // Input that does not parse as a decimal returns "" rather than throwing.
-            if (decimal.TryParse(asc_in.Trim(), out myd1))
+            if (decimal.TryParse(asc_in.Trim(), System.Globalization.NumberStyles.Number, new System.Globalization.NumberFormatInfo { NumberDecimalSeparator = ",", NumberGroupSeparator = "." }, out myd1))
             {
                 // Replace(',', '.') undoes a culture comma in the formatted number so the output
                 // always uses a dot.
@@ -271,8 +271,8 @@ namespace PDFA3
         public org.apache.pdfbox.pdmodel.PDDocumentCatalog PDFmakeA3compliant(string filename, string producer, string creator, bool attachZugferdHeaders)
         {
 
-            // If loading fails, the error is only written to error.log and the field keeps its
-            // previous value, so the next step works on the old document or on null.
+            // If loading fails, the error is written to error.log and passed on, so no metadata
+            // is built.
             loadPDFA3(filename);
             return makeDocPDFA3compliant(producer, creator, attachZugferdHeaders);
         }
@@ -294,8 +294,8 @@ namespace PDFA3
             java.io.InputStream firstStream = new java.io.ByteArrayInputStream(data);
             java.io.InputStream laterStream = new java.io.ByteArrayInputStream(data);
 
-            // Works on whatever document the last loadPDFA3 call left in the field, not on the
-            // buffered bytes read above; with no earlier load the field is null.
+            // Loads the buffered bytes read above into the document field.
+            loadPDFA3(firstStream);
             return makeDocPDFA3compliant(producer, creator, attachZugferdHeaders);
         }
         /// <summary>
@@ -365,6 +365,7 @@ namespace PDFA3
                 StreamWriter sw = new StreamWriter(Environment.CurrentDirectory + "\\error.log", true);
                 sw.WriteLine(DateTime.Now.ToString() + ": Fehler PDF kann nicht geladen werden - " + ex.ToString());
                 sw.Close();
+                throw;
 
             }
         }
@@ -391,7 +392,7 @@ namespace PDFA3
         }
         /// <summary>
         /// Saves the document held in the field; any exception, including a null field, is
-        /// swallowed, so the caller still reports "fertig".
+        /// passed on to the caller.
         /// </summary>
         public void export(string ZUGFeRDfilename)
         {
@@ -401,7 +402,7 @@ namespace PDFA3
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
         protected override void Dispose(bool disposing)

@@ -494,9 +494,9 @@ namespace PDFA3
 								{
 									org.w3c.dom.Node sic = nodesnic.item(d);
 									// An identifier is taken only when its element local name
-									// starts with "id" and also contains "0088". A plain ID
-									// element does not match.
-									if (sic.getLocalName() != null && sic.getLocalName().ToLower().StartsWith("id") && sic.getLocalName().ToLower().Contains("0088"))
+									// starts with "id" and its schemeID attribute contains
+									// "0088". An ID element without that scheme does not match.
+									if (sic.getLocalName() != null && sic.getLocalName().ToLower().StartsWith("id") && ((org.w3c.dom.Element)sic).getAttribute("schemeID").Contains("0088"))
 									{
 										supidt = sic.getTextContent().Trim();
 									}
@@ -654,7 +654,7 @@ namespace PDFA3
 								for (int d = 0; d < nodesnic.getLength(); d++)
 								{
 									org.w3c.dom.Node sic = nodesnic.item(d);
-									if (sic.getLocalName() != null && sic.getLocalName().ToLower().StartsWith("id") && sic.getLocalName().ToLower().Contains("0088"))
+									if (sic.getLocalName() != null && sic.getLocalName().ToLower().StartsWith("id") && ((org.w3c.dom.Element)sic).getAttribute("schemeID").Contains("0088"))
 									{
 										custidt = sic.getTextContent().Trim();
 									}
@@ -1100,10 +1100,9 @@ namespace PDFA3
 			nlInvoice = doc.getElementsByTagNameNS("*", "TaxTotal");
 			// This counter is shared across all TaxTotal elements in the document. Each direct
 			// TaxAmount child raises it by one, and TaxSubtotal children are read only once it is
-			// above 2. For example, a first TaxTotal holding one TaxAmount leaves the counter at
-			// 2, so its subtotals are skipped. A second TaxTotal's TaxAmount raises it to 3, and
-			// from then on subtotals are read.
-			int carsnInTaxSubtotal = 1;
+			// above 0. For example, a first TaxTotal holding one TaxAmount raises the counter to
+			// 1, so 151 is written and its subtotals are read.
+			int carsnInTaxSubtotal = 0;
 			for (int taxTotal = 0; taxTotal < nlInvoice.getLength(); taxTotal++)
 			{
 				org.w3c.dom.Node taxt = nlInvoice.item(taxTotal);
@@ -1114,13 +1113,13 @@ namespace PDFA3
 					if (node.getLocalName() != null && node.getLocalName().ToLower().Equals("taxamount"))
 					{
 						// Counting happens before the test, so after the first TaxAmount the
-						// counter is at least 2.
+						// counter is at least 1.
 						carsnInTaxSubtotal++;
 						// The overall tax amount record 151 is written only when the counter
 						// equals 1 right after being raised.
 						if(carsnInTaxSubtotal == 1) sumara.Add("151" + node.getTextContent().Trim());
 					}
-					if (node.getLocalName() != null && node.getLocalName().ToLower().Equals("taxsubtotal") && carsnInTaxSubtotal>2)
+					if (node.getLocalName() != null && node.getLocalName().ToLower().Equals("taxsubtotal") && carsnInTaxSubtotal>0)
 					{
 						org.w3c.dom.NodeList taxSU = node.getChildNodes();
 						for (int j = 0; j < taxSU.getLength(); j++)
@@ -1154,7 +1153,7 @@ namespace PDFA3
 						}
 					}
 					// This runs after the subtotal test above, so it only affects later siblings
-					// when the counter is still at its starting value.
+					// when the counter is still at 1.
 					if (node.getLocalName() != null && node.getLocalName().ToLower().Equals("taxsubtotal") && carsnInTaxSubtotal == 1) carsnInTaxSubtotal++;
 				}
 			}
@@ -1182,7 +1181,7 @@ namespace PDFA3
 					{
 						sumara.Add("150" + node.getTextContent().Trim());
 					}                                                    
-					if (node.getLocalName() != null && node.getLocalName().ToLower().Equals("allowancetotalamount"))
+					else if (node.getLocalName() != null && node.getLocalName().ToLower().Equals("allowancetotalamount"))
 					{
 						sumara.Add("150" + node.getTextContent().Trim());
 					}

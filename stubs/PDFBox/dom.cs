@@ -66,6 +66,8 @@ namespace org.w3c.dom
         }
 
         public void removeAttributeNS(string namespaceURI, string localName) => el.RemoveAttribute(localName, namespaceURI);
+
+        public string getAttribute(string name) => el.GetAttribute(name);
     }
 
     public class Document : Node

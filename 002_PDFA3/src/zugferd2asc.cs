@@ -44,6 +44,7 @@ namespace PDFA3
         private ArrayList kopfara_67 = new ArrayList();
         private ArrayList posara_68 = new ArrayList();
         private ArrayList posara_70 = new ArrayList();
+        private ArrayList posara_71 = new ArrayList();
         private ArrayList posara_72 = new ArrayList();
         private ArrayList posara_82 = new ArrayList();
         private ArrayList posara_84 = new ArrayList();
@@ -986,10 +987,10 @@ namespace PDFA3
 					Node suche = zw.item(j);
 					if(suche.getLocalName() != null && suche.getLocalName().ToLower().Equals("duedatedatetime"))
 					{
-						// The second pass over SpecifiedTradePaymentTerms adds the due date again
-						// as a raw 054 value, next to the converted one from the first pass. After
-						// sorting, both appear.
-						kopfara.Add("054" + suche.getTextContent().Trim());
+						// The second pass over SpecifiedTradePaymentTerms adds the converted due
+						// date only if the first pass has not already added it.
+						String dueDate = "054" + edi4allmain.jmt2dat(suche.getTextContent().Trim().Split('T')[0]);
+						if (!kopfara.Contains(dueDate)) kopfara.Add(dueDate);
 					}
 					suche = zw.item(j);
 					if(suche.getLocalName() != null && suche.getLocalName().ToLower().Equals("applicabletradepaymentdiscountterms"))
@@ -1129,6 +1130,7 @@ namespace PDFA3
             for (int i = 0; i < nList.getLength(); i++)
             {
 				Node node = nList.item(i);
+				String buyerArticle = "";
 
 				NodeList zw = node.getChildNodes();
 				for (int j = 0; j <  zw.getLength(); j++)
@@ -1144,7 +1146,7 @@ namespace PDFA3
 					if(suche.getLocalName() != null && suche.getLocalName().ToLower().Equals("buyerassignedid"))
 					{
 						// Eindeutige Artikelnummer des Käufers
-						posara.Add("071" + suche.getTextContent().Trim());
+						buyerArticle = "071" + suche.getTextContent().Trim();
 					}
 					suche = zw.item(j);
 					if(suche.getLocalName() != null && suche.getLocalName().ToLower().Equals("sellerassignedid"))
@@ -1163,6 +1165,8 @@ namespace PDFA3
 						posara_85.Add("085{" + suche.getTextContent().Trim() + "}");
 					}
 				}
+				// One entry per product, empty when it has no buyer article number.
+				posara_71.Add(buyerArticle);
 			}
 
 			nList = doc.getDocumentElement().getElementsByTagNameNS("*", "SpecifiedLineTradeDelivery");
@@ -1325,7 +1329,7 @@ namespace PDFA3
 					Node suche = zw.item(j);
 					if(suche.getLocalName() != null && (suche.getLocalName().ToLower().Equals("chargetotalamount")))
 					{
-						if(!suche.getTextContent().Trim().Equals("0.00")) totalCharges = System.Convert.ToDouble(suche.getTextContent().Replace('.', ','));
+						if(!suche.getTextContent().Trim().Equals("0.00")) totalCharges = System.Convert.ToDouble(suche.getTextContent().Trim(), System.Globalization.CultureInfo.InvariantCulture);
 					}
 					if(suche.getLocalName() != null && (suche.getLocalName().ToLower().Equals("allowancetotalamount")))
 					{
@@ -1335,7 +1339,7 @@ namespace PDFA3
 							// so far. If AllowanceTotalAmount comes before ChargeTotalAmount among
 							// the children, the charge is not yet counted. A 150 record is
 							// produced only when the allowance is non-zero.
-							totalCharges = totalCharges - System.Convert.ToDouble(suche.getTextContent().Replace('.', ','));
+							totalCharges = totalCharges - System.Convert.ToDouble(suche.getTextContent().Trim(), System.Globalization.CultureInfo.InvariantCulture);
 							// The "C" format uses the current culture's currency pattern. Only the
 							// euro sign is removed, so any other currency symbol or group
 							// separators stay in the value. Example: 12.5 under a German culture
@@ -1429,11 +1433,9 @@ namespace PDFA3
 			{
 				file.WriteLine(kopfara[indexara]);
 			}
-			// The bound is the count of the last query, the IncludedSupplyChainTradeLineItem
-			// elements, not the length of any header list. Header records past that count are
-			// never written, and indexes past a list's end are swallowed by the empty catch
-			// blocks.
-			for (int laufa = 0; laufa < nList.getLength(); laufa++)
+			// The bound is the length of the longest header list, and indexes past a shorter
+			// list's end are swallowed by the empty catch blocks.
+			for (int laufa = 0; laufa < Math.Max(Math.Max(kopfara_61.Count, kopfara_63.Count), Math.Max(Math.Max(kopfara_64.Count, kopfara_65.Count), kopfara_67.Count)); laufa++)
 			{
 				try
 				{
@@ -1474,6 +1476,11 @@ namespace PDFA3
 				try
 				{
 					file.WriteLine(posara_70[laufa]);
+				}
+				catch (Exception) {}
+				try
+				{
+					if (!posara_71[laufa].Equals("")) file.WriteLine(posara_71[laufa]);
 				}
 				catch (Exception) {}
 				try

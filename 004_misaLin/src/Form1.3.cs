@@ -530,9 +530,9 @@ namespace misaLin
                 {
                     int f27a = 0;
                     // The address is split on ';'. Field 1 is the bold name, and fields 4, 5 and 6
-                    // are drawn side by side on one line, 30 pt apart. The record needs at least
-                    // seven fields, otherwise the index access throws and ends the method.
-                    string[] f28 = f[27].Split(';');
+                    // are drawn side by side on one line, 30 pt apart. A record with fewer than
+                    // seven fields is filled up with empty fields first.
+                    string[] f28 = (f[27] + new string(';', Math.Max(0, 7 - f[27].Split(';').Length))).Split(';');
                     foreach (string blubb in f28)
                     {
                         // The name is drawn bold here. It also appears in plain text further down
@@ -581,7 +581,7 @@ namespace misaLin
                 if (f[19] != null)
                 {
                     int f19a = 0;
-                    string[] f28 = f[19].Split(';');
+                    string[] f28 = (f[19] + new string(';', Math.Max(0, 7 - f[19].Split(';').Length))).Split(';');
                     foreach (string blubb in f28)
                     {
                         if (f28[1] != null && !f28[1].Equals("") && blubb.Equals(f28[1]))
@@ -737,7 +737,7 @@ namespace misaLin
                     textformattierer.DrawString("Rechnungsempfänger:", schriftart_3, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.5 * blatt.Width, y));
                     z1++;
                     int f22a = 0;
-                    string[] f28 = f[22].Split(';');
+                    string[] f28 = (f[22] + new string(';', Math.Max(0, 7 - f[22].Split(';').Length))).Split(';');
                     foreach (string blubb in f28)
                     {
                         if (f28[1] != null && !f28[1].Equals("") && blubb.Equals(f28[1]))
@@ -813,12 +813,12 @@ namespace misaLin
                     seite_2 = 0.5 * abstand;
 
                 // The delivery block is drawn only when record 034 is present, and its lines are
-                // split from f[19].
+                // split from f[25].
                 if (f[25] != null)
                 {
                     textformattierer.DrawString("Lieferadresse:", schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width, (seite_2 * z2), 70, y));
                     int f25a = 0;
-                    string[] f28 = f[19].Split(';');
+                    string[] f28 = (f[25] + new string(';', Math.Max(0, 7 - f[25].Split(';').Length))).Split(';');
                     foreach (string blubb in f28)
                     {
                         if (!blubb.Equals("") && !blubb.Equals(f28[4]) && !blubb.Equals(f28[5]) && !blubb.Equals(f28[6]))
@@ -1054,11 +1054,11 @@ namespace misaLin
 
 
                     // The position table starts below whichever column reached further down, plus
-                    // 100 pt. For example, z2 = 25 at 10 pt gives 20 + 250 = 270 and z1 = 20 at 10
-                    // pt gives 220, so y1 = 370. Both are converted with the current pitch of 10
-                    // pt, even though z1 was counted at 15 and 10.2 pt.
+                    // 100 pt. For example, z2 = 25 at 10 pt gives 20 + 250 = 270 and z1 = 20 at 15
+                    // pt gives 320, so y1 = 420. z2 is converted with the right column's 10 pt
+                    // pitch and z1 with the left column's 15 pt pitch.
                     double x1 = versatz_oben + (seite_2 * z2);
-                    double x2 = versatz_oben + (seite_2 * z1);
+                    double x2 = versatz_oben + (0.75 * abstand * z1);
                     if (x1 > x2)
                     {
                         seite_2 = x1;
@@ -1081,8 +1081,8 @@ namespace misaLin
                     int h = 0;
 
                     // z1 is reused as the position counter for matching allowance tags. It starts
-                    // at 2 and moves up once per position drawn.
-                    z1 = 2;
+                    // at 1 and moves up once per position drawn.
+                    z1 = 1;
                     // zi walks through the allowance columns of f27 in order. It only advances
                     // when a row is drawn, so allowances must appear in the same order as their
                     // positions.
@@ -1696,10 +1696,13 @@ namespace misaLin
                                     double result4 = 0;
                                     // Base plus tax is parsed with the current culture's number
                                     // format, and the last two characters are shown after a comma.
-                                    // For example, "1000" + "190" = 1190 gives "11,90". A sum
-                                    // shorter than two characters throws out of the method.
+                                    // For example, "1000" + "190" = 1190 gives "11,90". Amounts
+                                    // with a decimal separator are scaled to cents first, and the
+                                    // sum is padded to at least three digits.
                                     result4 = Convert.ToDouble(f22[z4]) + Convert.ToDouble(f21[z4]);
-                                    string betrag_text = result4.ToString();
+                                    if ((f22[z4] + f21[z4]).Contains(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator))
+                                        result4 = result4 * 100;
+                                    string betrag_text = Math.Round(result4).ToString("000");
                                     int res = betrag_text.Length;
                                     string Substring1 = betrag_text.Substring(0, res - 2);
                                     string Substring2 = betrag_text.Substring(res - 2);
@@ -1754,6 +1757,8 @@ namespace misaLin
                         schriftart_fett = new XFont("Arial", 12, XFontStyleEx.Bold);
                         h++;
                         z1 = 1;
+                        seite_2 = versatz_oben;
+                        udg = 0;
                     }
 
                     if (f[35] != null)

@@ -21,8 +21,8 @@ namespace misaLin
         static public string sqlite_pfad;
         static public string b2xpath;
         static public string ocrmypdfArgs;
-        static public string pgppublic;
-        static public string pgpprivate;
+        static public string pgppublic = "";
+        static public string pgpprivate = "";
         static public string pgppassw;
         static public string smtp;
         static public string euser;
@@ -290,7 +290,7 @@ namespace misaLin
                         }
                         else if (line.Contains("password"))
                         {
-                            string[] array = line.Split('=');
+                            string[] array = line.Split(new[] { '=' }, 2);
                             password = array[1];
                         }
                         else if (line.Contains("b2xpath"))
@@ -357,7 +357,7 @@ namespace misaLin
                         }
                         else if (line.Contains("pgppassw"))
                         {
-                            string[] array = line.Split('=');
+                            string[] array = line.Split(new[] { '=' }, 2);
                             pgppassw = array[1];
                         }
                         else if (line.Contains("mailport"))
@@ -377,7 +377,7 @@ namespace misaLin
                         }
                         else if (line.Contains("epassw"))
                         {
-                            string[] array = line.Split('=');
+                            string[] array = line.Split(new[] { '=' }, 2);
                             epassw = array[1];
                         }
                         else if (line.Contains("ssl"))
@@ -396,12 +396,12 @@ namespace misaLin
                         }
                         else if (line.Contains("mailbetreff"))
                         {
-                            string[] array = line.Split('=');
+                            string[] array = line.Split(new[] { '=' }, 2);
                             confbetreff = array[1];
                         }
                         else if (line.Contains("mailinhalt"))
                         {
-                            string[] array = line.Split('=');
+                            string[] array = line.Split(new[] { '=' }, 2);
                             confinhalt = array[1];
                         }
                         else if (line.Contains("mdn"))
@@ -431,7 +431,7 @@ namespace misaLin
 
             if (!File.Exists(sqlite_pfad))
             {
-                if (sqlite_pfad.Equals(""))
+                if (string.IsNullOrEmpty(sqlite_pfad))
                 {
                     sqlite_pfad = (Environment.CurrentDirectory) + "\\zb.sqlite";
                 }

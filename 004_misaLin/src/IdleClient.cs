@@ -182,7 +182,7 @@ namespace misaLin
                                 }
                             }
 
-                                if (partcert.Equals("") && !mailadr.Equals("") && IsInCertsFolder("OpenPGP_" + mailadr + ".asc"))
+                                if (partcert.Equals("") && !mailadr.Equals("") && IsInCertsFolder("OpenPGP_" + mailadr + ".asc") && messageF.From != null && messageF.From.Mailboxes.Any(mb => string.Equals(mb.Address, mailadr, StringComparison.OrdinalIgnoreCase)))
                             {
 
                                 using (StreamWriter sw = new StreamWriter(Environment.CurrentDirectory + "/Certs/OpenPGP_" + mailadr + ".asc"))

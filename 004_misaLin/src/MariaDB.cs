@@ -47,9 +47,14 @@ namespace misaLin
         private void Conn_StateChange(object sender, StateChangeEventArgs e)
         {
             MySqlConnection conn = (MySqlConnection)sender;
-            // Closing inside a StateChange handler raises StateChange again, so a failing Open
-            // here can recurse through this handler.
-            if (e.CurrentState == ConnectionState.Closed || e.CurrentState == ConnectionState.Broken) { conn.Close(); conn.Open(); }
+            // Only a broken connection is reopened here. A connection closed on purpose stays
+            // closed until findRows opens it again.
+            if (e.CurrentState == ConnectionState.Broken) { try { conn.Close(); conn.Open(); } catch (Exception) { } }
+        }
+
+        private void openIfClosed(MySqlConnection c)
+        {
+            if (c.State == ConnectionState.Closed) { try { c.Open(); } catch (Exception) { } }
         }
 
         private void Conn_StateChange_4(object sender, StateChangeEventArgs e)
@@ -84,8 +89,8 @@ namespace misaLin
                 this.conn6.StateChange += new StateChangeEventHandler(Conn_StateChange);
                 this.conn7.StateChange += new StateChangeEventHandler(Conn_StateChange);
                 this.conn8.StateChange += new StateChangeEventHandler(Conn_StateChange);
-                // connex gets the reconnect handler too, so the Close at the end of each command
-                // makes Conn_StateChange open it again.
+                // connex gets the handler too; execute opens it for each command and closes it
+                // afterwards.
                 this.connex.StateChange += new StateChangeEventHandler(Conn_StateChange);
             }
             catch (TypeInitializationException ex) { Console.Write("Kein Monitoring System gefunden: " + ex.ToString()); return false; }
@@ -197,6 +202,7 @@ namespace misaLin
 
         public MySqlDataReader findRows(string sql)
         {
+            foreach (MySqlConnection c in new[] { this.conn, this.conn2, this.conn3, this.conn4, this.conn5, this.conn6, this.conn7, this.conn8 }) openIfClosed(c);
             try
             {
                 // The query goes to each connection in turn, from conn to conn8. The first reader

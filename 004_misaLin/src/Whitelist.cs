@@ -152,8 +152,7 @@ namespace misaLin
             else
             {
                 // The MariaDB branch has no filter and loads every row, whatever anzeige holds. It
-                // fills only six subitems, in its own order, so cells at index 7 and above do not
-                // exist for these items.
+                // fills the subitems in the same order as the SQLite branch.
                 MariaDB db = new MariaDB("localhost", int.Parse(Form1.port), Form1.database, Form1.username, Form1.password);
                 db.openConnection();
                 var reader = db.findRows("SELECT * FROM whitelist");
@@ -171,17 +170,27 @@ namespace misaLin
                             int code = reader.GetInt32(reader.GetOrdinal("code"));
                             int active = reader.GetInt32(reader.GetOrdinal("active"));
                             string zertifikat = reader.GetString(reader.GetOrdinal("zertifikat"));
+                            int mdn = reader.GetInt32(reader.GetOrdinal("mdn"));
+                            int ndr = reader.GetInt32(reader.GetOrdinal("ndr"));
+                            string zipPasswort = reader.GetString(reader.GetOrdinal("zippassw"));
+                            int view = reader.GetInt32(reader.GetOrdinal("view"));
+                            string datum = reader.GetValue(reader.GetOrdinal("datum")).ToString();
 
                             item = new ListViewItem();
                             item = new ListViewItem(whitelistId.ToString(), 0);
                             item.Tag = whitelistId;
                             item.Checked = false;
-                            item.SubItems.Add(returnpath);
-                            item.SubItems.Add(received);
                             item.SubItems.Add(mfrom);
-                            item.SubItems.Add(code.ToString());
+                            item.SubItems.Add(returnpath);
+                            item.SubItems.Add(datum);
                             item.SubItems.Add(active.ToString());
+                            item.SubItems.Add(view.ToString());
+                            item.SubItems.Add(mdn.ToString());
+                            item.SubItems.Add(ndr.ToString());
                             item.SubItems.Add(zertifikat);
+                            item.SubItems.Add(zipPasswort);
+                            item.SubItems.Add(code.ToString());
+                            item.SubItems.Add(received);
 
                             whitelistdata.Items.AddRange(new ListViewItem[] { item });
                         }
@@ -591,6 +600,31 @@ namespace misaLin
         /// </summary>
         private void eintrag_loeschen()
         {
+            if (Form1.sqlite_pfad == "null")
+            {
+                DialogResult antwort = MessageBox.Show("Soll der Eintrag gelöscht werden?", "rentaRix", MessageBoxButtons.YesNo);
+                if (antwort == DialogResult.Yes)
+                {
+                    try
+                    {
+                        string whitelist_id = whitelistdata.SelectedItems[0].Text;
+                        MariaDB db = new MariaDB("localhost", int.Parse(Form1.port), Form1.database, Form1.username, Form1.password);
+                        db.openConnection();
+                        db.execute("DELETE FROM whitelist WHERE id = " + Convert.ToInt32(whitelist_id).ToString());
+                        db.execute("DELETE FROM mailliste WHERE whitelist_id = " + Convert.ToInt32(whitelist_id).ToString());
+                    }
+                    catch (ArgumentOutOfRangeException)
+                    {
+                        MessageBox.Show("Bitte zunächst einen Eintrag in der Liste markieren");
+                    }
+                    catch (Exception)
+                    {
+                        MessageBox.Show("Fehler beim löschen den Eintrags");
+                    }
+                }
+                load(0);
+                return;
+            }
             using (var connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + Form1.sqlite_pfad))
             {
                 connection.Open();
@@ -694,17 +728,15 @@ namespace misaLin
                                         // The target file is named after the subject plus ".eml".
                                         // PfadImOrdner throws if that name would lead outside the
                                         // emls folder, and the mail is then skipped.
-                                        string emlPfad = PfadImOrdner(Environment.CurrentDirectory + "\\emls", betreff + ".eml");
-                                        // If a file with the same subject already exists in emls,
-                                        // the quarantined file is left in place and not copied.
-                                        if (!File.Exists(emlPfad))
-                                        {
-                                            string quarantaenePfad = PfadImOrdner(Environment.CurrentDirectory + "\\Quarantaene", mailname);
-                                            // Copy comes before Delete, so a failed copy leaves
-                                            // the quarantined file intact.
-                                            File.Copy(quarantaenePfad, emlPfad);
-                                            File.Delete(quarantaenePfad);
-                                        }
+                                        // A subject that is already stored in emls gets a numbered
+                                        // name, as email.Mailsave gives it.
+                                        string emlName = email.GetUniqueFilename(new DirectoryInfo(Environment.CurrentDirectory + "\\emls\\"), betreff + ".eml");
+                                        string emlPfad = PfadImOrdner(Environment.CurrentDirectory + "\\emls", emlName);
+                                        string quarantaenePfad = PfadImOrdner(Environment.CurrentDirectory + "\\Quarantaene", mailname);
+                                        // Copy comes before Delete, so a failed copy leaves
+                                        // the quarantined file intact.
+                                        File.Copy(quarantaenePfad, emlPfad);
+                                        File.Delete(quarantaenePfad);
                                         // This uses a fixed relative file name, which resolves
                                         // against the working directory and not against
                                         // sqlite_pfad.
@@ -713,7 +745,7 @@ namespace misaLin
                                             Eml.Open();
                                             var command1 = new System.Data.SQLite.SQLiteCommand(Eml);
                                             var Emlcommand = new System.Data.SQLite.SQLiteCommand("INSERT INTO eml (betreff,von,an, datum,maildate) VALUES(@betreff, @von, @an, @datum, @maildate)", Eml);
-                                            Emlcommand.Parameters.AddWithValue("@betreff", betreff);
+                                            Emlcommand.Parameters.AddWithValue("@betreff", emlName.Substring(0, emlName.Length - 4));
                                             Emlcommand.Parameters.AddWithValue("@von", absender);
                                             Emlcommand.Parameters.AddWithValue("@an", empfaenger);
                                             // Stores the release time as text. For example, 5

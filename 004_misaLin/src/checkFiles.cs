@@ -133,7 +133,7 @@ namespace misaLin
                                     }
                                     Console.WriteLine(link.OuterHtml);
                                     HtmlAttribute attribute = link.Attributes["href"];
-                                    string newNodeHtml = "<a href=" + email.webserver + "/link?link=" + attribute.Value + ">" + innerHtml + "</a>";
+                                    string newNodeHtml = "<a href=\"" + email.webserver + "/link?link=" + Uri.EscapeDataString(attribute.DeEntitizeValue) + "\">" + innerHtml + "</a>";
 
                                     Console.WriteLine(newNodeHtml);
 
@@ -159,7 +159,7 @@ namespace misaLin
                                     }
                                     Console.WriteLine(link.OuterHtml);
                                     HtmlAttribute attribute = link.Attributes["href"];
-                                    string newNodeHtml2 = " [" + attribute.Value + "]";
+                                    string newNodeHtml2 = " [" + HtmlAgilityPack.HtmlDocument.HtmlEncode(attribute.DeEntitizeValue) + "]";
                                     Console.WriteLine(newNodeHtml2);
 
                                     HtmlNode newNode = HtmlNode.CreateNode(newNodeHtml2);
@@ -220,7 +220,7 @@ namespace misaLin
                     else
                         ocrmypdfArgs += " --redo-ocr ";
 
-                    checkFiles.convert.runCommand("cmd", "ocrmypdf " + ocrmypdfArgs + "\"" + file.FullName + "\" \"" + file.FullName.Replace(file.Extension, "_a" + file.Extension) + "\"");
+                    checkFiles.convert.runCommand("cmd", "/c ocrmypdf " + ocrmypdfArgs + "\"" + file.FullName + "\" \"" + file.FullName.Replace(file.Extension, "_a" + file.Extension) + "\"");
                     if (fileInfo.Exists)
                         return fileInfo.FullName;
                     else
@@ -234,14 +234,14 @@ namespace misaLin
                 string outputFile = inputFile.FullName;
                 if (inputFile.FullName.EndsWith(".ppt"))
                 {
-                    checkFiles.convert.runCommand(commandLine, "lowriter --convert-to pptx \"" + inputFile.FullName + "\"");
+                    checkFiles.convert.runCommand(commandLine, "/c lowriter --convert-to pptx \"" + inputFile.FullName + "\"");
                     email.fehler += "Die Datei " + inputFile.Name + " wurde von .ppt zu .pptx umgewandelt\r\n";
                     File.Move(Path.Combine(Environment.CurrentDirectory, Path.ChangeExtension(inputFile.Name, ".pptx")), Path.ChangeExtension(inputFile.FullName, ".pptx"));
                     return Path.ChangeExtension(inputFile.FullName, ".pptx");
                 }
                 else if (inputFile.FullName.EndsWith(".xls"))
                 {
-                    checkFiles.convert.runCommand(commandLine, "lowriter --convert-to xlsx \"" + inputFile.FullName + "\"");
+                    checkFiles.convert.runCommand(commandLine, "/c lowriter --convert-to xlsx \"" + inputFile.FullName + "\"");
                     email.fehler += "Die Datei " + inputFile.Name + " wurde von .xls zu .xlsx umgewandelt\r\n";
                     File.Move(Path.Combine(Environment.CurrentDirectory, Path.ChangeExtension(inputFile.Name, ".xlsx")), Path.ChangeExtension(inputFile.FullName, ".xlsx"));
 
@@ -249,7 +249,7 @@ namespace misaLin
                 }
                 else if (inputFile.FullName.EndsWith(".doc"))
                 {
-                    checkFiles.convert.runCommand(commandLine, "lowriter --convert-to docx \"" + inputFile.FullName + "\"");
+                    checkFiles.convert.runCommand(commandLine, "/c lowriter --convert-to docx \"" + inputFile.FullName + "\"");
                     email.fehler += "Die Datei " + inputFile.Name + " wurde von .doc zu .docx umgewandelt\r\n";
                     File.Move(Path.Combine(Environment.CurrentDirectory, Path.ChangeExtension(inputFile.Name, ".docx")), Path.ChangeExtension(inputFile.FullName, ".docx"));
 
@@ -267,19 +267,19 @@ namespace misaLin
                 string outputFile = inputFile.FullName;
                 if (inputFile.FullName.EndsWith(".ppt"))
                 {
-                    checkFiles.convert.runCommand(Path.Join(Form1.b2xpath, "ppt2x.exe"), inputFile + " -v 4");
+                    checkFiles.convert.runCommand(Path.Join(Form1.b2xpath, "ppt2x.exe"), "\"" + inputFile.FullName + "\" -v 4");
                     email.fehler += "Die Datei " + inputFile.Name + " wurde von .ppt zu .pptx umgewandelt\r\n";
                     return Path.ChangeExtension(inputFile.FullName, ".pptx");
                 }
                 else if (inputFile.FullName.EndsWith(".xls"))
                 {
-                    checkFiles.convert.runCommand(Path.Join(Form1.b2xpath, "xls2x.exe"), inputFile + " -v 4");
+                    checkFiles.convert.runCommand(Path.Join(Form1.b2xpath, "xls2x.exe"), "\"" + inputFile.FullName + "\" -v 4");
                     email.fehler += "Die Datei " + inputFile.Name + " wurde von .xls zu .xlsx umgewandelt\r\n";
                     return Path.ChangeExtension(inputFile.FullName, ".xlsx");
                 }
                 else if (inputFile.FullName.EndsWith(".doc"))
                 {
-                    checkFiles.convert.runCommand(Path.Join(Form1.b2xpath, "doc2x.exe"), inputFile + " -v 4");
+                    checkFiles.convert.runCommand(Path.Join(Form1.b2xpath, "doc2x.exe"), "\"" + inputFile.FullName + "\" -v 4");
                     email.fehler += "Die Datei " + inputFile.Name + " wurde von .doc zu .docx umgewandelt\r\n";
                     return Path.ChangeExtension(inputFile.FullName, ".docx");
                 }
@@ -301,6 +301,7 @@ namespace misaLin
                 {
                     using (Process process = Process.Start(start))
                     {
+                        process.WaitForExit();
                     }
                 }
                 catch (Exception ex)

@@ -253,7 +253,7 @@ namespace misaLin
                     var sender = message.From.Mailboxes.FirstOrDefault();
 
                     // sign the body
-                    message.Body = MultipartSigned.Create(ctx, sender, DigestAlgorithm.Sha1, message.Body);
+                    message.Body = MultipartSigned.Create(ctx, sender, DigestAlgorithm.Sha256, message.Body);
                 }
             }
             public void Sign(MimeMessage message, PgpSecretKey key)
@@ -261,19 +261,22 @@ namespace misaLin
                 using (var ctx = new MyGnuPGContext())
                 {
                     // sign the body
-                    message.Body = MultipartSigned.Create(ctx, key, DigestAlgorithm.Sha1, message.Body);
+                    message.Body = MultipartSigned.Create(ctx, key, DigestAlgorithm.Sha256, message.Body);
                 }
             }
             public static bool Verify(MimeMessage message)
             {
                 if (message.Body is MultipartSigned signed)
                 {
+                    bool any = false;
                     foreach (var sig in signed.Verify())
                     {
                         try
                         {
                             var valid = sig.Verify();
-                            return valid;
+                            if (!valid)
+                                return false;
+                            any = true;
                         }
                         catch (DigitalSignatureVerifyException)
                         {
@@ -283,8 +286,9 @@ namespace misaLin
                             return false;
                         }
                     }
+                    return any;
                 }
-                return true;
+                return false;
             }
         }
         public static void zip_encrypt(string target, List<FileInfo> files, string password)

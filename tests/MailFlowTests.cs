@@ -363,7 +363,10 @@ namespace Tests
                 Senden(Mail("Sauber 1", "Nichts Schlimmes."));
                 Assert.True(Bis(() => File.Exists(w.File("emls/Sauber 1.eml"))));
                 Senden(Mail("Markiert 2", "Siehe Anhang.", Anhang("test.com", Encoding.ASCII.GetBytes(Eicar))));
-                Assert.True(Bis(() => File.Exists(w.File("emls/Markiert 2.eml"))));
+                // Fetched (archive/in) and handled (tmp/eml emptied): neither the marked mail nor its attachment is kept.
+                Assert.True(Bis(() => Directory.GetFiles(w.File("archive/in")).Length == 2 && Directory.GetFiles(w.File("tmp/eml")).Length == 0));
+                Assert.False(File.Exists(w.File("emls/Markiert 2.eml")));
+                Assert.False(File.Exists(w.File("messages/anhang/test.com")));
             });
             Assert.Single(boxen);
             Assert.Contains("Der Virenscanner hat ein Problem mit der Datei", boxen[0]);

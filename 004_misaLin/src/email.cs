@@ -97,7 +97,6 @@ namespace misaLin
                                 string user = reader_selmail.GetString(reader_selmail.GetOrdinal("user"));
                                 string passw = reader_selmail.GetString(reader_selmail.GetOrdinal("passw"));
 
-                                active = true;
                                 if (active)
                                 {
                                     try
@@ -287,7 +286,7 @@ namespace misaLin
             string conID = "";
             string xmail = "";
             string uname = "";
-            string dname = Regex.Replace(message.Subject, "[\\\\/:*?\"<>|]", "");
+            string dname = Regex.Replace(message.Subject ?? "", "[\\\\/:*?\"<>|]", "");
             string from = message.From.ToString().Replace("  ", " ").Replace("<", " ").Replace(">", " ");
             while (from.Contains("  ")) { from = from.Replace("  ", " "); }
 
@@ -488,7 +487,9 @@ namespace misaLin
                                                                 if (File.Exists(mailname1))
                                                                 {
                                                                     MimeMessage mm = MimeMessage.Load(mailname1);
-                                                                    sendMail(mm, mail_timestamp, false);
+                                                                    File.Copy(mailname1, Environment.CurrentDirectory + "/tmp/eml/" + path1 + ".eml", true);
+                                                                    sendMail(mm, path1, false);
+                                                                    timestamp = mail_timestamp;
                                                                     deleteids.Add(mliste_id);
                                                                     File.Delete(mailname1);
                                                                 }
@@ -881,6 +882,10 @@ namespace misaLin
                 {
                     virusGefunden = true;
                     WindowsFormsMessageBox.Show("Der Virenscanner hat ein Problem mit der Datei " + timestamp.ToString() + ".eml gefunden. Sie wird gelöscht");
+                    foreach (FileInfo img in new DirectoryInfo(Environment.CurrentDirectory + "/tmp/image/").GetFiles()) img.Delete();
+                    File.Delete(System.Environment.CurrentDirectory + "/tmp/eml/" + timestamp + ".eml");
+                    File.Delete(System.Environment.CurrentDirectory + "/tmp/mail/" + timestamp + ".eml");
+                    return;
                 }
 
                 String savepath = "" + Form1.emails + "\\";
@@ -1293,7 +1298,7 @@ namespace misaLin
         {
             if (message.Body is MimeKit.Cryptography.MultipartEncrypted)
             {
-                var multipart = entity;
+                var multipart = (MimeKit.Cryptography.MultipartEncrypted)message.Body;
                 using (StreamWriter sw = new StreamWriter(System.Environment.CurrentDirectory + "\\mmmmmm.txt"))
                 {
                     sw.WriteLine(multipart.Decrypt());

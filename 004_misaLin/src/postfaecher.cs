@@ -108,7 +108,7 @@ namespace misaLin
                 // load and out of the constructor.
                 MariaDB conn = new MariaDB("localhost", int.Parse(Form1.port), Form1.database, Form1.username, Form1.password);
                 conn.openConnection();
-                MySqlConnector.MySqlDataReader reader = conn.findRows("SELECT * FROM whitelist");
+                MySqlConnector.MySqlDataReader reader = conn.findRows("SELECT * FROM email");
 
                 if (reader.HasRows)
                 {
@@ -170,8 +170,9 @@ namespace misaLin
             //neuen Eintrag anlegen
             try
             {
-                // This runs whichever database is selected. It makes sure the SQLite email table
+                // This runs only when SQLite is selected. It makes sure the SQLite email table
                 // has a row, because the UPDATE below changes existing rows and never inserts one.
+                if (Form1.sqlite_pfad != "null")
                 using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + Form1.sqlite_pfad))
                 {
                     conn.Open();

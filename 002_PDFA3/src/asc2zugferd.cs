@@ -62,12 +62,14 @@ namespace PDFA3
 
         /// <summary>
         /// Converts the export file at path data and returns the path of the XML file. It returns
-        /// an empty string only when an IOException escapes the outer block. An IOException while
-        /// writing still returns the path, even though the file may be partial or may not exist.
+        /// an empty string when an invoice's totals cannot be converted or an IOException escapes
+        /// the outer block. An IOException while writing still returns the path, even though the
+        /// file may be partial or may not exist.
         /// </summary>
         public static string start(string currentDir, string data)
         {
             string ergebnis;
+            v010 = false;
             try
             {
                 // The name carries a timestamp to hundredths of a second. Two runs within the same
@@ -182,7 +184,7 @@ namespace PDFA3
                     // CreateNew throws an IOException if the file already exists. The inner catch
                     // turns that into returning the path without writing anything.
                     FileStream fst = File.Open(ausgabe, FileMode.CreateNew, FileAccess.Write, FileShare.None);
-                    StreamWriter xml = new StreamWriter(fst, Encoding.Default);
+                    StreamWriter xml = new StreamWriter(fst, new UTF8Encoding(false));
                     using (StreamReader eingabe = new StreamReader(data, Encoding.Default, false))
                     {
                         // Line 068, or 070 without a 068 before it, starts a position: from the second
@@ -1749,8 +1751,7 @@ namespace PDFA3
                     if (nachrart.Equals("INVOIC"))
                     {
                         // If a number conversion below fails, the exception is written to the
-                        // console and none of the body is written. The file then ends after the
-                        // root start tag.
+                        // console, none of the body is written and an empty string is returned.
                         try
                         {
                             double nettoMitFracht;
@@ -1829,6 +1830,8 @@ namespace PDFA3
                         catch (Exception ex)
                         {
                             Console.WriteLine("Z1569 " + ex.ToString());
+                            xml.Close();
+                            return "";
                         }
                     }
                     else if (nachrart.Equals("ORDRSP"))

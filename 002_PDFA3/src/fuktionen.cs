@@ -570,8 +570,8 @@ namespace PDFA3
         }
 
         /// <summary>
-        /// An encrypted PDF ends the process. On an IOException, doc keeps whatever was loaded
-        /// before, or stays null.
+        /// An encrypted PDF ends the process. On an IOException, doc is null, so no earlier
+        /// document is edited in its place.
         /// </summary>
         public static void loadPDFA3(string filename)
         {
@@ -588,6 +588,7 @@ namespace PDFA3
             }
             catch (java.io.IOException es)
             {
+                doc = null;
                 if (profil.ToLower().StartsWith("zugferd"))
                 {
                     StreamWriter sw1 = new StreamWriter(Environment.CurrentDirectory + "\\error.log", true);

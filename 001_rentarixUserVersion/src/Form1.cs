@@ -1617,7 +1617,7 @@ namespace rentarix_User_Version
                 if (beleg_ansprechpartner_informationen[27] != null)
                 {
                     int plz_absender = 0;
-                    string[] absender = beleg_ansprechpartner_informationen[27].Split(';');
+                    string[] absender = (beleg_ansprechpartner_informationen[27] + new string(';', Math.Max(0, 7 - beleg_ansprechpartner_informationen[27].Split(';').Length))).Split(';');
                     foreach (string absend in absender)
                     {
                         if (absender[1] != null && absender[1] != "" && absend.Equals(absender[1]))
@@ -1653,7 +1653,7 @@ namespace rentarix_User_Version
                 if (beleg_ansprechpartner_informationen[19] != null)
                 {
                     int plz_empf = 0;
-                    string[] empf = beleg_ansprechpartner_informationen[19].Split(';');
+                    string[] empf = (beleg_ansprechpartner_informationen[19] + new string(';', Math.Max(0, 7 - beleg_ansprechpartner_informationen[19].Split(';').Length))).Split(';');
                     foreach (string empfan in empf)
                     {
                         if (empf[1] != null && empf[1] != "" && empfan.Equals(empf[1]))
@@ -1791,7 +1791,7 @@ namespace rentarix_User_Version
                     lineHeight++;
 
                     int plz_zurechn = 0;
-                    string[] zurechn = beleg_ansprechpartner_informationen[22].Split(';');
+                    string[] zurechn = (beleg_ansprechpartner_informationen[22] + new string(';', Math.Max(0, 7 - beleg_ansprechpartner_informationen[22].Split(';').Length))).Split(';');
                     foreach (string zueRe in zurechn)
                     {
                         if (zurechn[1] != null && zurechn[1] != "" && zueRe.Equals(zurechn[1]))
@@ -1856,7 +1856,7 @@ namespace rentarix_User_Version
                 if (beleg_ansprechpartner_informationen[25] != null)
                 {
                     int plz_lief = 0;
-                    string[] lieferadr = beleg_ansprechpartner_informationen[25].Split(';');
+                    string[] lieferadr = (beleg_ansprechpartner_informationen[25] + new string(';', Math.Max(0, 7 - beleg_ansprechpartner_informationen[25].Split(';').Length))).Split(';');
                     foreach (string lie in lieferadr)
                     {
                         if (lie != "" && lie != lieferadr[4] && lie != lieferadr[5] && lie != lieferadr[6])
@@ -2065,7 +2065,7 @@ namespace rentarix_User_Version
 
 
                 double laenge1 = oberenRand + (mm * (lineHeighter));
-                double laenge2 = oberenRand + (mm * (lineHeight));
+                double laenge2 = oberenRand + (0.75 * wunitmm * (lineHeight));
 
                 if (laenge1 > laenge2)
                 {
@@ -2079,7 +2079,7 @@ namespace rentarix_User_Version
                 mm = mm + 100;
                 double Zeilenanfang = 0;
                 int hellgrauzaehler = 0;
-                int zaehler = 2;
+                int zaehler = 1;
                 int zaehl_art_rab = 1;
                 double mm2 = mm;
                 for (int z = 0; z < POsNr; z++)
@@ -2620,7 +2620,9 @@ namespace rentarix_User_Version
                                 string gleich = "";
                                 double sum = 0;
                                 sum = Convert.ToDouble(rattCode[Zmst]) + Convert.ToDouble(ratterest[Zmst]);
-                                string s = sum.ToString();
+                                if ((rattCode[Zmst] + ratterest[Zmst]).Contains(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator))
+                                    sum = sum * 100;
+                                string s = Math.Round(sum).ToString("000");
                                 int l = s.Length;
                                 string s2 = s.Substring(0, l - 2);
                                 string s3 = s.Substring(l - 2);
@@ -2670,6 +2672,8 @@ namespace rentarix_User_Version
                     font14 = new XFont("Arial", 12, XFontStyleEx.Bold);
                     hellgrauzaehler++;
                     lineHeight1 = 1;
+                    mm = oberenRand;
+                    ZmsVar = 0;
                 }
 
                 if (beleg_zu_rabatt_informationen[3] != null && beleg_zu_rabatt_informationen[4] != null)

@@ -103,7 +103,7 @@ namespace misaLin
                             {
                                 messageF = client.Inbox.GetMessage(i, default(CancellationToken), null);
                             }
-                            string filebetreff = Regex.Replace(messageF.Subject, @"[//:*?""<>|]", "");
+                            string filebetreff = Regex.Replace(messageF.Subject ?? "", @"[//:*?""<>|]", "");
                             if (!Directory.Exists(Environment.CurrentDirectory + "/tmp/eml/"))
                                 Directory.CreateDirectory(Environment.CurrentDirectory + "/tmp/eml/");
 
@@ -217,7 +217,7 @@ namespace misaLin
                                 int end = inputData.IndexOf("-----END PGP MESSAGE-----");
                                 inputData = inputData.Substring(0, end + 26);
                                 string keyData = "";
-                                string decrypt_subject = messageF.Subject.ToString();
+                                string decrypt_subject = messageF.Subject ?? "";
 
                                 bool decrypt = false;
                                 bool dec_subject = false;

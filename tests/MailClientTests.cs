@@ -302,6 +302,25 @@ namespace Tests
             try { Assert.Equal(new[] { "dialog|OpenFileDialog", "|PDF-Datei nicht als ZUGFeRD-Datei erkannt" }, Dialogs.Answer(() => Click(form, "eRechnungManuellKonvertierenButton_Click"))); }
             finally { Dialogs.Pick = null; }
             Assert.Single(Directory.GetFiles(w.File("Incoming"), "*.pdf"));
+
+            // Records as a hand-written .asc may hold them: addresses of five fields, a delivery address without a
+            // recipient, a 0 % tax line, and an allowance (100/103) on the second position, drawn under it.
+            string Zeichnen(params string[] saetze)
+            {
+                foreach (string pdf in Directory.GetFiles(w.File("Incoming"), "*.pdf")) File.Delete(pdf);
+                File.WriteAllLines(w.File("x.asc"), new[] { "00E", "00P" }.Concat(saetze));
+                Dialogs.Pick = new[] { w.File("x.asc") };
+                try { Assert.Equal(new[] { "dialog|OpenFileDialog" }, Dialogs.Answer(() => Click(form, "eRechnungManuellKonvertierenButton_Click"))); }
+                finally { Dialogs.Pick = null; }
+                return PdfText(Directory.GetFiles(w.File("Incoming"), "*.pdf").Single());
+            }
+            string text = Zeichnen("043;Muster GmbH;;Hauptstr. 1;DE", "028;Kunde GmbH;;Kundenstr. 1;DE", "031;Empfang KG;;Weg 3;DE",
+                "0684012345000017;1", "072Artikel A", "086850.00", "09919", "0684012345000024;2", "072Montage", "086217.00", "09919",
+                "100Treuerabatt", "1035.00", "104217.00", "1450.00", "1560", "1570.00", "1580.00");
+            Assert.Contains("Empfang KG", text);
+            Assert.Contains("0,00", text);
+            Assert.True(text.IndexOf("Treuerabatt") > text.IndexOf("Montage"));
+            Assert.Contains("Lieferweg 2", Zeichnen("043;Muster GmbH;;Hauptstr. 1;DE;80331;München", "034;Lager Nord;;Lieferweg 2;DE;10117;Berlin"));
         }
 
         [Fact]
@@ -362,6 +381,23 @@ namespace Tests
             Click(liste, "btn_changeView_Click");
             Assert.Equal("0|1", Sql(zb, "SELECT ndr || '|' || view FROM whitelist WHERE id = 1"));
             Assert.Empty(daten.Items);
+        }
+
+        [Fact]
+        public void WhitelistReleaseKeepsAStoredMailOfTheSameSubject()
+        {
+            using var w = new WorkDir();
+            Install(w);
+            Absender(w);
+            File.WriteAllText(w.File("emls/Angebot.eml"), "Subject: Angebot\r\n\r\nAlt");
+            using var form = Start();
+            using var liste = Menu<Whitelist>(form, "whitelistAufrufenToolStripMenuItem_Click");
+            Zeile(Priv.Get<ListView>(liste, "whitelistdata"), "1").Selected = true;
+            Assert.Empty(Dialogs.Answer(() => Click(liste, "freigeben_Click")));
+            Assert.Equal("Alt", File.ReadAllText(w.File("emls/Angebot.eml")).Split('\n').Last());
+            Assert.Equal("Guten Tag", File.ReadAllText(w.File("emls/Angebot1.eml")).Split('\n').Last());
+            Assert.Empty(Directory.GetFiles(w.File("Quarantaene")));
+            Assert.Equal("lieferant@example.org", Sql(w.File("rentarix.sqlite"), "SELECT von FROM eml WHERE betreff = 'Angebot1'"));
         }
 
         [Fact]
@@ -468,6 +504,19 @@ namespace Tests
             Assert.Equal("true", Ini(w, "b2x"));
             Assert.Equal("", Ini(w, "b2xpath"));
             Assert.Equal("true", Zeile(daten, "b2x").SubItems[1].Text);
+        }
+
+        [Fact]
+        public void ConfigValuesKeepEqualSignsAndDatabaseLineMayLack()
+        {
+            using var w = new WorkDir();
+            Install(w);
+            File.WriteAllLines(w.File("config.ini"), File.ReadAllLines(w.File("config.ini")).Where(l => !l.StartsWith("sqlite_pfad="))
+                .Select(l => l == "epassw=" ? "epassw=ab=cd" : l));
+            Form1.sqlite_pfad = null;
+            using var form = Start();
+            Assert.Equal("ab=cd", Form1.epassw);
+            Assert.EndsWith("zb.sqlite", Form1.sqlite_pfad);
         }
     }
 }

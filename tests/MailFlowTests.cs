@@ -170,7 +170,9 @@ namespace Tests
             using var w = Install();
             var boxen = Programm(form =>
             {
-                Senden(Mail("Angebot 17", "Guten Tag, das Angebot."));
+                var angebot = Mail("Angebot 17", "Guten Tag, das Angebot.");
+                angebot.Date = new DateTimeOffset(2025, 3, 1, 10, 0, 0, TimeSpan.FromHours(1));
+                Senden(angebot);
                 var antwort = Post(Partner, "Angebot 17 - Authentifizierungscode");
                 string code = Sql("zb.sqlite", "SELECT code FROM whitelist WHERE mfrom = @0 AND active = 0", Partner).ToString();
                 Assert.Contains("Authentifizierungscode " + code + " ", antwort.Subject);
@@ -187,6 +189,9 @@ namespace Tests
                 Assert.Equal(0, Anzahl("zb.sqlite", "SELECT count(*) FROM mailliste"));
                 Assert.Empty(Directory.GetFiles(w.File("Quarantaene")));
                 Assert.Contains("das Angebot", File.ReadAllText(w.File("emls/Angebot 17.eml")));
+                // The released mail keeps its own date, the answer its own.
+                Assert.Contains("01 Mar 2025 10:00:00 +0100", Sql("rentarix.sqlite", "SELECT maildate FROM eml WHERE betreff = 'Angebot 17'").ToString());
+                Assert.DoesNotContain("Mar 2025", Sql("rentarix.sqlite", "SELECT maildate FROM eml WHERE betreff LIKE 'AW Angebot 17%'").ToString());
                 Assert.Contains("Angebot 17", Liste(form));
             });
             Assert.Empty(boxen);
@@ -222,6 +227,30 @@ namespace Tests
                 Assert.Equal(Partner, Sql("rentarix.sqlite", "SELECT von FROM eml WHERE betreff = 'Rechnung 88'"));
                 Assert.Contains("Rechnung 88", Liste(form));
                 Assert.Contains("Empfangsbestätigung für eine Nachricht", Post(Partner, "Empfangsbestätigung (angezeigt) - Rechnung 88").HtmlBody);
+            });
+            Assert.Empty(boxen);
+        }
+
+        [Fact]
+        public void MailOhneBetreffUndMitLinkWirdGespeichert()
+        {
+            using var w = Install();
+            File.WriteAllText(w.File("config.ini"), File.ReadAllText(w.File("config.ini")).Replace("links=false", "links=true"));
+            Partnerzeile();
+            var boxen = Programm(form =>
+            {
+                var ohne = Mail("", "Ganz ohne Betreff.");
+                ohne.Headers.Remove(HeaderId.Subject);
+                Senden(ohne);
+                Assert.True(Bis(() => Anzahl("rentarix.sqlite", "SELECT count(*) FROM eml") == 1));
+                Assert.Contains("Ganz ohne Betreff", File.ReadAllText(Directory.GetFiles(w.File("emls")).Single()));
+
+                // A link is led through the web server with its whole target as one parameter.
+                var link = Mail("Newsletter 9", "");
+                link.Body = new TextPart("html") { Text = "<p>Bitte <a href=\"https://example.org/a?x=1&amp;y=2\">hier</a> klicken.</p>" };
+                Senden(link);
+                Assert.True(Bis(() => File.Exists(w.File("emls/Newsletter 9.eml"))));
+                Assert.Contains("<a href=\"/link?link=https%3A%2F%2Fexample.org%2Fa%3Fx%3D1%26y%3D2\">hier</a>", MimeMessage.Load(w.File("emls/Newsletter 9.eml")).HtmlBody);
             });
             Assert.Empty(boxen);
         }

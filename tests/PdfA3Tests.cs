@@ -137,6 +137,18 @@ namespace Tests
         }
 
         [Fact]
+        public void DatesYearFirstOrWithOneDigitDay()
+        {
+            using var w = new WorkDir();
+            Ini(w, "nein", "nein");
+            Ascii(w.File("r.asc"), "XRECHNUNG3", edit: t => t.Replace("00305.03.2024", "0032024.03.05").Replace("00401.03.2024;", "0041.03.2024;"));
+            Lanrera(w.Path, "r.asc", "out.xml");
+            var xml = Xml(File.ReadAllBytes(w.File("out.xml")));
+            Assert.Equal("20240305", Value(xml.Descendants().First(e => e.Name.LocalName == "IssueDateTime"), "DateTimeString"));
+            Assert.Equal("20240301", Value(xml.Descendants().First(e => e.Name.LocalName == "StartDateTime"), "DateTimeString"));
+        }
+
+        [Fact]
         public void PdfBecomesPdfA3WithEmbeddedInvoice()
         {
             using var w = new WorkDir();
@@ -176,6 +188,18 @@ namespace Tests
             Assert.Contains("0284000001000005;Kunde GmbH;;Kundenstr. 1;DE;10115;Berlin", asc);
             Assert.Contains("08620.00", asc);
             Assert.Contains("14523.80", asc);
+
+            // Three header charges on two positions, the second with a buyer article number: every charge, the
+            // 071 with its own position, the due date once.
+            Ascii(w.File("z2.asc"), "ZUGFERD22", edit: t => ZweiPositionen(t).Replace("0704712\n", "0704712\n071K-99\n")
+                .Replace("0684012345000017;1", "061Fracht\n06510.00\n06719;S\n061Versicherung\n0655.00\n06719;S\n061Zuschlag\n0652.00\n06719;S\n0684012345000017;1"));
+            Pdf(w.File("in2.pdf"));
+            Lanrera(w.Path, "z2.asc", "in2.pdf");
+            Lanrera(w.Path, "in2.pdf");
+            var zwei = File.ReadAllLines(w.File("rechnung.asc")).ToList();
+            Assert.Equal(new[] { "061Fracht", "061Versicherung", "061Zuschlag" }, zwei.Where(l => l.StartsWith("061")));
+            Assert.Equal(zwei.FindLastIndex(l => l.StartsWith("068")) + 2, zwei.IndexOf("071K-99"));
+            Assert.Equal(new[] { "05404.04.2024" }, zwei.Where(l => l.StartsWith("054")));
         }
 
         [Fact]
@@ -190,6 +214,8 @@ namespace Tests
             Assert.Equal(new[] { "00E", "00P" }, asc.Take(2));
             Assert.Contains("002RE-2024-001", asc);
             Assert.Contains("14523.80", asc);
+            Assert.Contains("1513.80", asc);
+            Assert.Equal(new[] { "15619.00", "15720.00", "1583.80" }, asc.Where(l => l.StartsWith("156") || l.StartsWith("157") || l.StartsWith("158")));
         }
 
         [Fact]

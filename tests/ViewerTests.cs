@@ -230,7 +230,8 @@ namespace Tests
             Mail(srv, "Angebot", 1);
             using var form = Start(w, srv);
             string asc = w.File("rechnung.asc");
-            File.WriteAllLines(asc, new[] { "00E", "00P", "043;Muster GmbH;Hauptstraße 1;;12345;Musterstadt;DE", "028;Kunde AG;Weg 2;;54321;Kundenstadt;DE" });
+            // With an invoice recipient of five fields (031) and a 0 % tax line.
+            File.WriteAllLines(asc, new[] { "00E", "00P", "043;Muster GmbH;Hauptstraße 1;;12345;Musterstadt;DE", "028;Kunde AG;Weg 2;;54321;Kundenstadt;DE", "031;Empfang KG;Weg 3;;54321", "15619", "1570.00", "1580.00" });
 
             Dialogs.Pick = new[] { asc };
             try { Assert.Equal(new[] { "dialog|OpenFileDialog" }, Dialogs.Answer(() => Click(form, "eRechnungManuellKonvertierenButton_Click"))); }
@@ -239,6 +240,8 @@ namespace Tests
             Assert.Contains("Rechnungssteller:", text);
             Assert.Contains("Muster GmbH", text);
             Assert.Contains("Kunde AG", text);
+            Assert.Contains("Empfang KG", text);
+            Assert.Contains("0,00", text);
         }
 
         const string XRechnung = @"<?xml version=""1.0"" encoding=""UTF-8""?>

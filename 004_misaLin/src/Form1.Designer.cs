@@ -1,7 +1,7 @@
 namespace misaLin
 {
     // Designer part of Form1: the controls declared in Form1.cs, created and wired to the handlers of
-    // the other parts. Dispose is in Form1.5.cs.
+    // the other parts. Dispose is in Form1.Config.cs.
     partial class Form1
     {
         private void InitializeComponent()

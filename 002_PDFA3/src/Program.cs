@@ -28,6 +28,9 @@ namespace PDFA3
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+            // The converters read the records' amounts with a comma as decimal separator (e.g.
+            // asc2zugferd211's Replace('.', ',')), whatever culture the program is started in.
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
 
             // The arguments are sorted out by their count and by their file ending, and the ending
             // is compared without regard to case.

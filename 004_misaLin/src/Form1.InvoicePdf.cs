@@ -268,14 +268,14 @@ namespace misaLin
                                 kopf[1] = "GTIN";
                                 // Record 068 is split on ';'. Field 0 goes to f3, and field 1 (if
                                 // present and not empty) goes to f5.
-                                string[] f28 = zeile.Substring(3).Split(';');
+                                string[] felder = zeile.Substring(3).Split(';');
                                 try
                                 {
-                                    // Without a ';', f28[1] throws and the catch below falls back
+                                    // Without a ';', felder[1] throws and the catch below falls back
                                     // to the running number, the same as for an empty field 1. For
                                     // example, the third such position shows "3".
-                                    if (!f28[1].Equals(""))
-                                        f5[i] = f28[1];
+                                    if (!felder[1].Equals(""))
+                                        f5[i] = felder[1];
                                     else
                                         f5[i] = i10.ToString();
                                 }
@@ -285,7 +285,7 @@ namespace misaLin
                                 }
                                     
                                     
-                                f3[i] =f28[0];
+                                f3[i] =felder[0];
                                 sit[0] = 60;
                                 sit[1] = 80;
                                 i10++;
@@ -352,8 +352,8 @@ namespace misaLin
                                 // "12,50;EUR" gives "12,50".
                                 if (zeile.Substring(3).Contains(";"))
                                 {
-                                    f28 = zeile.Substring(3).Split(';');
-                                    f14[i] = f28[0];
+                                    felder = zeile.Substring(3).Split(';');
+                                    f14[i] = felder[0];
                                 }
                                 else
                                     f14[i] = zeile.Substring(3);
@@ -392,8 +392,8 @@ namespace misaLin
                                 // ';' is shown.
                                 if (zeile.Substring(3).Contains(";"))
                                 {
-                                    f28 = zeile.Substring(3).Split(';');
-                                    f_mwst[i] = f28[0];
+                                    felder = zeile.Substring(3).Split(';');
+                                    f_mwst[i] = felder[0];
                                 }
                                 else
                                     f_mwst[i] = zeile.Substring(3);
@@ -532,26 +532,26 @@ namespace misaLin
                     // The address is split on ';'. Field 1 is the bold name, and fields 4, 5 and 6
                     // are drawn side by side on one line, 30 pt apart. A record with fewer than
                     // seven fields is filled up with empty fields first.
-                    string[] f28 = (f[27] + new string(';', Math.Max(0, 7 - f[27].Split(';').Length))).Split(';');
-                    foreach (string blubb in f28)
+                    string[] absender = (f[27] + new string(';', Math.Max(0, 7 - f[27].Split(';').Length))).Split(';');
+                    foreach (string feld in absender)
                     {
                         // The name is drawn bold here. It also appears in plain text further down
                         // only if it equals field 4, 5 or 6.
-                        if (f28[1] != null && !f28[1].Equals("") && blubb.Equals(f28[1]))
+                        if (absender[1] != null && !absender[1].Equals("") && feld.Equals(absender[1]))
                         {
-                            textformattierer.DrawString(f28[1], schriftart_fett, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.4 * blatt.Width, y));
+                            textformattierer.DrawString(absender[1], schriftart_fett, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.4 * blatt.Width, y));
                             z1++;
                         }
-                        if (!blubb.Equals("") && !blubb.Equals(f28[1]) && !blubb.Equals(f28[4]) && !blubb.Equals(f28[5]) && !blubb.Equals(f28[6]))
+                        if (!feld.Equals("") && !feld.Equals(absender[1]) && !feld.Equals(absender[4]) && !feld.Equals(absender[5]) && !feld.Equals(absender[6]))
                         {
-                            textformattierer.DrawString(blubb, schriftart_3, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.5 * blatt.Width-2*versatz_links, y));
+                            textformattierer.DrawString(feld, schriftart_3, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.5 * blatt.Width-2*versatz_links, y));
                             z1++;
                         }
-                        else if (blubb.Equals(f28[4]) || blubb.Equals(f28[5]) || blubb.Equals(f28[6]))
+                        else if (feld.Equals(absender[4]) || feld.Equals(absender[5]) || feld.Equals(absender[6]))
                         {
                             // Fields 4..6 share one line, and f27a moves each one 30 pt to the
                             // right.
-                            textformattierer.DrawString(blubb, schriftart_3, XBrushes.Black, new XRect(versatz_links+30*f27a, (seite_2 * z1), 0.5 * blatt.Width-2*versatz_links-70, y));
+                            textformattierer.DrawString(feld, schriftart_3, XBrushes.Black, new XRect(versatz_links+30*f27a, (seite_2 * z1), 0.5 * blatt.Width-2*versatz_links-70, y));
                             f27a++;
                         }
                         
@@ -565,7 +565,7 @@ namespace misaLin
                         }
                         // A field longer than 40 characters is taken to wrap, so one extra line is
                         // reserved.
-                        if (blubb.Length > 40)
+                        if (feld.Length > 40)
                         {
                             z1++;
                         }
@@ -581,22 +581,22 @@ namespace misaLin
                 if (f[19] != null)
                 {
                     int f19a = 0;
-                    string[] f28 = (f[19] + new string(';', Math.Max(0, 7 - f[19].Split(';').Length))).Split(';');
-                    foreach (string blubb in f28)
+                    string[] empfaenger = (f[19] + new string(';', Math.Max(0, 7 - f[19].Split(';').Length))).Split(';');
+                    foreach (string feld in empfaenger)
                     {
-                        if (f28[1] != null && !f28[1].Equals("") && blubb.Equals(f28[1]))
+                        if (empfaenger[1] != null && !empfaenger[1].Equals("") && feld.Equals(empfaenger[1]))
                         {
-                            textformattierer.DrawString(f28[1], schriftart_fett, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.4 * blatt.Width, y));
+                            textformattierer.DrawString(empfaenger[1], schriftart_fett, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.4 * blatt.Width, y));
                             z1++;
                         }
-                        if (!blubb.Equals("") && !blubb.Equals(f28[1]) && !blubb.Equals(f28[4]) && !blubb.Equals(f28[5]) && !blubb.Equals(f28[6]))
+                        if (!feld.Equals("") && !feld.Equals(empfaenger[1]) && !feld.Equals(empfaenger[4]) && !feld.Equals(empfaenger[5]) && !feld.Equals(empfaenger[6]))
                         {
-                            textformattierer.DrawString(blubb, schriftart, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.5 * blatt.Width, (y*0.5)));
+                            textformattierer.DrawString(feld, schriftart, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.5 * blatt.Width, (y*0.5)));
                             z1++;
                         }
-                        else if (blubb.Equals(f28[4]) || blubb.Equals(f28[5]) || blubb.Equals(f28[6]))
+                        else if (feld.Equals(empfaenger[4]) || feld.Equals(empfaenger[5]) || feld.Equals(empfaenger[6]))
                         {
-                            textformattierer.DrawString(blubb, schriftart, XBrushes.Black, new XRect(versatz_links + 30 * f19a, (seite_2 * z1), 0.5 * blatt.Width, (y * 0.5)));
+                            textformattierer.DrawString(feld, schriftart, XBrushes.Black, new XRect(versatz_links + 30 * f19a, (seite_2 * z1), 0.5 * blatt.Width, (y * 0.5)));
                             f19a++;
                         }
 
@@ -607,7 +607,7 @@ namespace misaLin
                             z1++;
                             z1++;
                         }
-                        if (blubb.Length > 40)
+                        if (feld.Length > 40)
                         {
                             z1++;
                         }
@@ -629,12 +629,12 @@ namespace misaLin
                     textformattierer.DrawString("Regulierer:", schriftart, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.5 * blatt.Width, y));
                     if (f[30] != null)
                     {
-                        string[] f28 = f[30].Split(';');
-                        foreach (string bvbfdscx in f28)
+                        string[] regulierer = f[30].Split(';');
+                        foreach (string feld in regulierer)
                         {
-                            if (!bvbfdscx.Equals(""))
+                            if (!feld.Equals(""))
                             {
-                                textformattierer.DrawString(bvbfdscx, schriftart, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.5 * blatt.Width, y));
+                                textformattierer.DrawString(feld, schriftart, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.5 * blatt.Width, y));
                                 z1++;
                             }
                         }
@@ -646,12 +646,12 @@ namespace misaLin
                     }
                     if (f[32] != null)
                     {
-                        string[] f28 = f[32].Split(';');
-                        foreach (string bvbfdscx in f28)
+                        string[] regulierer = f[32].Split(';');
+                        foreach (string feld in regulierer)
                         {
-                            if (!bvbfdscx.Equals(""))
+                            if (!feld.Equals(""))
                             {
-                                textformattierer.DrawString(bvbfdscx, schriftart, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.5 * blatt.Width, y));
+                                textformattierer.DrawString(feld, schriftart, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.5 * blatt.Width, y));
                                 z1++;
                             }
                         }
@@ -670,41 +670,40 @@ namespace misaLin
                         // above. The 7 lines taken off at the end of the block keep the z1 count
                         // one line lower than before it.
                         z1 += 6;
-                        string[] blah1 = new string[6];
                         // Split never returns null elements, so each null test only has an effect
                         // by throwing when the array is too short. The catch then skips this and
                         // all later contact lines.
-                        blah1 = f[21].Split(';');
+                        string[] kontakt = f[21].Split(';');
                             
-                        if (blah1[0] != null && !blah1[0].Equals(""))
+                        if (kontakt[0] != null && !kontakt[0].Equals(""))
                         {
                             textformattierer.DrawString("Ust.-ID: ", schriftart_2, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.5 * blatt.Width-2*versatz_links, y));
-                            textformattierer.DrawString(blah1[0], schriftart_2, XBrushes.Black, new XRect(versatz_links + 70, (seite_2 * z1), 0.5 * blatt.Width-2*versatz_links-70, y));
+                            textformattierer.DrawString(kontakt[0], schriftart_2, XBrushes.Black, new XRect(versatz_links + 70, (seite_2 * z1), 0.5 * blatt.Width-2*versatz_links-70, y));
                             z1++;
                         }
-                            if (blah1[2] != null && !blah1[1].Equals(""))
+                            if (kontakt[2] != null && !kontakt[1].Equals(""))
                             {
                                 textformattierer.DrawString("Ansprechpartner: ", schriftart_2, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.5 * blatt.Width-2*versatz_links, y));
-                                textformattierer.DrawString(blah1[1], schriftart_2, XBrushes.Black, new XRect(versatz_links + 70, (seite_2 * z1), 0.5 * blatt.Width-2*versatz_links-70, y));
+                                textformattierer.DrawString(kontakt[1], schriftart_2, XBrushes.Black, new XRect(versatz_links + 70, (seite_2 * z1), 0.5 * blatt.Width-2*versatz_links-70, y));
                                 z1++;
                             }
-                            if (blah1[3] != null && !blah1[2].Equals(""))
+                            if (kontakt[3] != null && !kontakt[2].Equals(""))
                             {
                                 textformattierer.DrawString("Telefon: ", schriftart_2, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.5 * blatt.Width-2*versatz_links, y));
-                                textformattierer.DrawString(blah1[2], schriftart_2, XBrushes.Black, new XRect(versatz_links + 70, (seite_2 * z1), 0.5 * blatt.Width -2*versatz_links-70, y));
+                                textformattierer.DrawString(kontakt[2], schriftart_2, XBrushes.Black, new XRect(versatz_links + 70, (seite_2 * z1), 0.5 * blatt.Width -2*versatz_links-70, y));
                                 z1++;
                             }
 
-                        if (blah1[4] != null && !blah1[3].Equals(""))
+                        if (kontakt[4] != null && !kontakt[3].Equals(""))
                         {
                             textformattierer.DrawString("Fax: ", schriftart_2, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.5 * blatt.Width-2*versatz_links, y));
-                            textformattierer.DrawString(blah1[3], schriftart_2, XBrushes.Black, new XRect(versatz_links + 70, (seite_2 * z1), 0.5 * blatt.Width -2*versatz_links-70, y));
+                            textformattierer.DrawString(kontakt[3], schriftart_2, XBrushes.Black, new XRect(versatz_links + 70, (seite_2 * z1), 0.5 * blatt.Width -2*versatz_links-70, y));
                             z1++;
                         }
-                        if (blah1[5] != null && !blah1[4].Equals(""))
+                        if (kontakt[5] != null && !kontakt[4].Equals(""))
                         {
                             textformattierer.DrawString("EMail: ", schriftart_2, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.5 * blatt.Width-2*versatz_links, y));
-                            textformattierer.DrawString(blah1[4], schriftart_2, XBrushes.Black, new XRect(versatz_links + 70, (seite_2 * z1), 0.5 * blatt.Width-2*versatz_links-70, y));
+                            textformattierer.DrawString(kontakt[4], schriftart_2, XBrushes.Black, new XRect(versatz_links + 70, (seite_2 * z1), 0.5 * blatt.Width-2*versatz_links-70, y));
                             z1++;
                         }
                     z1 -= 7;
@@ -720,12 +719,12 @@ namespace misaLin
 
                 if (f[24] != null)
                     {
-                        string[] f28 = f[24].Split(';');
-                        foreach (string blubberblasenfisch in f28)
+                        string[] verkaeufer = f[24].Split(';');
+                        foreach (string feld in verkaeufer)
                         {
-                            if (!blubberblasenfisch.Equals(""))
+                            if (!feld.Equals(""))
                             {
-                                textformattierer.DrawString(blubberblasenfisch, schriftart_2, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.5 * blatt.Width, y));
+                                textformattierer.DrawString(feld, schriftart_2, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.5 * blatt.Width, y));
                                 z1++;
                             }
                         }
@@ -737,27 +736,27 @@ namespace misaLin
                     textformattierer.DrawString("Rechnungsempfänger:", schriftart_3, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.5 * blatt.Width, y));
                     z1++;
                     int f22a = 0;
-                    string[] f28 = (f[22] + new string(';', Math.Max(0, 7 - f[22].Split(';').Length))).Split(';');
-                    foreach (string blubb in f28)
+                    string[] empfaenger = (f[22] + new string(';', Math.Max(0, 7 - f[22].Split(';').Length))).Split(';');
+                    foreach (string feld in empfaenger)
                     {
-                        if (f28[1] != null && !f28[1].Equals("") && blubb.Equals(f28[1]))
+                        if (empfaenger[1] != null && !empfaenger[1].Equals("") && feld.Equals(empfaenger[1]))
                         {
-                            textformattierer.DrawString(f28[1], schriftart_fett, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.4 * blatt.Width, y));
+                            textformattierer.DrawString(empfaenger[1], schriftart_fett, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.4 * blatt.Width, y));
                             z1++;
                         }
-                        if (!blubb.Equals("") && !blubb.Equals(f28[1]) && !blubb.Equals(f28[4]) && !blubb.Equals(f28[5]) && !blubb.Equals(f28[6]))
+                        if (!feld.Equals("") && !feld.Equals(empfaenger[1]) && !feld.Equals(empfaenger[4]) && !feld.Equals(empfaenger[5]) && !feld.Equals(empfaenger[6]))
                         {
-                            textformattierer.DrawString(blubb, schriftart, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.5 * blatt.Width, (y*0.5)));
+                            textformattierer.DrawString(feld, schriftart, XBrushes.Black, new XRect(versatz_links, (seite_2 * z1), 0.5 * blatt.Width, (y*0.5)));
                             z1++;
                         }
-                        else if (blubb.Equals(f28[4]) || blubb.Equals(f28[5]) || blubb.Equals(f28[6]))
+                        else if (feld.Equals(empfaenger[4]) || feld.Equals(empfaenger[5]) || feld.Equals(empfaenger[6]))
                         {
-                            textformattierer.DrawString(blubb, schriftart, XBrushes.Black, new XRect(versatz_links + 30 * f22a, (seite_2 * z1), 0.5 * blatt.Width, (y * 0.5)));
+                            textformattierer.DrawString(feld, schriftart, XBrushes.Black, new XRect(versatz_links + 30 * f22a, (seite_2 * z1), 0.5 * blatt.Width, (y * 0.5)));
                             f22a++;
                         }
 
 
-                        if (blubb.Length > 40)
+                        if (feld.Length > 40)
                         {
                             z1++;
                         }
@@ -818,17 +817,17 @@ namespace misaLin
                 {
                     textformattierer.DrawString("Lieferadresse:", schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width, (seite_2 * z2), 70, y));
                     int f25a = 0;
-                    string[] f28 = (f[25] + new string(';', Math.Max(0, 7 - f[25].Split(';').Length))).Split(';');
-                    foreach (string blubb in f28)
+                    string[] lieferadresse = (f[25] + new string(';', Math.Max(0, 7 - f[25].Split(';').Length))).Split(';');
+                    foreach (string feld in lieferadresse)
                     {
-                        if (!blubb.Equals("") && !blubb.Equals(f28[4]) && !blubb.Equals(f28[5]) && !blubb.Equals(f28[6]))
+                        if (!feld.Equals("") && !feld.Equals(lieferadresse[4]) && !feld.Equals(lieferadresse[5]) && !feld.Equals(lieferadresse[6]))
                         {
-                            textformattierer.DrawString(blubb, schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5*blatt.Width+70, (seite_2 * z2), 0.5 * blatt.Width-2*versatz_links-70, y));
+                            textformattierer.DrawString(feld, schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5*blatt.Width+70, (seite_2 * z2), 0.5 * blatt.Width-2*versatz_links-70, y));
                             z2++;
                         }
-                        else if (blubb.Equals(f28[4]) || blubb.Equals(f28[5]) || blubb.Equals(f28[6]))
+                        else if (feld.Equals(lieferadresse[4]) || feld.Equals(lieferadresse[5]) || feld.Equals(lieferadresse[6]))
                         {
-                            textformattierer.DrawString(blubb, schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70 + 30*f25a, (seite_2 * z2), 0.5 * blatt.Width-2*versatz_links - 70, y));
+                            textformattierer.DrawString(feld, schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70 + 30*f25a, (seite_2 * z2), 0.5 * blatt.Width-2*versatz_links - 70, y));
                             f25a++;
                         }
 
@@ -842,7 +841,7 @@ namespace misaLin
                         }
                         // In the narrower right column, fields over 30 characters get an extra
                         // line.
-                        if (blubb.Length > 30)
+                        if (feld.Length > 30)
                         {
                             z2++;
                         }
@@ -852,53 +851,52 @@ namespace misaLin
                     {
                         if (f[28] != null)
                         {
-                            string[] blah2 = new string[6];
                             // Split never returns nulls, so each null test only guards against a
                             // short array. The first index past the end throws, and the catch
                             // drops the remaining bank lines.
-                            blah2 = f[28].Split(';');
+                            string[] zahlungsdaten = f[28].Split(';');
                                 
-                            if (blah2[0] != null && !blah2[0].Equals(""))
+                            if (zahlungsdaten[0] != null && !zahlungsdaten[0].Equals(""))
                             {
                                 textformattierer.DrawString("Lieferantennr.: ", schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links, y));
-                                textformattierer.DrawString(blah2[0], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
+                                textformattierer.DrawString(zahlungsdaten[0], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
                                 z2++;
                             }
-                                if (blah2[1] != null && !blah2[1].Equals(""))
+                                if (zahlungsdaten[1] != null && !zahlungsdaten[1].Equals(""))
                                 {
                                     textformattierer.DrawString("IBAN: ", schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links, y));
-                                    textformattierer.DrawString(blah2[1], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
+                                    textformattierer.DrawString(zahlungsdaten[1], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
                                     z2++;
                                 }
-                                if (blah2[2] != null && !blah2[2].Equals(""))
+                                if (zahlungsdaten[2] != null && !zahlungsdaten[2].Equals(""))
                                 {
                                     textformattierer.DrawString("BIC: ", schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links, y));
-                                    textformattierer.DrawString(blah2[2], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
+                                    textformattierer.DrawString(zahlungsdaten[2], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
                                     z2++;
                                 }
 
-                            if (blah2[3] != null && !blah2[3].Equals(""))
+                            if (zahlungsdaten[3] != null && !zahlungsdaten[3].Equals(""))
                             {
                                 textformattierer.DrawString("Leitweg-ID: ", schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links, y));
-                                textformattierer.DrawString(blah2[3], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
+                                textformattierer.DrawString(zahlungsdaten[3], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
                                 z2++;
                             }
-                            if (blah2[4] != null && !blah2[4].Equals(""))
+                            if (zahlungsdaten[4] != null && !zahlungsdaten[4].Equals(""))
                             {
                                 textformattierer.DrawString("Zahlungsmittel: ", schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links, y));
-                                textformattierer.DrawString(blah2[4], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
+                                textformattierer.DrawString(zahlungsdaten[4], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
                                 z2++;
                             }
-                                if (blah2[5] != null && !blah2[5].Equals(""))
+                                if (zahlungsdaten[5] != null && !zahlungsdaten[5].Equals(""))
                                 {
                                     textformattierer.DrawString("Mandatsreferenz: ", schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links, y));
-                                    textformattierer.DrawString(blah2[5], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
+                                    textformattierer.DrawString(zahlungsdaten[5], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
                                     z2++;
                                 }
-                                if (blah2[6] != null && !blah2[6].Equals(""))
+                                if (zahlungsdaten[6] != null && !zahlungsdaten[6].Equals(""))
                                 {
                                     textformattierer.DrawString("Gläubiger-ID: ", schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links, y));
-                                    textformattierer.DrawString(blah2[6], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
+                                    textformattierer.DrawString(zahlungsdaten[6], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
                                     z2++;
                                 }
                         }
@@ -911,45 +909,44 @@ namespace misaLin
                     {
                         if (f[29] != null)
                         {
-                            string[] blah3 = new string[5];
                             // Same short-array rule as above: the first missing field ends the
                             // block through the catch.
-                            blah3 = f[29].Split(';');
+                            string[] lieferantenkontakt = f[29].Split(';');
                                 
-                                    if (blah3[0] != null && !blah3[0].Equals(""))
+                                    if (lieferantenkontakt[0] != null && !lieferantenkontakt[0].Equals(""))
                                     {
                                         textformattierer.DrawString("Ust.-ID(Lieferant): ", schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links, y));
-                                        textformattierer.DrawString(blah3[0], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
+                                        textformattierer.DrawString(lieferantenkontakt[0], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
                                         z2++;
                                     }
-                                    if (blah3[1] != null && !blah3[1].Equals(""))
+                                    if (lieferantenkontakt[1] != null && !lieferantenkontakt[1].Equals(""))
                                     {
                                         textformattierer.DrawString("Ust.-ID(Eigene): ", schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links, y));
-                                        textformattierer.DrawString(blah3[1], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
+                                        textformattierer.DrawString(lieferantenkontakt[1], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
                                         z2++;
                                     }
-                                if (blah3[2] != null && !blah3[2].Equals(""))
+                                if (lieferantenkontakt[2] != null && !lieferantenkontakt[2].Equals(""))
                                 {
                                     textformattierer.DrawString("Ansprechpartner: ", schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links, y));
-                                    textformattierer.DrawString(blah3[2], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
+                                    textformattierer.DrawString(lieferantenkontakt[2], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
                                     z2++;
                                 }
-                                if (blah3[3] != null && !blah3[3].Equals(""))
+                                if (lieferantenkontakt[3] != null && !lieferantenkontakt[3].Equals(""))
                                 {
                                     textformattierer.DrawString("Telefon: ", schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links, y));
-                                    textformattierer.DrawString(blah3[3], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
+                                    textformattierer.DrawString(lieferantenkontakt[3], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
                                     z2++;
                                 }
-                                if (blah3[4] != null && !blah3[4].Equals(""))
+                                if (lieferantenkontakt[4] != null && !lieferantenkontakt[4].Equals(""))
                                 {
                                     textformattierer.DrawString("Fax: ", schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links, y));
-                                    textformattierer.DrawString(blah3[4], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
+                                    textformattierer.DrawString(lieferantenkontakt[4], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
                                     z2++;
                                 }
-                                if (blah3[5] != null && !blah3[5].Equals(""))
+                                if (lieferantenkontakt[5] != null && !lieferantenkontakt[5].Equals(""))
                                 {
                                     textformattierer.DrawString("Email: ", schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links, y));
-                                    textformattierer.DrawString(blah3[5], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
+                                    textformattierer.DrawString(lieferantenkontakt[5], schriftart_2, XBrushes.Black, new XRect(versatz_links + 0.5 * blatt.Width + 70, (seite_2 * z2), 0.5 * blatt.Width - 2 * versatz_links - 70, y));
                                     z2++;
                                 }
                         }
@@ -1413,11 +1410,11 @@ namespace misaLin
                         int zi3 = 0;
                         if (f27[1, zi] != null)
                         {
-                            string[] blah8 = f27[1, zi].Split(';');
+                            string[] kondition = f27[1, zi].Split(';');
                             // Draws every allowance row whose tag equals the current position
                             // counter. The string form z1.ToString() is the comparison that can
                             // match.
-                            while (blah8[0].Equals(z1) || blah8[0] == z1.ToString())
+                            while (kondition[0].Equals(z1) || kondition[0] == z1.ToString())
                             {
 
                                 // Each allowance row adds half a unit (20 pt) to c. seite_2 is
@@ -1435,7 +1432,7 @@ namespace misaLin
                                 { seite_2 = seite_2 + versatz_oben; }
                                 if (f27[1, zi] != null)
                                 {
-                                    textformattierer_2.DrawString(blah8[1], schriftart_3, XBrushes.Black, new XRect(versatz_links, seite_2 + zi3*0.75*abstand, 75, y));
+                                    textformattierer_2.DrawString(kondition[1], schriftart_3, XBrushes.Black, new XRect(versatz_links, seite_2 + zi3*0.75*abstand, 75, y));
                                 }
                                 if (f27[2, zi] != null)
                                 {
@@ -1468,11 +1465,11 @@ namespace misaLin
                                 // rows.
                                 if (f27[1, zi] != null)
                                 {
-                                    string[] blah9 = f27[1, zi].Split(';');
-                                    blah8[0] = blah9[0];
+                                    string[] naechste_kondition = f27[1, zi].Split(';');
+                                    kondition[0] = naechste_kondition[0];
                                 }
                                 else
-                                    blah8[0] = "a";
+                                    kondition[0] = "a";
                             }
 
                         }

@@ -1473,8 +1473,8 @@ namespace rentarix_User_Version
                             position_bezeichnung[11] = "Einzelpreis";
                             if (zeilendaten.Substring(3).Contains(";"))
                             {
-                                string[] achtung = zeilendaten.Substring(3).Split(';');
-                                POsZuAblProzent[POsNr] = achtung[0];
+                                string[] felder = zeilendaten.Substring(3).Split(';');
+                                POsZuAblProzent[POsNr] = felder[0];
                             }
                             else
                                 POsZuAblProzent[POsNr] = zeilendaten.Substring(3);
@@ -1509,8 +1509,8 @@ namespace rentarix_User_Version
                             position_bezeichnung[17] = "MwSt";
                             if (zeilendaten.Substring(3).Contains(";"))
                             {
-                                string[] achtung = zeilendaten.Substring(3).Split(';');
-                                POsAnmerkungen[POsNr] = achtung[0]; //MwSt
+                                string[] felder = zeilendaten.Substring(3).Split(';');
+                                POsAnmerkungen[POsNr] = felder[0]; //MwSt
                             }
                             else
                                 POsAnmerkungen[POsNr] = zeilendaten.Substring(3); //MwSt
@@ -1721,7 +1721,7 @@ namespace rentarix_User_Version
                     }
                 }
 
-                //Auftrag
+                //Kontakt
 
                 //USTID
                 try
@@ -1733,36 +1733,35 @@ namespace rentarix_User_Version
 
 
 
-                        string[] Auftrag = new string[6];
-                        Auftrag = beleg_ansprechpartner_informationen[21].Split(';');
-                        if (Auftrag[0] != null && Auftrag[0] != "")
+                        string[] kontakt = beleg_ansprechpartner_informationen[21].Split(';');
+                        if (kontakt[0] != null && kontakt[0] != "")
                         {
                             tf.DrawString("Ust.-ID: ", font8, XBrushes.Black, new XRect(linkerRand, mm * lineHeight, 0.5 * page.Width - (2 * linkerRand), zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
-                            tf.DrawString(Auftrag[0], font8, XBrushes.Black, new XRect(linkerRand + 70, mm * lineHeight, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
+                            tf.DrawString(kontakt[0], font8, XBrushes.Black, new XRect(linkerRand + 70, mm * lineHeight, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
                             lineHeight++;
                         }
-                        if (Auftrag[2] != null && Auftrag[1] != "")
+                        if (kontakt[2] != null && kontakt[1] != "")
                         {
                             tf.DrawString("Ansprechpartner: ", font8, XBrushes.Black, new XRect(linkerRand, mm * lineHeight, 0.5 * page.Width - (2 * linkerRand), zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
-                            tf.DrawString(Auftrag[1], font8, XBrushes.Black, new XRect(linkerRand + 70, mm * lineHeight, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
+                            tf.DrawString(kontakt[1], font8, XBrushes.Black, new XRect(linkerRand + 70, mm * lineHeight, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
                             lineHeight++;
                         }
-                        if (Auftrag[3] != null && Auftrag[2] != "")
+                        if (kontakt[3] != null && kontakt[2] != "")
                         {
                             tf.DrawString("Telefon: ", font8, XBrushes.Black, new XRect(linkerRand, mm * lineHeight, 0.5 * page.Width - (2 * linkerRand), zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
-                            tf.DrawString(Auftrag[2], font8, XBrushes.Black, new XRect(linkerRand + 70, mm * lineHeight, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
+                            tf.DrawString(kontakt[2], font8, XBrushes.Black, new XRect(linkerRand + 70, mm * lineHeight, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
                             lineHeight++;
                         }
-                        if (Auftrag[4] != null && Auftrag[3] != "")
+                        if (kontakt[4] != null && kontakt[3] != "")
                         {
                             tf.DrawString("Fax: ", font8, XBrushes.Black, new XRect(linkerRand, mm * lineHeight, 0.5 * page.Width - (2 * linkerRand), zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
-                            tf.DrawString(Auftrag[3], font8, XBrushes.Black, new XRect(linkerRand + 70, mm * lineHeight, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
+                            tf.DrawString(kontakt[3], font8, XBrushes.Black, new XRect(linkerRand + 70, mm * lineHeight, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
                             lineHeight++;
                         }
-                        if (Auftrag[5] != null && Auftrag[4] != "")
+                        if (kontakt[5] != null && kontakt[4] != "")
                         {
                             tf.DrawString("EMail: ", font8, XBrushes.Black, new XRect(linkerRand, mm * lineHeight, 0.5 * page.Width - (2 * linkerRand), zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
-                            tf.DrawString(Auftrag[4], font8, XBrushes.Black, new XRect(linkerRand + 70, mm * lineHeight, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
+                            tf.DrawString(kontakt[4], font8, XBrushes.Black, new XRect(linkerRand + 70, mm * lineHeight, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
                             lineHeight++;
                         }
                         lineHeight = lineHeight - 7; //merken
@@ -1884,48 +1883,47 @@ namespace rentarix_User_Version
                 {
                     if (beleg_ansprechpartner_informationen[28] != null)
                     {
-                        string[] Auftg = new string[6];
-                        Auftg = beleg_ansprechpartner_informationen[28].Split(';');
-                        if (Auftg[0] != null && Auftg[0] != "")
+                        string[] zahlungsdaten = beleg_ansprechpartner_informationen[28].Split(';');
+                        if (zahlungsdaten[0] != null && zahlungsdaten[0] != "")
                         {
                             tf.DrawString("Lieferantennr.: ", font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand), zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
-                            tf.DrawString(Auftg[0], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
+                            tf.DrawString(zahlungsdaten[0], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
                             lineHeighter++;
                         }
-                        if (Auftg[1] != null && Auftg[1] != "")
+                        if (zahlungsdaten[1] != null && zahlungsdaten[1] != "")
                         {
                             tf.DrawString("IBAN: ", font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand), zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
-                            tf.DrawString(Auftg[1], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
+                            tf.DrawString(zahlungsdaten[1], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
                             lineHeighter++;
                         }
-                        if (Auftg[2] != null && Auftg[2] != "")
+                        if (zahlungsdaten[2] != null && zahlungsdaten[2] != "")
                         {
                             tf.DrawString("BIC: ", font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand), zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
-                            tf.DrawString(Auftg[2], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
+                            tf.DrawString(zahlungsdaten[2], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
                             lineHeighter++;
                         }
-                        if (Auftg[3] != null && Auftg[3] != "")
+                        if (zahlungsdaten[3] != null && zahlungsdaten[3] != "")
                         {
                             tf.DrawString("Leitweg-ID: ", font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand), zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
-                            tf.DrawString(Auftg[3], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
+                            tf.DrawString(zahlungsdaten[3], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
                             lineHeighter++;
                         }
-                        if (Auftg[4] != null && Auftg[4] != "")
+                        if (zahlungsdaten[4] != null && zahlungsdaten[4] != "")
                         {
                             tf.DrawString("Zahlungsmittel: ", font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand), zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
-                            tf.DrawString(Auftg[4], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
+                            tf.DrawString(zahlungsdaten[4], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
                             lineHeighter++;
                         }
-                        if (Auftg[5] != null && Auftg[5] != "")
+                        if (zahlungsdaten[5] != null && zahlungsdaten[5] != "")
                         {
                             tf.DrawString("Mandatsreferenz: ", font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand), zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
-                            tf.DrawString(Auftg[5], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
+                            tf.DrawString(zahlungsdaten[5], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
                             lineHeighter++;
                         }
-                        if (Auftg[6] != null && Auftg[6] != "")
+                        if (zahlungsdaten[6] != null && zahlungsdaten[6] != "")
                         {
                             tf.DrawString("Gläubiger-ID: ", font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand), zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
-                            tf.DrawString(Auftg[6], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
+                            tf.DrawString(zahlungsdaten[6], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
                             lineHeighter++;
                         }
                     }
@@ -1936,42 +1934,41 @@ namespace rentarix_User_Version
                 {
                     if (beleg_ansprechpartner_informationen[29] != null)
                     {
-                        string[] Auftgs = new string[5];
-                        Auftgs = beleg_ansprechpartner_informationen[29].Split(';');
-                        if (Auftgs[0] != null && Auftgs[0] != "")
+                        string[] lieferantenkontakt = beleg_ansprechpartner_informationen[29].Split(';');
+                        if (lieferantenkontakt[0] != null && lieferantenkontakt[0] != "")
                         {
                             tf.DrawString("Ust.-ID(Lieferant): ", font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand), zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
-                            tf.DrawString(Auftgs[0], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
+                            tf.DrawString(lieferantenkontakt[0], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
                             lineHeighter++;
                         }
-                        if (Auftgs[1] != null && Auftgs[1] != "")
+                        if (lieferantenkontakt[1] != null && lieferantenkontakt[1] != "")
                         {
                             tf.DrawString("Ust.-ID(Eigene): ", font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand), zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
-                            tf.DrawString(Auftgs[1], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
+                            tf.DrawString(lieferantenkontakt[1], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
                             lineHeighter++;
                         }
-                        if (Auftgs[2] != null && Auftgs[2] != "")
+                        if (lieferantenkontakt[2] != null && lieferantenkontakt[2] != "")
                         {
                             tf.DrawString("Ansprechpartner: ", font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand), zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
-                            tf.DrawString(Auftgs[2], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
+                            tf.DrawString(lieferantenkontakt[2], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
                             lineHeighter++;
                         }
-                        if (Auftgs[3] != null && Auftgs[3] != "")
+                        if (lieferantenkontakt[3] != null && lieferantenkontakt[3] != "")
                         {
                             tf.DrawString("Telefon: ", font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand), zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
-                            tf.DrawString(Auftgs[3], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
+                            tf.DrawString(lieferantenkontakt[3], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
                             lineHeighter++;
                         }
-                        if (Auftgs[4] != null && Auftgs[4] != "")
+                        if (lieferantenkontakt[4] != null && lieferantenkontakt[4] != "")
                         {
                             tf.DrawString("Fax: ", font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand), zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
-                            tf.DrawString(Auftgs[4], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
+                            tf.DrawString(lieferantenkontakt[4], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
                             lineHeighter++;
                         }
-                        if (Auftgs[5] != null && Auftgs[5] != "")
+                        if (lieferantenkontakt[5] != null && lieferantenkontakt[5] != "")
                         {
                             tf.DrawString("Email: ", font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand), zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
-                            tf.DrawString(Auftgs[5], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
+                            tf.DrawString(lieferantenkontakt[5], font8, XBrushes.Black, new XRect(linkerRand + (0.5 * page.Width + 70), mm * lineHeighter, 0.5 * page.Width - (2 * linkerRand) - 70, zeilengroesse));//-40 für Breitenanpassung bei OxygenXML
                             lineHeighter++;
                         }
                     }

@@ -129,11 +129,56 @@ namespace Tests
         {
             using var w = new WorkDir();
             Ini(w, "nein", "nein");
-            Ascii(w.File("r.asc"), "ZUGFERD100", edit: ZweiPositionen);
+            // Freight 10.00; the last position's gross price 70.00 comes before its net price.
+            Ascii(w.File("r.asc"), "ZUGFERD100", edit: t => ZweiPositionen(t).Replace("0684012345000017;1", "061Fracht\n06510.00\n0684012345000017;1").Replace("09162.00", "10470.00\n09162.00"));
             Lanrera(w.Path, "r.asc", "out.xml");
-            var pos = Xml(File.ReadAllBytes(w.File("out.xml"))).Descendants().Where(e => e.Name.LocalName == "IncludedSupplyChainTradeLineItem");
+            var xml = Xml(File.ReadAllBytes(w.File("out.xml")));
+            var pos = xml.Descendants().Where(e => e.Name.LocalName == "IncludedSupplyChainTradeLineItem");
             Assert.Equal(new[] { "425.0000", "62.0000" }, pos.Select(p => p.Descendants().FirstOrDefault(e => e.Name.LocalName == "NetPriceProductTradePrice")?.Value));
             Assert.Equal(new[] { "4012345000017", "4012345000024" }, pos.Select(p => Value(p, "GlobalID")));
+            Assert.Equal("70.0000", Value(pos.Last().Descendants().First(e => e.Name.LocalName == "GrossPriceProductTradePrice"), "BasisAmount"));
+            Assert.Equal("1077.00", Value(xml, "AllowanceChargeBasisAmount"));
+        }
+
+        [Fact]
+        public void Zugferd1OrderAndOrderResponse()
+        {
+            using var w = new WorkDir();
+            Ini(w, "nein", "nein");
+            foreach (var (art, root) in new[] { ("Bestellung", "CrossIndustryOrder"), ("Auftragsbestätigung", "CrossIndustryOrderResponse") })
+            {
+                Ascii(w.File("b.asc"), "ZUGFERD100", edit: t => ZweiPositionen(t).Replace("001Rechnung", "001" + art));
+                Lanrera(w.Path, "b.asc", root + ".xml");
+                var xml = Xml(File.ReadAllBytes(w.File(root + ".xml")));
+                Assert.Equal(root, xml.Name.LocalName);
+                var transaktion = xml.Elements().Single(e => e.Name.LocalName == "CIOHSupplyChainTradeTransaction");
+                Assert.Contains(transaktion.Elements(), e => e.Name.LocalName == "ApplicableCIOHSupplyChainTradeAgreement");
+                Assert.Equal(new[] { "1", "2" }, transaktion.Elements().Where(e => e.Name.LocalName == "IncludedCIOLSupplyChainTradeLineItem").Select(p => Value(p, "LineID")));
+            }
+        }
+
+        [Fact]
+        public void PaymentWithoutTypeAndDeliveryNoteWithoutDate()
+        {
+            using var w = new WorkDir();
+            // UBL: a 044 without the payment type is a credit transfer; one without the bank keeps no payment means.
+            Ini(w, "ja", "nein");
+            Ascii(w.File("r.asc"), "XRECHNUNG3", edit: t => t.Replace(";991-12345-67;Überweisung", ";991-12345-67"));
+            Lanrera(w.Path, "r.asc", "out.xml");
+            var zahlung = Xml(File.ReadAllBytes(w.File("out.xml"))).Elements().Single(e => e.Name.LocalName == "PaymentMeans");
+            Assert.Equal("30", Value(zahlung, "PaymentMeansCode"));
+            Assert.Equal("DE02120300000000202051", Value(zahlung, "ID"));
+            Ascii(w.File("r.asc"), "XRECHNUNG3", edit: t => t.Replace(";BYLADEM1001;991-12345-67;Überweisung", ""));
+            Lanrera(w.Path, "r.asc", "out.xml");
+            var xml = Xml(File.ReadAllBytes(w.File("out.xml")));
+            Assert.Empty(xml.Nodes().OfType<XText>());
+            Assert.DoesNotContain(xml.Elements(), e => e.Name.LocalName == "PaymentMeans");
+
+            // ZUGFeRD 2: a position's delivery note 096 without its date 097.
+            Ini(w, "nein", "nein");
+            Ascii(w.File("r.asc"), "ZUGFERD22", edit: t => t.Replace("09919", "096LS-7\n09919"));
+            Lanrera(w.Path, "r.asc", "out.xml");
+            Assert.Equal("LS-7", Value(Xml(File.ReadAllBytes(w.File("out.xml"))).Descendants().Single(e => e.Name.LocalName == "DeliveryNoteReferencedDocument"), "IssuerAssignedID"));
         }
 
         [Fact]
@@ -285,14 +330,21 @@ namespace Tests
                 Ascii(w.File("stapel/" + n + ".asc"), "ZUGFERD22", new[] { "00F" + pdf }, t => n + ".asc" == erste
                     ? t.Replace("002RE-2024-001\n", "025LS-1;" + w.File("r.asc") + "\n") : t.Replace("RE-2024-001", "RE-" + n));
             }
-            Lanrera(w.File("stapel"), w.File("stapel") + "\\*");
-            Assert.Single(Directory.GetFiles(w.File("stapel"), "FEHLER*.xml"));
+            // The folder is named from another working folder.
+            Lanrera(w.Path, "stapel\\*");
+            Assert.Single(Directory.GetFiles(w.Path, "FEHLER*.xml"));
             foreach (string n in namen.Where(n => n + ".asc" != erste))
             {
                 var files = Embedded(w.File("aus/" + n + ".pdf"));
                 Assert.Equal(new[] { "factur-x.xml" }, files.Keys);
                 Assert.Equal("RE-" + n, Id(files["factur-x.xml"]));
             }
+            // A bare "*": the working folder.
+            Directory.CreateDirectory(w.File("stapel2"));
+            Pdf(w.File("aus/4.pdf"));
+            Ascii(w.File("stapel2/4.asc"), "ZUGFERD22", new[] { "00F" + w.File("aus").Replace('/', '\\') + "\\4.pdf" });
+            Lanrera(w.File("stapel2"), "*");
+            Assert.Equal("RE-2024-001", Id(Embedded(w.File("aus/4.pdf"))["factur-x.xml"]));
         }
 
         [Fact]
@@ -309,6 +361,20 @@ namespace Tests
             Lanrera(w.Path, "r.asc");
             Assert.Single(Directory.GetFiles(w.Path, "FEHLER*.xml"));
             Assert.Contains(File.ReadAllLines(w.File("error.log")), l => l.EndsWith("Segmentnummer 002 (Belegnummer) fehlt."));
+            // With an output name, in both XML formats, the failed output is renamed too.
+            foreach (string ubl in new[] { "nein", "ja" })
+            {
+                Ini(w, ubl, "nein");
+                Lanrera(w.Path, "r.asc", "out.xml");
+                Assert.False(File.Exists(w.File("out.xml")));
+            }
+            Assert.Equal(3, Directory.GetFiles(w.Path, "FEHLER*.xml").Length);
+            // Totals that cannot be converted fail the run.
+            Ascii(w.File("r.asc"), "XRECHNUNG3", edit: t => t.Replace("14920.00", "149zwanzig"));
+            Ini(w, "nein", "nein");
+            Lanrera(w.Path, "r.asc");
+            Assert.Equal(4, Directory.GetFiles(w.Path, "FEHLER*.xml").Length);
+            Assert.Empty(Directory.GetFiles(w.Path, "ausgabe*.xml"));
         }
     }
 }

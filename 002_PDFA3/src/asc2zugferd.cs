@@ -8,6 +8,7 @@ using org.apache.pdfbox.pdmodel.font;
 using org.apache.pdfbox.exceptions;
 using org.apache.pdfbox.util;
 using System.Collections;
+using System.Globalization;
 
 namespace PDFA3
 {
@@ -860,7 +861,7 @@ namespace PDFA3
                                         angebotsbezug = angebotsbezug + "<ram:IssuerAssignedID>" + WebUtility.HtmlEncode(lieferscheinnummer) + "</ram:IssuerAssignedID>\r\n";
                                         angebotsbezug += "</ram:QuotationReferencedCIReferencedDocument>\r\n";
                                     }
-                                    bestvereinbarung += "<rsm:CIOHSupplyChainTradeTransaction>\r\n";
+                                    bestvereinbarung += "<ram:ApplicableCIOHSupplyChainTradeAgreement>\r\n";
                                     if (nachrart.Equals("ORDRSP"))
                                     {
                                         bestvereinbarung = bestvereinbarung + bestverkaeufer + bestkaeufer + originalbestellung;
@@ -869,8 +870,8 @@ namespace PDFA3
                                     {
                                         bestvereinbarung = bestvereinbarung + bestverkaeufer + bestkaeufer + angebotsbezug;
                                     }
-                                    // The agreement is closed here. Its opening tag is written
-                                    // after the loop, between bestkopf and this fragment.
+                                    // The agreement is opened and closed here. The transaction
+                                    // around it is opened after the loop, after bestkopf.
                                     bestvereinbarung += "</ram:ApplicableCIOHSupplyChainTradeAgreement>\r\n";
                                 }
                                 else if (nachrart.Equals("DESADV"))
@@ -1175,8 +1176,9 @@ namespace PDFA3
                                 sscc = line.Substring(3);
                             }
                             // Line 068 starts a new position. It marks the position as open so
-                            // that the next 070 does not start another one.
-                            if (line.StartsWith("068"))
+                            // that the next 070 does not start another one. In an order, 145 ends
+                            // the positions and writes the last one the same way.
+                            if (line.StartsWith("068") || nachrart.Equals("ORDERS") && line.StartsWith("145"))
                             {
                                 positionOffen = true;
                                 if (nachrart.Equals("INVOIC"))
@@ -1627,8 +1629,7 @@ namespace PDFA3
                                     if (!bruttopreis.Equals(""))
                                     {
                                         // Here two zeros are appended to the formatted gross
-                                        // price. The basis amount is taken from this line's own
-                                        // text, not from 104.
+                                        // price. The basis amount is the gross price of 104.
                                         posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"EUR\">" + edi4allmain.k2p(bruttopreis, 4) + "00</ram:ChargeAmount>\r\n";
                                         posvereinbarung += "<ram:AppliedTradeAllowanceCharge>\r\n";
                                         posvereinbarung += "<ram:ChargeIndicator><udt:Indicator>false</udt:Indicator></ram:ChargeIndicator>\r\n";
@@ -1640,7 +1641,7 @@ namespace PDFA3
                                         {
                                             posvereinbarung += "<ram:CalculationPercent>0.00</ram:CalculationPercent>\r\n";
                                         }
-                                        posvereinbarung = posvereinbarung + "<ram:BasisAmount currencyID=\"EUR\">" + edi4allmain.k2p(line.Substring(3), 4) + "</ram:BasisAmount>\r\n";
+                                        posvereinbarung = posvereinbarung + "<ram:BasisAmount currencyID=\"EUR\">" + edi4allmain.k2p(bruttopreis, 4) + "</ram:BasisAmount>\r\n";
                                         if (!rabattbetrag.Equals(""))
                                         {
                                             posvereinbarung = posvereinbarung + "<ram:ActualAmount currencyID=\"EUR\">" + edi4allmain.k2p(rabattbetrag, 4) + "</ram:ActualAmount>\r\n";
@@ -1717,8 +1718,7 @@ namespace PDFA3
                                     steuern += "<ram:TypeCode>VAT</ram:TypeCode>\r\n";
                                     steuern = steuern + "<ram:BasisAmount currencyID=\"EUR\">" + edi4allmain.k2p(nettobetrag, 2) + "</ram:BasisAmount>\r\n";
                                     steuern = steuern + "<ram:LineTotalBasisAmount currencyID=\"EUR\">" + edi4allmain.k2p(positionsnetto, 2) + "</ram:LineTotalBasisAmount>\r\n";
-                                    // The two formatted amounts are joined as text, not added.
-                                    steuern = steuern + "<ram:AllowanceChargeBasisAmount currencyID=\"EUR\">" + edi4allmain.k2p(nettobetrag, 2) + edi4allmain.k2p(frachtbetrag, 4) + "</ram:AllowanceChargeBasisAmount>\r\n";
+                                    steuern = steuern + "<ram:AllowanceChargeBasisAmount currencyID=\"EUR\">" + (frachtbetrag.Equals("") ? edi4allmain.k2p(nettobetrag, 2) : (decimal.Parse(edi4allmain.k2p(nettobetrag, 2), CultureInfo.InvariantCulture) + decimal.Parse(edi4allmain.k2p(frachtbetrag, 4), CultureInfo.InvariantCulture)).ToString("0.00", CultureInfo.InvariantCulture)) + "</ram:AllowanceChargeBasisAmount>\r\n";
                                     steuern += "<ram:CategoryCode>S</ram:CategoryCode>\r\n";
                                     if (!steuersatz.Equals(""))
                                     {
@@ -1837,9 +1837,9 @@ namespace PDFA3
                     else if (nachrart.Equals("ORDRSP"))
                     {
                         xml.Write(bestkopf);
-                        // The agreement's opening tag is written here. The closing tag is already
-                        // at the end of bestvereinbarung from line 043.
-                        xml.WriteLine("<ram:ApplicableCIOHSupplyChainTradeAgreement>");
+                        // The transaction's opening tag is written here. The agreement from line
+                        // 043 lies inside it.
+                        xml.WriteLine("<rsm:CIOHSupplyChainTradeTransaction>");
                         xml.Write(bestvereinbarung);
                         xml.Write(bestlieferung);
                         xml.Write(bestabrechnung);
@@ -1868,7 +1868,7 @@ namespace PDFA3
                     else if (nachrart.Equals("ORDERS"))
                     {
                         xml.Write(bestkopf);
-                        xml.WriteLine("<ram:ApplicableCIOHSupplyChainTradeAgreement>");
+                        xml.WriteLine("<rsm:CIOHSupplyChainTradeTransaction>");
                         xml.Write(bestvereinbarung);
                         xml.Write(bestlieferung);
                         xml.Write(bestabrechnung);

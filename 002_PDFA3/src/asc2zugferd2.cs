@@ -191,7 +191,7 @@ namespace PDFA3
                 {
                     // FileShare.None keeps other processes from opening the file until fs1 is
                     // closed at the end of the method.
-                    FileStream fs1 = System.IO.File.Open(datei, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.None);
+                    FileStream fs1 = System.IO.File.Open(datei, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.None);
 
 
 

@@ -81,8 +81,8 @@ namespace PDFA3
 		/// Reads the segment file line by line. Each line starts with a three-character segment
 		/// code. Fragments are collected in string variables and only written out at the end, in
 		/// schema order. Returns the output path on success. Returns "" when no 001 segment was
-		/// read, when any check set ex to false, or when an IOException occurs before the output
-		/// file is opened.
+		/// read, when any check set ex to false or the totals could not be converted, or when an
+		/// IOException occurs.
 		/// </summary>
 		public static string start(string currentDir, string data)
         {
@@ -260,9 +260,9 @@ namespace PDFA3
 				try
 				{
 					// The output file is locked with FileShare.None while the run is active. Any
-					// other process holding it makes Open throw IOException, which the outer
-					// handler turns into a return of "".
-					System.IO.FileStream fs = System.IO.File.Open(a, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.None);
+					// other process holding it makes Open throw IOException, which the handler
+					// below turns into a return of "".
+					System.IO.FileStream fs = System.IO.File.Open(a, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.None);
 					System.IO.StreamWriter o1 = new System.IO.StreamWriter(fs, System.Text.Encoding.UTF8);
 
 					using (StreamReader sr2 = new StreamReader(data, Encoding.UTF8, false))
@@ -2467,7 +2467,7 @@ namespace PDFA3
 								if (!fuktionen.profil.ToUpper().StartsWith("XRECHNUNG") && (!poslieferschein.Equals("") || !lieferscheindatum.Equals("") || !poslieferzeile.Equals("")))
 								{
 									su083 = su083 + "<ram:DeliveryNoteReferencedDocument>\r\n";
-									if (!lieferscheindatum.Equals(""))
+									if (!poslieferschein.Equals(""))
 									{
 										su083 = su083 + "<ram:IssuerAssignedID>" + System.Net.WebUtility.HtmlEncode(poslieferschein) + "</ram:IssuerAssignedID>\r\n";
 									}
@@ -3128,6 +3128,7 @@ namespace PDFA3
 						catch (System.Exception e)
 						{
 							System.Console.WriteLine("Z1569 " + e.ToString());
+							ex = false;
 						}
 					}
 
@@ -3146,9 +3147,8 @@ namespace PDFA3
 						return a;
 					else
 					{
-						// A failed run keeps its output under the generated name with a FEHLER
-						// prefix.
-						System.IO.File.Move(currentDir + "\\ausgabe" + timestamp + ".xml", currentDir + "\\FEHLER" + timestamp + ".xml");
+						// A failed run keeps its output, renamed to FEHLER and the timestamp.
+						System.IO.File.Move(a, currentDir + "\\FEHLER" + timestamp + ".xml");
 						return "";
 					}
 				}
@@ -3160,7 +3160,7 @@ namespace PDFA3
 						return "";
 					}
 					else
-						return a;
+						return "";
 				}
 			}
 			catch (System.IO.IOException)

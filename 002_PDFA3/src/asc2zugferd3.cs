@@ -163,9 +163,8 @@ namespace PDFA3
 
                 try
                 {
-                    // OpenOrCreate does not truncate. If an existing file is longer than the new
-                    // output, its old trailing bytes remain after the new content.
-                    FileStream outfile = File.Open(dateiname, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                    // Create truncates an existing file, so no old bytes remain after the new content.
+                    FileStream outfile = File.Open(dateiname, FileMode.Create, FileAccess.ReadWrite, FileShare.None);
                     StreamWriter tw = new StreamWriter(outfile, System.Text.Encoding.UTF8);
 
                     using (StreamReader sr = new StreamReader(data, System.Text.Encoding.UTF8, false))
@@ -726,7 +725,7 @@ namespace PDFA3
                                     // The fifth field selects the means of payment through
                                     // zahlmittel. Unknown or missing text defaults to code 30
                                     // (credit transfer with IBAN in field 2 and BIC in field 3).
-                                    string zahlart = zahlmittel(wert[4]);
+                                    string zahlart = zahlmittel(wert.Length > 4 ? wert[4] : "");
                                     zahlungsmittel = "<cac:PaymentMeans>\r\n";
                                     if (zahlart.Equals("30"))
                                     {
@@ -769,6 +768,8 @@ namespace PDFA3
                                 }
                                 catch
                                 {
+                                    // Missing account fields leave no payment means in the header.
+                                    zahlungsmittel = "";
                                 }
                                 try
                                 {
@@ -1584,17 +1585,15 @@ namespace PDFA3
                         return dateiname;
                     }
 
-                    // On failure the output is renamed from the generated name, not from
-                    // dateiname. With an output path ending in "xml", that file is not the one
-                    // written.
-                    File.Move(currentDir + "\\ausgabe" + documentng + ".xml", currentDir + "\\FEHLER" + documentng + ".xml");
+                    // On failure the output is renamed to FEHLER and the timestamp.
+                    File.Move(dateiname, currentDir + "\\FEHLER" + documentng + ".xml");
                     return "";
                 }
                 catch (IOException)
                 {
-                    // An IOException while writing or reading still returns the output path,
-                    // unlike the outer handler, which returns an empty result.
-                    return dateiname;
+                    // An IOException while writing or reading returns an empty result, as the
+                    // outer handler does.
+                    return "";
                 }
             }
             catch (IOException)

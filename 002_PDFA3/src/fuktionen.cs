@@ -141,10 +141,10 @@ namespace PDFA3
                 if (ascii.Contains("*"))
                 {
                     // Every file in the directory is processed; the part after the last backslash
-                    // is not used as a filter.
-                    DirectoryInfo di = new DirectoryInfo(ascii.Substring(0, ascii.LastIndexOf('\\')));
+                    // is not used as a filter. Without a folder part, it is the working directory.
+                    DirectoryInfo di = new DirectoryInfo(ascii.Contains("\\") ? ascii.Substring(0, ascii.LastIndexOf('\\')) : ".");
                     FileInfo[] files = di.GetFiles();
-                    String path = ascii.Substring(0, ascii.LastIndexOf('\\'));
+                    String path = ascii.Contains("\\") ? ascii.Substring(0, ascii.LastIndexOf('\\')) : ".";
                     foreach (FileInfo fi in files)
                     {
                         using (StreamReader st = new StreamReader(path + "\\" + fi.Name, Encoding.Default, false))
@@ -158,10 +158,9 @@ namespace PDFA3
                                 }
                             }
                         }
-                        // Only the bare name is passed on, so umwandeln opens it relative to the
-                        // working directory. If a file has no 00F line, file1 keeps the value
-                        // found in the previous file.
-                        ascii = fi.Name;
+                        // umwandeln opens the file in its folder. If a file has no 00F line, file1
+                        // keeps the value found in the previous file.
+                        ascii = path + "\\" + fi.Name;
                         umwandeln(ascii, file1, currentDir);
                     }
                 }

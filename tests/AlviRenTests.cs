@@ -69,8 +69,18 @@ namespace Tests
             Assert.EndsWith("}", lines[4]);
             Assert.Equal("00Zgeheim", lines[5]);
             Assert.True(File.Exists(Path.Combine(outgoing, "Anhang", "a.txt")));
-            using var zip = System.IO.Compression.ZipFile.OpenRead(Path.Combine(outgoing, "Anhang", "ordner.zip"));
-            Assert.Equal("ordner/b.txt", zip.Entries.Single().FullName.Replace('\\', '/'));
+            using (var zip = System.IO.Compression.ZipFile.OpenRead(Path.Combine(outgoing, "Anhang", "ordner.zip")))
+                Assert.Equal("ordner/b.txt", zip.Entries.Single().FullName.Replace('\\', '/'));
+
+            // The same folder sent again: its zip is made anew.
+            File.WriteAllText(Path.Combine(w.File("ordner"), "c.txt"), "c");
+            using var wieder = new Versand();
+            Priv.Get<ComboBox>(wieder, "empfaenger_cb").Text = "kunde@example.org";
+            Priv.Get<TextBox>(wieder, "betreff_tb").Text = "Nachtrag";
+            seen = Dialogs.Answer(() => Priv.Call(wieder, "senden_btn_Click", null, EventArgs.Empty), DialogResult.No);
+            Assert.Equal("Nachricht versendet", seen.Single().Split('|')[0]);
+            using (var zip = System.IO.Compression.ZipFile.OpenRead(Path.Combine(outgoing, "Anhang", "ordner.zip")))
+                Assert.Equal(2, zip.Entries.Count);
         }
     
         [Fact]
@@ -113,6 +123,9 @@ namespace Tests
             Install(w);
             MailDispatch.setDateipfad(new[] { w.File("alt.txt") });
             using var form = new Versand();
+            // Cancelled: the list stays.
+            Assert.Equal("dialog|OpenFileDialog", Dialogs.Answer(() => Priv.Call(form, "anhangAendern_btn_Click", null, EventArgs.Empty)).Single());
+            Assert.Equal(new[] { "1 Datei[en] ausgewählt", w.File("alt.txt") }, Priv.Get<ComboBox>(form, "anhang_tb").Items.Cast<string>());
             Dialogs.Pick = new[] { w.File("x.pdf"), w.File("y.pdf") };
             Dialogs.Answer(() => Priv.Call(form, "anhangAendern_btn_Click", null, EventArgs.Empty));
             Dialogs.Pick = null;

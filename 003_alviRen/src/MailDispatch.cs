@@ -162,9 +162,9 @@ namespace alviRen
                     {
                         String name = Path.GetFileName(path.TrimEnd(Path.DirectorySeparatorChar));
                         string finalpath = Path.Combine(target, name + ".zip");
-                        // Throws if the zip already exists, since CreateFromDirectory does not
-                        // overwrite; includeBaseDirectory keeps the folder name inside the
-                        // archive.
+                        // A zip from an earlier send is replaced, as File.Copy below replaces a
+                        // file; includeBaseDirectory keeps the folder name inside the archive.
+                        File.Delete(finalpath);
                         ZipFile.CreateFromDirectory(path, finalpath, CompressionLevel.Fastest, true);
 
                         //controle the size of the zip

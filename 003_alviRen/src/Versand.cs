@@ -185,7 +185,11 @@ namespace alviRen
 
             this.anhangDialog.InitialDirectory = "C:";
             this.anhangDialog.Multiselect = true;
-            this.anhangDialog.ShowDialog();
+            // A cancelled dialog keeps the attachments as they are.
+            if (this.anhangDialog.ShowDialog() != DialogResult.OK)
+            {
+                return;
+            }
             String[] dateipfade = new string[5];
             try
             {

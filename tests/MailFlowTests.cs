@@ -198,6 +198,47 @@ namespace Tests
         }
 
         [Fact]
+        public void AutomatischeAntwortSchaltetNurDenAntwortendenFrei()
+        {
+            using var w = Install();
+            // The answer another installation sends to our mail, from the NoReply address of its domain; the same text
+            // from a third address vouches for nobody.
+            MimeMessage Antwort(string von)
+            {
+                var m = Mail("Angebot 17 - Authentifizierungscode 55555 - bitte bei Ihrer Rückmeldung mit angeben", "");
+                m.From.Clear();
+                m.From.Add(MailboxAddress.Parse(von));
+                m.Body = new TextPart("html") { Text = "Vielen Dank für Ihre Nachricht:<br><br>From: " + Ich + "<br>To: " + Partner + "<br>Subject: Angebot 17<br>", ContentTransferEncoding = ContentEncoding.EightBit };
+                return m;
+            }
+            var boxen = Programm(form =>
+            {
+                Senden(Antwort(Kunde));
+                Post(Kunde, "Authentifizierungscode");
+                Assert.Equal(0, Anzahl("zb.sqlite", "SELECT count(*) FROM whitelist WHERE mfrom = @0", Partner));
+                Assert.Single(Directory.GetFiles(w.File("Quarantaene")));
+
+                Senden(Antwort("NoReply@localhost"));
+                Assert.True(Bis(() => Anzahl("zb.sqlite", "SELECT count(*) FROM whitelist WHERE mfrom = @0 AND active = 1", Partner) == 1));
+                Assert.True(Bis(() => Anzahl("rentarix.sqlite", "SELECT count(*) FROM eml WHERE von = @0", Partner) == 1));
+            });
+            Assert.Empty(boxen);
+        }
+
+        [Fact]
+        public void BeendenWaehrendDesVerbindensZeigtKeinenFehler()
+        {
+            using var w = Install();
+            // A server that takes the connection and never greets.
+            var stumm = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            stumm.Start();
+            Sql("zb.sqlite", "UPDATE email SET port = @0", ((System.Net.IPEndPoint)stumm.LocalEndpoint).Port);
+            var boxen = Programm(form => Assert.True(Bis(() => stumm.Pending(), 10)));
+            stumm.Stop();
+            Assert.Empty(boxen);
+        }
+
+        [Fact]
         public void MailEinesFreigeschaltetenAbsendersWirdMitAnhaengenGespeichertUndQuittiert()
         {
             using var w = Install();
@@ -311,6 +352,9 @@ namespace Tests
             Process.Start("ln", "-s Outgoing " + w.File("outgoing")).WaitForExit();
             File.Copy(Path.Combine(AppContext.BaseDirectory, "partner.pub.asc"), w.File("Certs/partner.pub.asc"));
             Partnerzeile(", zertifikat", "partner.pub.asc");
+            // Another partner whose address holds the recipient's: its key is not taken.
+            File.Copy(w.File("misalin.pub.asc"), w.File("Certs/ex.pub.asc"));
+            Sql("zb.sqlite", "INSERT INTO whitelist (mfrom, code, active, zertifikat) VALUES ('Ex <ex" + Partner + ">', 1, 1, 'ex.pub.asc')");
             File.WriteAllText(w.File("Outgoing/Anhang/lieferschein.txt"), "Lieferschein 7");
             // 003's order: recipient, attachment, subject, text, ZIP password.
             File.WriteAllLines(w.File("outgoing/20250301_100000.asc"), new[] { "00E" + Partner, "00D" + w.File("outgoing/Anhang/lieferschein.txt"),

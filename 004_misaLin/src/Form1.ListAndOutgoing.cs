@@ -628,8 +628,10 @@ namespace misaLin
                 using (var con = new SQLiteConnection("Data Source=" + sqlite_pfad))
                 {
                     con.Open();
-                    SQLiteCommand mdn_command = new SQLiteCommand("SELECT zertifikat FROM whitelist Where mfrom LIKE @to", con);
-                    mdn_command.Parameters.AddWithValue("@to", "%" + to + "%");
+                    // mfrom holds the address alone or after a name, as "Name <address>".
+                    SQLiteCommand mdn_command = new SQLiteCommand("SELECT zertifikat FROM whitelist Where mfrom LIKE @to OR mfrom LIKE @toklammer", con);
+                    mdn_command.Parameters.AddWithValue("@to", to);
+                    mdn_command.Parameters.AddWithValue("@toklammer", "%<" + to + ">");
                     SQLiteDataReader mdn_reader = mdn_command.ExecuteReader();
 
                     if (mdn_reader.HasRows)

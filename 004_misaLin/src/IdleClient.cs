@@ -58,6 +58,10 @@ namespace misaLin
                 }
 
             }
+            catch (OperationCanceledException)
+            {
+                throw;
+            }
             catch (AuthenticationException)
             {
                 MessageBox.Show("Fehler bei der Anmeldung am eigenen E-Mail-Postfach. \r\nÜberprüfen Sie Ihre Login Daten");

@@ -378,10 +378,12 @@ namespace misaLin
                         }
                         else if (line.Contains("Vielen Dank für Ihre Nachricht") && line.Contains(Form1.euser))
                         {
-                            autoRsp = true;
                             string[] sz= line.Split('>');
                             string[] sz2 = sz[3].Split('<');
                             zert = sz2[0].Substring(4);
+                            // The answering address vouches for itself only when it sent the answer,
+                            // or its domain's NoReply address did, as CreateMDNMessage does.
+                            autoRsp = message.From.Mailboxes.Any(m => m.Address.Equals(zert, StringComparison.OrdinalIgnoreCase) || m.Address.Equals("NoReply@" + zert.Split('@').Last(), StringComparison.OrdinalIgnoreCase));
 
                         }
                         if (image)

@@ -63,9 +63,8 @@ namespace PDFA3
 
         /// <summary>
         /// Converts the export file at path data and returns the path of the XML file. It returns
-        /// an empty string when an invoice's totals cannot be converted or an IOException escapes
-        /// the outer block. An IOException while writing still returns the path, even though the
-        /// file may be partial or may not exist.
+        /// an empty string when an invoice's totals cannot be converted or an IOException occurs,
+        /// so a partial or missing file is not taken as the result.
         /// </summary>
         public static string start(string currentDir, string data)
         {
@@ -183,7 +182,7 @@ namespace PDFA3
                 try
                 {
                     // CreateNew throws an IOException if the file already exists. The inner catch
-                    // turns that into returning the path without writing anything.
+                    // turns that into an empty result without writing anything.
                     FileStream fst = File.Open(ausgabe, FileMode.CreateNew, FileAccess.Write, FileShare.None);
                     StreamWriter xml = new StreamWriter(fst, new UTF8Encoding(false));
                     using (StreamReader eingabe = new StreamReader(data, Encoding.Default, false))
@@ -1897,7 +1896,7 @@ namespace PDFA3
                 }
                 catch (IOException)
                 {
-                    ergebnis = ausgabe;
+                    ergebnis = "";
                 }
             }
             catch (IOException)

@@ -700,9 +700,9 @@ namespace misaLin
                             using (var con = new SQLiteConnection("Data Source=" + sqlite_pfad))
                             {
                                 con.Open();
-                                // The UPDATE matches mfrom exactly, while the lookup above uses
-                                // LIKE '%to%'. A whitelist row is therefore only updated when
-                                // mfrom equals the address string exactly.
+                                // The UPDATE matches mfrom exactly, while the lookup above also
+                                // takes "Name <address>". A whitelist row is therefore only updated
+                                // when mfrom equals the address string exactly.
                                 SQLiteCommand insert_zert = new SQLiteCommand("UPDATE whitelist Set zertifikat = @zertifikat WHERE mfrom = @to", con);
                                 insert_zert.Parameters.AddWithValue("@zertifikat", encoded);
                                 insert_zert.Parameters.AddWithValue("@to", to);

@@ -148,8 +148,9 @@ namespace Tests
             foreach (var (art, root) in new[] { ("Bestellung", "CrossIndustryOrder"), ("Auftragsbestätigung", "CrossIndustryOrderResponse") })
             {
                 Ascii(w.File("b.asc"), "ZUGFERD100", edit: t => ZweiPositionen(t).Replace("001Rechnung", "001" + art));
-                Lanrera(w.Path, "b.asc", root + ".xml");
-                var xml = Xml(File.ReadAllBytes(w.File(root + ".xml")));
+                // The second run replaces the first one's file.
+                Lanrera(w.Path, "b.asc", "b.xml");
+                var xml = Xml(File.ReadAllBytes(w.File("b.xml")));
                 Assert.Equal(root, xml.Name.LocalName);
                 var transaktion = xml.Elements().Single(e => e.Name.LocalName == "CIOHSupplyChainTradeTransaction");
                 Assert.Contains(transaktion.Elements(), e => e.Name.LocalName == "ApplicableCIOHSupplyChainTradeAgreement");

@@ -85,9 +85,10 @@ namespace PDFA3
                 }
 
                 // These flags track position and delivery state across lines. positionOffen is
-                // true between 068 and the next 070. positionsvereinbarung is false after 091
-                // until a position agreement has been built. lieferungGeschlossen is set once 049
-                // has closed the delivery element. lieferanschrift is set once 034 has opened it.
+                // true between 068 (or an order's 145) and the next 070. positionsvereinbarung is
+                // false after 091 until a position agreement has been built. lieferungGeschlossen
+                // is set once 049 has closed the delivery element. lieferanschrift is set once 034
+                // has opened it.
                 bool positionOffen = false;
                 bool positionsvereinbarung = true;
                 bool lieferungGeschlossen = false;
@@ -181,9 +182,8 @@ namespace PDFA3
 
                 try
                 {
-                    // CreateNew throws an IOException if the file already exists. The inner catch
-                    // turns that into an empty result without writing anything.
-                    FileStream fst = File.Open(ausgabe, FileMode.CreateNew, FileAccess.Write, FileShare.None);
+                    // Create replaces a file of the same name from an earlier run.
+                    FileStream fst = File.Open(ausgabe, FileMode.Create, FileAccess.Write, FileShare.None);
                     StreamWriter xml = new StreamWriter(fst, new UTF8Encoding(false));
                     using (StreamReader eingabe = new StreamReader(data, Encoding.Default, false))
                     {

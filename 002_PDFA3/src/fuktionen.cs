@@ -142,9 +142,9 @@ namespace PDFA3
                 {
                     // Every file in the directory is processed; the part after the last backslash
                     // is not used as a filter. Without a folder part, it is the working directory.
-                    DirectoryInfo di = new DirectoryInfo(ascii.Contains("\\") ? ascii.Substring(0, ascii.LastIndexOf('\\')) : ".");
+                    DirectoryInfo di = new DirectoryInfo(ascii.LastIndexOfAny(new[] { '\\', '/' }) < 0 ? "." : ascii.Substring(0, ascii.LastIndexOfAny(new[] { '\\', '/' })));
                     FileInfo[] files = di.GetFiles();
-                    String path = ascii.Contains("\\") ? ascii.Substring(0, ascii.LastIndexOf('\\')) : ".";
+                    String path = ascii.LastIndexOfAny(new[] { '\\', '/' }) < 0 ? "." : ascii.Substring(0, ascii.LastIndexOfAny(new[] { '\\', '/' }));
                     foreach (FileInfo fi in files)
                     {
                         using (StreamReader st = new StreamReader(path + "\\" + fi.Name, Encoding.Default, false))

@@ -629,9 +629,9 @@ namespace misaLin
                 {
                     con.Open();
                     // mfrom holds the address alone or after a name, as "Name <address>".
-                    SQLiteCommand mdn_command = new SQLiteCommand("SELECT zertifikat FROM whitelist Where mfrom LIKE @to OR mfrom LIKE @toklammer", con);
+                    SQLiteCommand mdn_command = new SQLiteCommand("SELECT zertifikat FROM whitelist Where lower(mfrom) = lower(@to) OR instr(lower(mfrom), lower(@toklammer)) > 0", con);
                     mdn_command.Parameters.AddWithValue("@to", to);
-                    mdn_command.Parameters.AddWithValue("@toklammer", "%<" + to + ">");
+                    mdn_command.Parameters.AddWithValue("@toklammer", "<" + to + ">");
                     SQLiteDataReader mdn_reader = mdn_command.ExecuteReader();
 
                     if (mdn_reader.HasRows)

@@ -58,7 +58,8 @@ namespace misaLin
                 }
 
             }
-            catch (OperationCanceledException)
+            // Closing cancels a connect or login, also inside the TLS handshake; the caller ends on it.
+            catch (Exception) when (cancel.IsCancellationRequested)
             {
                 throw;
             }

@@ -383,7 +383,7 @@ namespace misaLin
                             zert = sz2[0].Substring(4);
                             // The answering address vouches for itself only when it sent the answer,
                             // or its domain's NoReply address did, as CreateMDNMessage does.
-                            autoRsp = message.From.Mailboxes.Any(m => m.Address.Equals(zert, StringComparison.OrdinalIgnoreCase) || m.Address.Equals("NoReply@" + zert.Split('@').Last(), StringComparison.OrdinalIgnoreCase));
+                            autoRsp = message.From.Mailboxes.Any(m => m.Address.Equals(zert.Trim(), StringComparison.OrdinalIgnoreCase) || m.Address.Equals("NoReply@" + zert.Split('@').Last(), StringComparison.OrdinalIgnoreCase));
 
                         }
                         if (image)

@@ -3157,10 +3157,8 @@ namespace PDFA3
 					if (nachrart.Equals(""))
 					{
 						System.IO.File.Delete(a);
-						return "";
 					}
-					else
-						return "";
+					return "";
 				}
 			}
 			catch (System.IO.IOException)

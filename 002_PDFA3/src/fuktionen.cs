@@ -142,9 +142,10 @@ namespace PDFA3
                 {
                     // Every file in the directory is processed; the part after the last backslash
                     // is not used as a filter. Without a folder part, it is the working directory.
-                    DirectoryInfo di = new DirectoryInfo(ascii.LastIndexOfAny(new[] { '\\', '/' }) < 0 ? "." : ascii.Substring(0, ascii.LastIndexOfAny(new[] { '\\', '/' })));
+                    int ordnerende = ascii.LastIndexOfAny(new[] { '\\', '/' });
+                    String path = ordnerende < 0 ? "." : ascii.Substring(0, ordnerende);
+                    DirectoryInfo di = new DirectoryInfo(path);
                     FileInfo[] files = di.GetFiles();
-                    String path = ascii.LastIndexOfAny(new[] { '\\', '/' }) < 0 ? "." : ascii.Substring(0, ascii.LastIndexOfAny(new[] { '\\', '/' }));
                     foreach (FileInfo fi in files)
                     {
                         using (StreamReader st = new StreamReader(path + "\\" + fi.Name, Encoding.Default, false))

@@ -367,6 +367,9 @@ namespace Tests
             File.WriteAllLines(w.File("Outgoing/20250301_100001.asc"), new[] { "00E" + Kunde, "00HIhre Rechnung", "00Frechnung.pdf", "00PZUGFERD22" }.Concat(rechnung.Skip(1)));
             File.WriteAllLines(w.File("Outgoing/20250301_100002.asc"), new[] { "00E" + Kunde, "00D" + w.File("fehlt.pdf"), "00HFehlt" });
             File.WriteAllText(w.File("mailliste.txt"), "INSERT INTO empfaenger (mail) VALUES ('neu@localhost')\n");
+            // Files of the working folder written after lanrera's zip, as the database is: newer than the zip.
+            foreach (string f in Directory.GetFiles(w.Path))
+                File.SetLastWriteTime(f, DateTime.Now.AddHours(1));
 
             var boxen = Programm(form =>
             {

@@ -70,8 +70,8 @@ namespace Tests
             }
         }
 
-        /// <summary>The files a PDF embeds, read back through /Names /EmbeddedFiles.</summary>
-        static Dictionary<string, byte[]> Embedded(string pdf)
+        /// <summary>The files a PDF embeds, read back through /Names /EmbeddedFiles, and their MIME subtypes.</summary>
+        static Dictionary<string, byte[]> Embedded(string pdf, Dictionary<string, string> subtypes = null)
         {
             var doc = PdfReader.Open(pdf, PdfDocumentOpenMode.Import);
             var names = doc.Internals.Catalog.Elements.GetDictionary("/Names").Elements.GetDictionary("/EmbeddedFiles").Elements.GetArray("/Names");
@@ -81,6 +81,7 @@ namespace Tests
                 var spec = (PdfDictionary)((PdfSharp.Pdf.Advanced.PdfReference)names.Elements[i + 1]).Value;
                 var ef = spec.Elements.GetDictionary("/EF").Elements.GetDictionary("/F");
                 files[((PdfString)names.Elements[i]).Value] = ef.Stream.UnfilteredValue;
+                if (subtypes != null) subtypes[((PdfString)names.Elements[i]).Value] = ef.Elements.GetName("/Subtype");
             }
             return files;
         }
@@ -101,12 +102,14 @@ namespace Tests
         {
             using var w = new WorkDir();
             Ini(w, ubl, "nein");
-            Ascii(w.File("r.asc"), profil);
+            Ascii(w.File("r.asc"), profil, edit: t => t.Replace("052EUR", "052USD"));
             Lanrera(w.Path, "r.asc", "out.xml");
             var xml = Xml(File.ReadAllBytes(w.File("out.xml")));
             Assert.Equal(root, xml.Name.LocalName);
             Assert.Contains(xml.Descendants(), e => e.Name.LocalName == "ID" && e.Value == "RE-2024-001");
             Assert.Equal("23.80", Value(xml, total));
+            // Every amount is in the invoice's currency.
+            Assert.Equal(new[] { "USD" }, xml.Descendants().Select(e => (string)e.Attribute("currencyID")).Where(c => c != null).Distinct());
         }
 
         [Fact]
@@ -147,14 +150,20 @@ namespace Tests
             Ini(w, "nein", "nein");
             foreach (var (art, root) in new[] { ("Bestellung", "CrossIndustryOrder"), ("Auftragsbestätigung", "CrossIndustryOrderResponse") })
             {
-                Ascii(w.File("b.asc"), "ZUGFERD100", edit: t => ZweiPositionen(t).Replace("001Rechnung", "001" + art));
+                // The first position is delivered to a GLN (099LA), the second has an empty 099.
+                Ascii(w.File("b.asc"), "ZUGFERD100", edit: t => ZweiPositionen(t).Replace("001Rechnung", "001" + art)
+                    .Replace("09919\n0684012345000024", "099LA4012345000099\n0684012345000024").Replace("09919\n145", "099\n145"));
                 // The second run replaces the first one's file.
                 Lanrera(w.Path, "b.asc", "b.xml");
                 var xml = Xml(File.ReadAllBytes(w.File("b.xml")));
                 Assert.Equal(root, xml.Name.LocalName);
                 var transaktion = xml.Elements().Single(e => e.Name.LocalName == "CIOHSupplyChainTradeTransaction");
                 Assert.Contains(transaktion.Elements(), e => e.Name.LocalName == "ApplicableCIOHSupplyChainTradeAgreement");
-                Assert.Equal(new[] { "1", "2" }, transaktion.Elements().Where(e => e.Name.LocalName == "IncludedCIOLSupplyChainTradeLineItem").Select(p => Value(p, "LineID")));
+                var positionen = transaktion.Elements().Where(e => e.Name.LocalName == "IncludedCIOLSupplyChainTradeLineItem");
+                Assert.Equal(new[] { "1", "2" }, positionen.Select(p => Value(p, "LineID")));
+                if (art != "Bestellung") continue;
+                Assert.Equal(new[] { "2.0000", "3.5000" }, positionen.Select(p => Value(p, "RequestedQuantity")));
+                Assert.Equal(new[] { "4012345000099" }, positionen.Descendants().Where(e => e.Name.LocalName == "ShipToCITradeParty").Select(e => Value(e, "GlobalID")));
             }
         }
 
@@ -180,6 +189,24 @@ namespace Tests
             Ascii(w.File("r.asc"), "ZUGFERD22", edit: t => t.Replace("09919", "096LS-7\n09919"));
             Lanrera(w.Path, "r.asc", "out.xml");
             Assert.Equal("LS-7", Value(Xml(File.ReadAllBytes(w.File("out.xml"))).Descendants().Single(e => e.Name.LocalName == "DeliveryNoteReferencedDocument"), "IssuerAssignedID"));
+        }
+
+        [Fact]
+        public void UblPositionNoteZeroRateAndSupplierContact()
+        {
+            using var w = new WorkDir();
+            Ini(w, "ja", "nein");
+            // The supplier's 045 holds only its VAT ID; the position note runs over two lines; the rate is 0,00.
+            Ascii(w.File("r.asc"), "ZUGFERD22", edit: t => t.Replace("045DE987654321;Max Muster;089123456;;info@lieferant.example", "045DE987654321")
+                .Replace("0822\n", "0822\n085{Erste Zeile\nzweite Zeile}\n").Replace("15619", "1560,00"));
+            Lanrera(w.Path, "r.asc", "out.xml");
+            var xml = Xml(File.ReadAllBytes(w.File("out.xml")));
+            var lieferant = xml.Elements().Single(e => e.Name.LocalName == "AccountingSupplierParty");
+            Assert.DoesNotContain(lieferant.Descendants(), e => e.Value.Contains("kunde@example.com") || e.Value == "030123456");
+            var position = xml.Elements().Single(e => e.Name.LocalName == "InvoiceLine");
+            Assert.Contains("zweite Zeile", Value(position, "Note"));
+            Assert.DoesNotContain(xml.Descendants(), e => e.Name.LocalName == "OriginCountry");
+            Assert.Equal("E", Value(xml.Descendants().Single(e => e.Name.LocalName == "TaxSubtotal"), "ID"));
         }
 
         [Fact]
@@ -274,14 +301,40 @@ namespace Tests
             Ascii(w.File("r.asc"), "XRECHNUNG3", new[] { "00Zgeheim", "00D" + w.File("anh/anlage.txt") });
             Lanrera(w.Path, "r.asc", "out.xml");
 
-            using var zip = ZipFile.Read(Directory.GetFiles(w.Path, "*.zip").Single());
-            var entry = zip.Entries.Single();
-            Assert.Equal("anlage.txt", entry.FileName);
-            Assert.True(entry.UsesEncryption);
-            Assert.Throws<BadPasswordException>(() => entry.Extract(new MemoryStream()));
-            var content = new MemoryStream();
-            entry.ExtractWithPassword(content, "geheim");
-            Assert.Equal("Anlage eins", Encoding.UTF8.GetString(content.ToArray()));
+            // The one zip written since the last call: its one entry's name and content.
+            (string, byte[]) Zip()
+            {
+                string pfad = Directory.GetFiles(w.Path, "*.zip").Single();
+                using var zip = ZipFile.Read(pfad);
+                var entry = zip.Entries.Single();
+                Assert.True(entry.UsesEncryption);
+                Assert.Throws<BadPasswordException>(() => entry.Extract(new MemoryStream()));
+                var content = new MemoryStream();
+                entry.ExtractWithPassword(content, "geheim");
+                zip.Dispose();
+                File.Delete(pfad);
+                return (entry.FileName, content.ToArray());
+            }
+            var (name, inhalt) = Zip();
+            Assert.Equal("anlage.txt", name);
+            Assert.Equal("Anlage eins", Encoding.UTF8.GetString(inhalt));
+
+            // An attachment in the working folder is zipped and stays.
+            File.WriteAllText(w.File("hier.txt"), "Anlage zwei");
+            Ascii(w.File("r.asc"), "XRECHNUNG3", new[] { "00Zgeheim", "00D" + w.File("hier.txt") });
+            Lanrera(w.Path, "r.asc", "out.xml");
+            Assert.Equal(("hier.txt", "Anlage zwei"), (Zip().Item1, File.ReadAllText(w.File("hier.txt"))));
+
+            // Without attachments, the XML or PDF written in an output folder is zipped from there.
+            Directory.CreateDirectory(w.File("aus"));
+            Ascii(w.File("r.asc"), "XRECHNUNG3", new[] { "00Zgeheim" });
+            Lanrera(w.Path, "r.asc", w.Path + "\\aus");
+            Assert.Equal(File.ReadAllBytes(Directory.GetFiles(w.File("aus"), "ausgabe*.xml").Single()), Zip().Item2);
+            File.Delete(w.File("lanrera.ini"));
+            Pdf(w.File("aus/in.pdf"));
+            Ascii(w.File("z.asc"), "ZUGFERD22", new[] { "00Zgeheim", "00Fin.pdf" });
+            Lanrera(w.Path, "z.asc", w.Path + "\\aus");
+            Assert.Equal(File.ReadAllBytes(w.File("aus/in.pdf")), Zip().Item2);
         }
 
         [Fact]
@@ -294,9 +347,11 @@ namespace Tests
             Pdf(w.File("in.pdf"));
             Lanrera(w.Path, "z.asc", "in.pdf");
 
-            var files = Embedded(w.File("in.pdf"));
-            Assert.Equal(new[] { w.File("anh/ls.txt"), "factur-x.xml" }, files.Keys);
-            Assert.Equal("Lieferschein", Encoding.UTF8.GetString(files[w.File("anh/ls.txt")]));
+            var subtypes = new Dictionary<string, string>();
+            var files = Embedded(w.File("in.pdf"), subtypes);
+            Assert.Equal(new[] { "factur-x.xml", "ls.txt" }, files.Keys);
+            Assert.Equal("Lieferschein", Encoding.UTF8.GetString(files["ls.txt"]));
+            Assert.Equal("/application/octet-stream", subtypes["ls.txt"]);
             Assert.Contains(Xml(files["factur-x.xml"]).Descendants(), e => e.Name.LocalName == "URIID" && e.Value == "#ef=ls.txt");
         }
 
@@ -331,8 +386,10 @@ namespace Tests
                 Ascii(w.File("stapel/" + n + ".asc"), "ZUGFERD22", new[] { "00F" + pdf }, t => n + ".asc" == erste
                     ? t.Replace("002RE-2024-001\n", "025LS-1;" + w.File("r.asc") + "\n") : t.Replace("RE-2024-001", "RE-" + n));
             }
+            // A file the pattern does not name is left alone, though it holds records.
+            File.Copy(w.File("stapel/" + erste), w.File("stapel/alt.txt"));
             // The folder is named from another working folder.
-            Lanrera(w.Path, "stapel\\*");
+            Lanrera(w.Path, "stapel\\*.asc");
             Assert.Single(Directory.GetFiles(w.Path, "FEHLER*.xml"));
             foreach (string n in namen.Where(n => n + ".asc" != erste))
             {
@@ -376,6 +433,12 @@ namespace Tests
             Lanrera(w.Path, "r.asc");
             Assert.Equal(4, Directory.GetFiles(w.Path, "FEHLER*.xml").Length);
             Assert.Empty(Directory.GetFiles(w.Path, "ausgabe*.xml"));
+            // ZUGFeRD 1.0 without the net total 149: logged, and the output renamed.
+            Ascii(w.File("r.asc"), "ZUGFERD100", edit: t => t.Replace("14920.00\n", ""));
+            Lanrera(w.Path, "r.asc", "out.xml");
+            Assert.False(File.Exists(w.File("out.xml")));
+            Assert.Equal(5, Directory.GetFiles(w.Path, "FEHLER*.xml").Length);
+            Assert.EndsWith("Segmentnummer 149 oder 065 fehlt oder ist falsch.", File.ReadAllLines(w.File("error.log")).Last());
         }
     }
 }

@@ -208,7 +208,7 @@ namespace PDFA3
                                 posvereinbarung += "<ram:GrossPriceProductTradePrice>\r\n";
                                 if (!bruttopreis.Equals(""))
                                 {
-                                    posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"EUR\">" + edi4allmain.k2p(bruttopreis, 4) + "</ram:ChargeAmount>\r\n";
+                                    posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(bruttopreis, 4) + "</ram:ChargeAmount>\r\n";
                                     posvereinbarung += "<ram:AppliedTradeAllowanceCharge>\r\n";
                                     posvereinbarung += "<ram:ChargeIndicator><udt:Indicator>false</udt:Indicator></ram:ChargeIndicator>\r\n";
                                     if (!rabattprozent.Equals(""))
@@ -219,25 +219,25 @@ namespace PDFA3
                                     {
                                         posvereinbarung += "<ram:CalculationPercent>0.00</ram:CalculationPercent>\r\n";
                                     }
-                                    posvereinbarung = posvereinbarung + "<ram:BasisAmount currencyID=\"EUR\">" + edi4allmain.k2p(bruttopreis, 4) + "</ram:BasisAmount>\r\n";
+                                    posvereinbarung = posvereinbarung + "<ram:BasisAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(bruttopreis, 4) + "</ram:BasisAmount>\r\n";
                                     if (!rabattbetrag.Equals(""))
                                     {
-                                        posvereinbarung = posvereinbarung + "<ram:ActualAmount currencyID=\"EUR\">" + edi4allmain.k2p(rabattbetrag, 4) + "</ram:ActualAmount>\r\n";
+                                        posvereinbarung = posvereinbarung + "<ram:ActualAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(rabattbetrag, 4) + "</ram:ActualAmount>\r\n";
                                     }
                                     else
                                     {
-                                        posvereinbarung += "<ram:ActualAmount currencyID=\"EUR\">0.00</ram:ActualAmount>\r\n";
+                                        posvereinbarung += "<ram:ActualAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">0.00</ram:ActualAmount>\r\n";
                                     }
                                     posvereinbarung = posvereinbarung + "<ram:Reason>" + WebUtility.HtmlEncode(rabattgrund) + "</ram:Reason>\r\n";
                                     posvereinbarung += "</ram:AppliedTradeAllowanceCharge>\r\n";
                                 }
                                 else
                                 {
-                                    posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"EUR\">" + edi4allmain.k2p(nettopreis, 4) + "</ram:ChargeAmount>\r\n";
+                                    posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(nettopreis, 4) + "</ram:ChargeAmount>\r\n";
                                 }
                                 posvereinbarung += "</ram:GrossPriceProductTradePrice>\r\n";
                                 posvereinbarung += "<ram:NetPriceProductTradePrice>\r\n";
-                                posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"EUR\">" + edi4allmain.k2p(nettopreis, 4) + "</ram:ChargeAmount>\r\n";
+                                posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(nettopreis, 4) + "</ram:ChargeAmount>\r\n";
                                 posvereinbarung += "</ram:NetPriceProductTradePrice>\r\n";
                                 posvereinbarung += "</ram:SpecifiedSupplyChainTradeAgreement>\r\n";
                             }
@@ -1200,11 +1200,10 @@ namespace PDFA3
                                     bestpositionen += "</ram:IncludedCINote>\r\n";
                                     bestpositionen += "</ram:AssociatedCIOLDocumentLineDocument>\r\n";
                                     bestpositionen += "<ram:SpecifiedCIOLSupplyChainTradeDelivery>\r\n";
-                                    // The quantity text has "00" appended as text, so "12" becomes
-                                    // "1200".
-                                    bestpositionen = bestpositionen + "<ram:RequestedQuantity>" + WebUtility.HtmlEncode(menge) + "00</ram:RequestedQuantity>\r\n";
+                                    // The quantity is written with four decimals, as an invoice's.
+                                    bestpositionen = bestpositionen + "<ram:RequestedQuantity>" + edi4allmain.k2p(menge, 4) + "</ram:RequestedQuantity>\r\n";
                                     bestpositionen += "<ram:ProjectedCISupplyChainSupplyPlan>\r\n";
-                                    bestpositionen = bestpositionen + "<ram:PlannedQuantity>" + WebUtility.HtmlEncode(menge) + "00</ram:PlannedQuantity>\r\n";
+                                    bestpositionen = bestpositionen + "<ram:PlannedQuantity>" + edi4allmain.k2p(menge, 4) + "</ram:PlannedQuantity>\r\n";
                                     // A ship-to GLN is written only if a 099 line gave delivery
                                     // data.
                                     if (!lieferdaten.Equals(""))
@@ -1370,12 +1369,12 @@ namespace PDFA3
                                     bestpositionen += "</ram:AssociatedCIQDocumentLineDocument>\r\n";
                                     bestpositionen += " <ram:SpecifiedCIQLSupplyChainTradeAgreement>\r\n";
                                     bestpositionen += "<ram:NetPriceProductCITradePrice>\r\n";
-                                    bestpositionen = bestpositionen + "<ram:ChargeAmount currencyID=\"EUR\">" + edi4allmain.k2p(nettopreis, 4) + "</ram:ChargeAmount>\r\n";
+                                    bestpositionen = bestpositionen + "<ram:ChargeAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(nettopreis, 4) + "</ram:ChargeAmount>\r\n";
                                     bestpositionen += "</ram:NetPriceProductCITradePrice>\r\n";
                                     bestpositionen += "</ram:SpecifiedCIQLSupplyChainTradeAgreement>\r\n";
                                     bestpositionen += "<ram:SpecifiedCIQLSupplyChainTradeSettlement>\r\n";
                                     bestpositionen += "<ram:SpecifiedCIQLTradeSettlementMonetarySummation>\r\n";
-                                    bestpositionen = bestpositionen + "<ram:NetLineTotalAmount currencyID=\"EUR\">" + edi4allmain.k2p(positionssumme, 2) + "</ram:NetLineTotalAmount>\r\n";
+                                    bestpositionen = bestpositionen + "<ram:NetLineTotalAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(positionssumme, 2) + "</ram:NetLineTotalAmount>\r\n";
                                     bestpositionen += "</ram:SpecifiedCIQLTradeSettlementMonetarySummation>\r\n";
                                     bestpositionen += "<ram:ApplicableCITradeTax>19.00</ram:ApplicableCITradeTax>\r\n";
                                     bestpositionen += "</ram:SpecifiedCIQLSupplyChainTradeSettlement>\r\n";
@@ -1412,10 +1411,9 @@ namespace PDFA3
                             {
                                 lieferdaten = line.Substring(3);
                                 string[] einheit = mengeneinheit.Split(';');
-                                // This compares characters 2 and 3 of the whole line, not of the
-                                // rest after the code. When it matches for an order, the delivery
-                                // data start at character 5.
-                                if (nachrart.Equals("ORDERS") && line.Substring(2, 2).Equals("LA"))
+                                // In an order, delivery data starting with "LA" hold the ship-to
+                                // GLN from character 5 of the line.
+                                if (nachrart.Equals("ORDERS") && lieferdaten.StartsWith("LA"))
                                 {
                                     lieferdaten = line.Substring(5);
                                 }
@@ -1537,7 +1535,7 @@ namespace PDFA3
                                 posabrechnung += "<ram:SpecifiedTradeSettlementMonetarySummation>\r\n";
                                 // The line total comes from 086 and is formatted with two
                                 // decimals.
-                                posabrechnung = posabrechnung + "<ram:LineTotalAmount currencyID=\"EUR\">" + edi4allmain.k2p(positionssumme, 2) + "</ram:LineTotalAmount>\r\n";
+                                posabrechnung = posabrechnung + "<ram:LineTotalAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(positionssumme, 2) + "</ram:LineTotalAmount>\r\n";
                                 posabrechnung += "</ram:SpecifiedTradeSettlementMonetarySummation>\r\n";
                                 posabrechnung += "</ram:SpecifiedSupplyChainTradeSettlement>\r\n";
                             }
@@ -1575,7 +1573,7 @@ namespace PDFA3
                                 // of 091 is used as the gross price.
                                 if (!line.Substring(3).Equals(""))
                                 {
-                                    posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"EUR\">" + edi4allmain.k2p(line.Substring(3), 4) + "</ram:ChargeAmount>\r\n";
+                                    posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(line.Substring(3), 4) + "</ram:ChargeAmount>\r\n";
                                     posvereinbarung += "<ram:AppliedTradeAllowanceCharge>\r\n";
                                     posvereinbarung += "<ram:ChargeIndicator><udt:Indicator>false</udt:Indicator></ram:ChargeIndicator>\r\n";
                                     if (!rabattprozent.Equals(""))
@@ -1588,25 +1586,25 @@ namespace PDFA3
                                     }
                                     // The basis amount repeats the gross price, with four
                                     // decimals.
-                                    posvereinbarung = posvereinbarung + "<ram:BasisAmount currencyID=\"EUR\">" + edi4allmain.k2p(line.Substring(3), 4) + "</ram:BasisAmount>\r\n";
+                                    posvereinbarung = posvereinbarung + "<ram:BasisAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(line.Substring(3), 4) + "</ram:BasisAmount>\r\n";
                                     if (!rabattbetrag.Equals(""))
                                     {
-                                        posvereinbarung = posvereinbarung + "<ram:ActualAmount currencyID=\"EUR\">" + edi4allmain.k2p(rabattbetrag, 4) + "</ram:ActualAmount>\r\n";
+                                        posvereinbarung = posvereinbarung + "<ram:ActualAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(rabattbetrag, 4) + "</ram:ActualAmount>\r\n";
                                     }
                                     else
                                     {
-                                        posvereinbarung += "<ram:ActualAmount currencyID=\"EUR\">0.00</ram:ActualAmount>\r\n";
+                                        posvereinbarung += "<ram:ActualAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">0.00</ram:ActualAmount>\r\n";
                                     }
                                     posvereinbarung = posvereinbarung + "<ram:Reason>" + WebUtility.HtmlEncode(rabattgrund) + "</ram:Reason>\r\n";
                                     posvereinbarung += "</ram:AppliedTradeAllowanceCharge>\r\n";
                                 }
                                 else
                                 {
-                                    posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"EUR\">" + edi4allmain.k2p(nettopreis, 4) + "</ram:ChargeAmount>\r\n";
+                                    posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(nettopreis, 4) + "</ram:ChargeAmount>\r\n";
                                 }
                                 posvereinbarung += "</ram:GrossPriceProductTradePrice>\r\n";
                                 posvereinbarung += "<ram:NetPriceProductTradePrice>\r\n";
-                                posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"EUR\">" + edi4allmain.k2p(nettopreis, 4) + "</ram:ChargeAmount>\r\n";
+                                posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(nettopreis, 4) + "</ram:ChargeAmount>\r\n";
                                 posvereinbarung += "</ram:NetPriceProductTradePrice>\r\n";
                                 posvereinbarung += "</ram:SpecifiedSupplyChainTradeAgreement>\r\n";
                             }
@@ -1629,7 +1627,7 @@ namespace PDFA3
                                     {
                                         // Here two zeros are appended to the formatted gross
                                         // price. The basis amount is the gross price of 104.
-                                        posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"EUR\">" + edi4allmain.k2p(bruttopreis, 4) + "00</ram:ChargeAmount>\r\n";
+                                        posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(bruttopreis, 4) + "00</ram:ChargeAmount>\r\n";
                                         posvereinbarung += "<ram:AppliedTradeAllowanceCharge>\r\n";
                                         posvereinbarung += "<ram:ChargeIndicator><udt:Indicator>false</udt:Indicator></ram:ChargeIndicator>\r\n";
                                         if (!rabattprozent.Equals(""))
@@ -1640,25 +1638,25 @@ namespace PDFA3
                                         {
                                             posvereinbarung += "<ram:CalculationPercent>0.00</ram:CalculationPercent>\r\n";
                                         }
-                                        posvereinbarung = posvereinbarung + "<ram:BasisAmount currencyID=\"EUR\">" + edi4allmain.k2p(bruttopreis, 4) + "</ram:BasisAmount>\r\n";
+                                        posvereinbarung = posvereinbarung + "<ram:BasisAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(bruttopreis, 4) + "</ram:BasisAmount>\r\n";
                                         if (!rabattbetrag.Equals(""))
                                         {
-                                            posvereinbarung = posvereinbarung + "<ram:ActualAmount currencyID=\"EUR\">" + edi4allmain.k2p(rabattbetrag, 4) + "</ram:ActualAmount>\r\n";
+                                            posvereinbarung = posvereinbarung + "<ram:ActualAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(rabattbetrag, 4) + "</ram:ActualAmount>\r\n";
                                         }
                                         else
                                         {
-                                            posvereinbarung += "<ram:ActualAmount currencyID=\"EUR\">0.00</ram:ActualAmount>\r\n";
+                                            posvereinbarung += "<ram:ActualAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">0.00</ram:ActualAmount>\r\n";
                                         }
                                         posvereinbarung = posvereinbarung + "<ram:Reason>" + WebUtility.HtmlEncode(rabattgrund) + "</ram:Reason>\r\n";
                                         posvereinbarung += "</ram:AppliedTradeAllowanceCharge>\r\n";
                                     }
                                     else
                                     {
-                                        posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"EUR\">" + edi4allmain.k2p(nettopreis, 4) + "</ram:ChargeAmount>\r\n";
+                                        posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(nettopreis, 4) + "</ram:ChargeAmount>\r\n";
                                     }
                                     posvereinbarung += "</ram:GrossPriceProductTradePrice>\r\n";
                                     posvereinbarung += "<ram:NetPriceProductTradePrice>\r\n";
-                                    posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"EUR\">" + edi4allmain.k2p(nettopreis, 4) + "</ram:ChargeAmount>\r\n";
+                                    posvereinbarung = posvereinbarung + "<ram:ChargeAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(nettopreis, 4) + "</ram:ChargeAmount>\r\n";
                                     posvereinbarung += "</ram:NetPriceProductTradePrice>\r\n";
                                     posvereinbarung += "</ram:SpecifiedSupplyChainTradeAgreement>\r\n";
                                 }
@@ -1713,11 +1711,11 @@ namespace PDFA3
                                 try
                                 {
                                     steuern += "<ram:ApplicableTradeTax>\r\n";
-                                    steuern = steuern + "<ram:CalculatedAmount currencyID=\"EUR\">" + edi4allmain.k2p(line.Substring(3), 2) + "</ram:CalculatedAmount>\r\n";
+                                    steuern = steuern + "<ram:CalculatedAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(line.Substring(3), 2) + "</ram:CalculatedAmount>\r\n";
                                     steuern += "<ram:TypeCode>VAT</ram:TypeCode>\r\n";
-                                    steuern = steuern + "<ram:BasisAmount currencyID=\"EUR\">" + edi4allmain.k2p(nettobetrag, 2) + "</ram:BasisAmount>\r\n";
-                                    steuern = steuern + "<ram:LineTotalBasisAmount currencyID=\"EUR\">" + edi4allmain.k2p(positionsnetto, 2) + "</ram:LineTotalBasisAmount>\r\n";
-                                    steuern = steuern + "<ram:AllowanceChargeBasisAmount currencyID=\"EUR\">" + (frachtbetrag.Equals("") ? edi4allmain.k2p(nettobetrag, 2) : (decimal.Parse(edi4allmain.k2p(nettobetrag, 2), CultureInfo.InvariantCulture) + decimal.Parse(edi4allmain.k2p(frachtbetrag, 4), CultureInfo.InvariantCulture)).ToString("0.00", CultureInfo.InvariantCulture)) + "</ram:AllowanceChargeBasisAmount>\r\n";
+                                    steuern = steuern + "<ram:BasisAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(nettobetrag, 2) + "</ram:BasisAmount>\r\n";
+                                    steuern = steuern + "<ram:LineTotalBasisAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(positionsnetto, 2) + "</ram:LineTotalBasisAmount>\r\n";
+                                    steuern = steuern + "<ram:AllowanceChargeBasisAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + (frachtbetrag.Equals("") ? edi4allmain.k2p(nettobetrag, 2) : (decimal.Parse(edi4allmain.k2p(nettobetrag, 2), CultureInfo.InvariantCulture) + decimal.Parse(edi4allmain.k2p(frachtbetrag, 4), CultureInfo.InvariantCulture)).ToString("0.00", CultureInfo.InvariantCulture)) + "</ram:AllowanceChargeBasisAmount>\r\n";
                                     steuern += "<ram:CategoryCode>S</ram:CategoryCode>\r\n";
                                     if (!steuersatz.Equals(""))
                                     {
@@ -1750,7 +1748,8 @@ namespace PDFA3
                     if (nachrart.Equals("INVOIC"))
                     {
                         // If a number conversion below fails, the exception is written to the
-                        // console, none of the body is written and an empty string is returned.
+                        // console, none of the body is written, the failure is logged, the output
+                        // is renamed to FEHLER and the timestamp, and an empty string is returned.
                         try
                         {
                             double nettoMitFracht;
@@ -1766,8 +1765,8 @@ namespace PDFA3
                             // written. It uses the net total as basis and the tax rate from 156.
                             zuabschlaege += "<ram:SpecifiedTradeAllowanceCharge>\r\n";
                             zuabschlaege += "<ram:ChargeIndicator><udt:Indicator>false</udt:Indicator></ram:ChargeIndicator>\r\n";
-                            zuabschlaege = zuabschlaege + "<ram:BasisAmount currencyID=\"EUR\">" + edi4allmain.k2p(nettobetrag, 2) + "</ram:BasisAmount>\r\n";
-                            zuabschlaege += "<ram:ActualAmount currencyID=\"EUR\">0.00</ram:ActualAmount>\r\n";
+                            zuabschlaege = zuabschlaege + "<ram:BasisAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(nettobetrag, 2) + "</ram:BasisAmount>\r\n";
+                            zuabschlaege += "<ram:ActualAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">0.00</ram:ActualAmount>\r\n";
                             zuabschlaege += "<ram:ReasonCode>EAB</ram:ReasonCode>\r\n";
                             zuabschlaege += "<ram:Reason>Skonto sofort</ram:Reason>\r\n";
                             zuabschlaege += "<ram:CategoryTradeTax>\r\n";
@@ -1784,31 +1783,31 @@ namespace PDFA3
                             zuabschlaege += "</ram:CategoryTradeTax>\r\n";
                             zuabschlaege += "</ram:SpecifiedTradeAllowanceCharge>\r\n";
                             summen += "<ram:SpecifiedTradeSettlementMonetarySummation>\r\n";
-                            summen = summen + "<ram:LineTotalAmount currencyID=\"EUR\">" + edi4allmain.k2p(nettobetrag, 2) + "</ram:LineTotalAmount>\r\n";
+                            summen = summen + "<ram:LineTotalAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(nettobetrag, 2) + "</ram:LineTotalAmount>\r\n";
                             if (!frachtbetrag.Equals(""))
                             {
-                                summen = summen + "<ram:ChargeTotalAmount currencyID=\"EUR\">" + edi4allmain.k2p(frachtbetrag, 2) + "</ram:ChargeTotalAmount>\r\n";
+                                summen = summen + "<ram:ChargeTotalAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(frachtbetrag, 2) + "</ram:ChargeTotalAmount>\r\n";
                             }
                             else
                             {
-                                summen += "<ram:ChargeTotalAmount currencyID=\"EUR\">0.00</ram:ChargeTotalAmount>\r\n";
+                                summen += "<ram:ChargeTotalAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">0.00</ram:ChargeTotalAmount>\r\n";
                             }
                             if (!rabattsumme.Equals(""))
                             {
                                 // The discount total is written with a leading minus sign.
-                                summen = summen + "<ram:AllowanceTotalAmount currencyID=\"EUR\">-" + edi4allmain.k2p(rabattsumme, 2) + "</ram:AllowanceTotalAmount>\r\n";
+                                summen = summen + "<ram:AllowanceTotalAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">-" + edi4allmain.k2p(rabattsumme, 2) + "</ram:AllowanceTotalAmount>\r\n";
                             }
                             else
                             {
-                                summen += "<ram:AllowanceTotalAmount currencyID=\"EUR\">0.00</ram:AllowanceTotalAmount>\r\n";
+                                summen += "<ram:AllowanceTotalAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">0.00</ram:AllowanceTotalAmount>\r\n";
                             }
-                            summen = summen + "<ram:TaxBasisTotalAmount currencyID=\"EUR\">" + edi4allmain.k2p(nettobetrag, 2) + "</ram:TaxBasisTotalAmount>\r\n";
-                            summen = summen + "<ram:TaxTotalAmount currencyID=\"EUR\">" + edi4allmain.k2p(steuerbetrag, 2) + "</ram:TaxTotalAmount>\r\n";
+                            summen = summen + "<ram:TaxBasisTotalAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(nettobetrag, 2) + "</ram:TaxBasisTotalAmount>\r\n";
+                            summen = summen + "<ram:TaxTotalAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(steuerbetrag, 2) + "</ram:TaxTotalAmount>\r\n";
                             // The grand total from 145 is also written as the amount due, because
                             // the prepaid amount is fixed at 0.00.
-                            summen = summen + "<ram:GrandTotalAmount currencyID=\"EUR\">" + edi4allmain.k2p(gesamtbetrag, 2) + "</ram:GrandTotalAmount>\r\n";
-                            summen += "<ram:TotalPrepaidAmount currencyID=\"EUR\">0.00</ram:TotalPrepaidAmount>\r\n";
-                            summen = summen + "<ram:DuePayableAmount currencyID=\"EUR\">" + edi4allmain.k2p(gesamtbetrag, 2) + "</ram:DuePayableAmount>\r\n";
+                            summen = summen + "<ram:GrandTotalAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(gesamtbetrag, 2) + "</ram:GrandTotalAmount>\r\n";
+                            summen += "<ram:TotalPrepaidAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">0.00</ram:TotalPrepaidAmount>\r\n";
+                            summen = summen + "<ram:DuePayableAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(gesamtbetrag, 2) + "</ram:DuePayableAmount>\r\n";
                             summen += "</ram:SpecifiedTradeSettlementMonetarySummation>\r\n";
                             // The settlement order is fixed: payment means, invoicee, taxes,
                             // billing period, allowances, freight, payment terms, totals and
@@ -1830,6 +1829,8 @@ namespace PDFA3
                         {
                             Console.WriteLine("Z1569 " + ex.ToString());
                             xml.Close();
+                            fehlerlog("Fehler bei der Konvertierung. Segmentnummer 149 oder 065 fehlt oder ist falsch.");
+                            File.Move(ausgabe, currentDir + "\\FEHLER" + jetzt + ".xml");
                             return "";
                         }
                     }

@@ -2056,9 +2056,8 @@ namespace PDFA3
                             }
 
                             Super4 = Super4 + "<ram:TaxBasisTotalAmount>" + edi4allmain.k2p(delnettobtr, 2) + "</ram:TaxBasisTotalAmount>\r\n";
-                            // The currency attribute here is fixed and does not follow segment
-                            // 052.
-                            Super4 = Super4 + "<ram:TaxTotalAmount currencyID=\"EUR\">" + edi4allmain.k2p(fracmenge, 2) + "</ram:TaxTotalAmount>\r\n";
+                            // The currency attribute follows segment 052.
+                            Super4 = Super4 + "<ram:TaxTotalAmount currencyID=\"" + WebUtility.HtmlEncode(currency) + "\">" + edi4allmain.k2p(fracmenge, 2) + "</ram:TaxTotalAmount>\r\n";
 
                             // The grand total and the amount due both come from the last 145
                             // payload. The prepaid amount is always 0.00.

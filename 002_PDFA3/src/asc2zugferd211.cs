@@ -3099,7 +3099,7 @@ namespace PDFA3
 							su048 = su048 + "<ram:ChargeTotalAmount>" + edi4allmain.k2p(skpzsum.ToString(), 2) + "</ram:ChargeTotalAmount>\r\n";
 							su048 = su048 + "<ram:AllowanceTotalAmount>" + edi4allmain.k2p(rbpzsum.ToString(), 2) + "</ram:AllowanceTotalAmount>\r\n";
 							su048 = su048 + "<ram:TaxBasisTotalAmount>" + edi4allmain.k2p(su149, 2) + "</ram:TaxBasisTotalAmount>\r\n";
-							su048 = su048 + "<ram:TaxTotalAmount currencyID=\"EUR\">" + edi4allmain.k2p(su151, 2) + "</ram:TaxTotalAmount>\r\n";
+							su048 = su048 + "<ram:TaxTotalAmount currencyID=\"" + System.Net.WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(su151, 2) + "</ram:TaxTotalAmount>\r\n";
 							su048 = su048 + "<ram:GrandTotalAmount>" + edi4allmain.k2p(su145, 2) + "</ram:GrandTotalAmount>\r\n";
 							su048 = su048 + "<ram:TotalPrepaidAmount>0.00</ram:TotalPrepaidAmount>\r\n";
 							su048 = su048 + "<ram:DuePayableAmount>" + edi4allmain.k2p(su145, 2) + "</ram:DuePayableAmount>\r\n";

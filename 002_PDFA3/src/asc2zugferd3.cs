@@ -792,6 +792,8 @@ namespace PDFA3
                             if (line.StartsWith("045"))
                             {
                                 string ansprechpartner = "";
+                                // Phone and e-mail are this line's alone, not the buyer's from 030.
+                                telefon = email = "";
                                 // The "USt-ID;contact;phone;;e-mail" form needs at least 5 fields.
                                 // With fewer, the fields parsed so far are kept and the run fails.
                                 if (line.Contains(";"))
@@ -845,8 +847,8 @@ namespace PDFA3
                                     string schema = fuktionen.PartyID(wert[0]);
                                     lieferant = "<cac:AccountingSupplierParty>\r\n";
                                     lieferant += "<cac:Party>\r\n";
-                                    // The supplier endpoint uses the e-mail from this 045 line, or
-                                    // an older value if this line had none.
+                                    // The supplier endpoint uses the e-mail from this 045 line, empty
+                                    // if this line had none.
                                     lieferant = lieferant + "<cbc:EndpointID schemeID=\"EM\">" + email + "</cbc:EndpointID>\r\n";
                                     lieferant += "<cac:PartyIdentification>\r\n";
                                     lieferant = lieferant + "<cbc:ID schemeID=\"" + schema + "\">" + WebUtility.HtmlEncode(wert[0]) + "</cbc:ID>\r\n";
@@ -1266,6 +1268,18 @@ namespace PDFA3
 
                             if (line.StartsWith("085"))
                             {
+                                // Same brace handling as 009.
+                                if (line.StartsWith("085{"))
+                                {
+                                    klammer85 = true;
+                                    klammertext = klammertext + line.Substring(4) + "\r\n";
+                                    if (!line.EndsWith("}"))
+                                    {
+                                        continue;
+                                    }
+                                    klammer85 = false;
+                                }
+
                                 string text085 = line.Substring(3).Replace('}', ' ').Replace('{', ' ');
 
                                 // An empty 085 leaves posnotiz empty, so no Note element is
@@ -1279,9 +1293,9 @@ namespace PDFA3
                                     posnotiz += "</cbc:Note>";
                                 }
 
-                                // The full 085 text is also used as the origin country code. Any
-                                // non-empty note produces an OriginCountry element.
-                                if (!line.Substring(3).Equals(""))
+                                // A 085 text that is a two-letter code is also the origin
+                                // country.
+                                if (System.Text.RegularExpressions.Regex.IsMatch(line.Substring(3), "^[A-Z]{2}$"))
                                 {
                                     ursprungsland += "<cac:OriginCountry>\r\n";
                                     ursprungsland = ursprungsland + "<cbc:IdentificationCode>" + WebUtility.HtmlEncode(line.Substring(3)) + "</cbc:IdentificationCode>\r\n";
@@ -1431,9 +1445,9 @@ namespace PDFA3
                                 steuerblock = steuerblock + "<cbc:TaxAmount currencyID=\"" + waehrung + "\">" + edi4allmain.k2p(line.Substring(3), 2) + "</cbc:TaxAmount>\r\n";
                                 steuerblock += "<cac:TaxCategory>\r\n";
 
-                                // The zero check here accepts "0" and "0.00" but not "0,00".
-                                // Category E also gets the reason code VATEX-EU-O.
-                                if (summensteuersatz.Equals("0") || summensteuersatz.Equals("0.00"))
+                                // A rate of zero, in any notation, is category E with the reason
+                                // code VATEX-EU-O.
+                                if (edi4allmain.k2p(summensteuersatz, 2).Equals("0.00"))
                                 {
                                     steuerblock += "<cbc:ID>E</cbc:ID>\r\n";
                                     steuerblock += "<cbc:TaxExemptionReasonCode>VATEX-EU-O</cbc:TaxExemptionReasonCode>";

@@ -140,12 +140,12 @@ namespace PDFA3
             {
                 if (ascii.Contains("*"))
                 {
-                    // Every file in the directory is processed; the part after the last backslash
-                    // is not used as a filter. Without a folder part, it is the working directory.
+                    // The part after the last backslash selects the folder's files, e.g. "*.asc".
+                    // Without a folder part, the folder is the working directory.
                     int ordnerende = ascii.LastIndexOfAny(new[] { '\\', '/' });
                     String path = ordnerende < 0 ? "." : ascii.Substring(0, ordnerende);
                     DirectoryInfo di = new DirectoryInfo(path);
-                    FileInfo[] files = di.GetFiles();
+                    FileInfo[] files = di.GetFiles(ascii.Substring(ordnerende + 1));
                     foreach (FileInfo fi in files)
                     {
                         using (StreamReader st = new StreamReader(path + "\\" + fi.Name, Encoding.Default, false))
@@ -341,13 +341,15 @@ namespace PDFA3
                     }
                     // Each attachment is copied into the working directory because AddFile with a
                     // bare name resolves relative to it. The entry is stored without folders. Save
-                    // runs after every add, then the copy is removed.
+                    // runs after every add, then the copy is removed. An attachment already in the
+                    // working directory is neither copied nor removed.
                     foreach (string att in asc2zugferd211.document)
                     {
-                        File.Copy(att, System.Environment.CurrentDirectory + "\\" + Path.GetFileName(att));
+                        bool kopie = !Path.GetFullPath(att).Equals(Path.GetFullPath(Path.GetFileName(att)));
+                        if (kopie) File.Copy(att, System.Environment.CurrentDirectory + "\\" + Path.GetFileName(att));
                         zipFile.AddFile(Path.GetFileName(att));
                         zipFile.Save(ausname);
-                        File.Delete(System.Environment.CurrentDirectory + "\\" + Path.GetFileName(att));
+                        if (kopie) File.Delete(System.Environment.CurrentDirectory + "\\" + Path.GetFileName(att));
                     }
                     asc2zugferd211.document.Clear();
                 }
@@ -358,14 +360,13 @@ namespace PDFA3
                 using (ZipFile zipFile = new Ionic.Zip.ZipFile())
                 {
                     string ausname = System.Environment.CurrentDirectory + "\\" + System.DateTime.Now.ToString("yyyyMMddHHmmssff") + ".zip";
-                    string xmlfileout = Path.GetFileName(xmlfile);
+                    string xmlfileout = xmlfile;
                     if (!zippassw.Equals(""))
                     {
                         zipFile.Password = zippassw;
                     }
-                    // A bare file name is resolved against the working directory, so the XML must
-                    // have been written there.
-                    zipFile.AddFile(xmlfileout);
+                    // The XML is added from where it was written, without its folders.
+                    zipFile.AddFile(xmlfileout, "");
                     zipFile.Save(ausname);
                 }
 
@@ -426,12 +427,13 @@ namespace PDFA3
                     using (ZipFile zipFile = new Ionic.Zip.ZipFile())
                     {
                         string ausname = System.Environment.CurrentDirectory + "\\" + System.DateTime.Now.ToString("yyyyMMddHHmmssff") + ".zip";
-                        string outfile = Path.GetFileName(file1);
+                        string outfile = file1;
                         if (!zippassw.Equals(""))
                         {
                             zipFile.Password = zippassw;
                         }
-                        zipFile.AddFile(outfile);
+                        // The PDF is added from its folder, without its folders.
+                        zipFile.AddFile(outfile, "");
                         zipFile.Save(ausname);
                     }
                 }
@@ -733,11 +735,11 @@ namespace PDFA3
             }
 
             
-            // Extra documents are stored under their full path as given, with an empty subtype and
-            // no description.
+            // Extra documents are stored under their file name, which the XML's "#ef=" reference
+            // names, with a generic MIME subtype and no description.
             if (profil.Equals("PDF")) {
 
-                PDFAttachGenericFile(doc, filename, "Unspecified","", "", zugferdData);
+                PDFAttachGenericFile(doc, Path.GetFileName(filename), "Unspecified","", "application/octet-stream", zugferdData);
                 
             }
 

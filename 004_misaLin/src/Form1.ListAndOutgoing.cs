@@ -525,18 +525,13 @@ namespace misaLin
                     // neueste Datei herausfinden
                     FileInfo[] files = dir.GetFiles();
                     DateTime mostRecentlyModifiedTime = DateTime.MinValue;
-                    // The file with the newest write time in the working directory is found.
-                    // anhang is set only when a newer file ends in .zip. If the newest file is not
-                    // a zip, an older zip seen earlier in the loop can still be chosen.
+                    // The zip with the newest write time in the working directory is found.
                     foreach (FileInfo file in files)
                     {
-                        if (file.LastWriteTime > mostRecentlyModifiedTime)
+                        if (file.Name.ToLower().EndsWith(".zip") && file.LastWriteTime > mostRecentlyModifiedTime)
                         {
                             mostRecentlyModifiedTime = file.LastWriteTime;
-                            if (file.Name.ToLower().EndsWith(".zip"))
-                            {
-                                anhang = file.Name; // success 
-                            }
+                            anhang = file.Name; // success 
                         }
                     }
 

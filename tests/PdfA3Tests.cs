@@ -161,8 +161,8 @@ namespace Tests
                 Assert.Contains(transaktion.Elements(), e => e.Name.LocalName == "ApplicableCIOHSupplyChainTradeAgreement");
                 var positionen = transaktion.Elements().Where(e => e.Name.LocalName == "IncludedCIOLSupplyChainTradeLineItem");
                 Assert.Equal(new[] { "1", "2" }, positionen.Select(p => Value(p, "LineID")));
+                Assert.Equal(new[] { "2.0000", "3.5000" }, positionen.Select(p => Value(p, art == "Bestellung" ? "RequestedQuantity" : "AgreedQuantity")));
                 if (art != "Bestellung") continue;
-                Assert.Equal(new[] { "2.0000", "3.5000" }, positionen.Select(p => Value(p, "RequestedQuantity")));
                 Assert.Equal(new[] { "4012345000099" }, positionen.Descendants().Where(e => e.Name.LocalName == "ShipToCITradeParty").Select(e => Value(e, "GlobalID")));
             }
         }

@@ -1262,8 +1262,8 @@ namespace PDFA3
                                 mengeneinheit = line.Substring(3);
                             }
                             // Line 082 is the quantity. For an order response it adds a line item
-                            // with status 36 and a fixed agreed quantity of 40, using the current
-                            // GTIN and position count.
+                            // with status 36 that agrees to this quantity, using the current GTIN
+                            // and position count.
                             if (line.StartsWith("082"))
                             {
                                 menge = line.Substring(3);
@@ -1275,7 +1275,7 @@ namespace PDFA3
                                     bestpositionen += "<ram:LineStatusCode>36</ram:LineStatusCode>\r\n";
                                     bestpositionen += "</ram:AssociatedCIOLDocumentLineDocument>\r\n";
                                     bestpositionen += "<ram:SpecifiedCIOLSupplyChainTradeDelivery>\r\n";
-                                    bestpositionen += "<ram:AgreedQuantity>40</ram:AgreedQuantity>\r\n";
+                                    bestpositionen = bestpositionen + "<ram:AgreedQuantity>" + edi4allmain.k2p(menge, 4) + "</ram:AgreedQuantity>\r\n";
                                     bestpositionen += "</ram:SpecifiedCIOLSupplyChainTradeDelivery>\r\n";
                                     bestpositionen += "<ram:SpecifiedCITradeProduct>\r\n";
                                     bestpositionen = bestpositionen + "<ram:GlobalID schemeID=\"GTIN\">" + WebUtility.HtmlEncode(gtin) + "</ram:GlobalID>\r\n";

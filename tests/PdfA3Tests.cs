@@ -207,6 +207,11 @@ namespace Tests
             Assert.Contains("zweite Zeile", Value(position, "Note"));
             Assert.DoesNotContain(xml.Descendants(), e => e.Name.LocalName == "OriginCountry");
             Assert.Equal("E", Value(xml.Descendants().Single(e => e.Name.LocalName == "TaxSubtotal"), "ID"));
+            // CII: the seller's telephone is required, and the buyer's is not taken for it.
+            Ini(w, "nein", "nein");
+            Lanrera(w.Path, "r.asc", "out.xml");
+            Assert.False(File.Exists(w.File("out.xml")));
+            Assert.Contains(File.ReadAllLines(w.File("error.log")), l => l.EndsWith("Die Pflichtangabe Telefonnummer fehlt unter 045!"));
         }
 
         [Fact]

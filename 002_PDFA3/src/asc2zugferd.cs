@@ -73,7 +73,7 @@ namespace PDFA3
             try
             {
                 // The name carries a timestamp to hundredths of a second. Two runs within the same
-                // hundredth collide, and CreateNew below then throws.
+                // hundredth collide, and the second replaces the first one's file.
                 string jetzt = DateTime.Now.ToString("yyyyMMddHHmmssff");
                 string ausgabe = currentDir + "\\ausgabe" + jetzt + ".xml";          // Name der zu erzeugenden XML-Datei
                 // If the configured output name ends in "xml", that name is used instead of the
@@ -1369,12 +1369,12 @@ namespace PDFA3
                                     bestpositionen += "</ram:AssociatedCIQDocumentLineDocument>\r\n";
                                     bestpositionen += " <ram:SpecifiedCIQLSupplyChainTradeAgreement>\r\n";
                                     bestpositionen += "<ram:NetPriceProductCITradePrice>\r\n";
-                                    bestpositionen = bestpositionen + "<ram:ChargeAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(nettopreis, 4) + "</ram:ChargeAmount>\r\n";
+                                    bestpositionen = bestpositionen + "<ram:ChargeAmount currencyID=\"EUR\">" + edi4allmain.k2p(nettopreis, 4) + "</ram:ChargeAmount>\r\n";
                                     bestpositionen += "</ram:NetPriceProductCITradePrice>\r\n";
                                     bestpositionen += "</ram:SpecifiedCIQLSupplyChainTradeAgreement>\r\n";
                                     bestpositionen += "<ram:SpecifiedCIQLSupplyChainTradeSettlement>\r\n";
                                     bestpositionen += "<ram:SpecifiedCIQLTradeSettlementMonetarySummation>\r\n";
-                                    bestpositionen = bestpositionen + "<ram:NetLineTotalAmount currencyID=\"" + WebUtility.HtmlEncode(waehrung) + "\">" + edi4allmain.k2p(positionssumme, 2) + "</ram:NetLineTotalAmount>\r\n";
+                                    bestpositionen = bestpositionen + "<ram:NetLineTotalAmount currencyID=\"EUR\">" + edi4allmain.k2p(positionssumme, 2) + "</ram:NetLineTotalAmount>\r\n";
                                     bestpositionen += "</ram:SpecifiedCIQLTradeSettlementMonetarySummation>\r\n";
                                     bestpositionen += "<ram:ApplicableCITradeTax>19.00</ram:ApplicableCITradeTax>\r\n";
                                     bestpositionen += "</ram:SpecifiedCIQLSupplyChainTradeSettlement>\r\n";

@@ -1237,6 +1237,8 @@ namespace PDFA3
 								string strasse = "";
 								string land = "";
 								string ansprechpartner = "";
+								// The telephone is this line's alone, not the buyer's from 030.
+								telefon = "";
 								if (line.Contains(";"))
 								{
 									try

@@ -140,7 +140,7 @@ namespace PDFA3
             {
                 if (ascii.Contains("*"))
                 {
-                    // The part after the last backslash selects the folder's files, e.g. "*.asc".
+                    // The part after the last separator selects the folder's files, e.g. "*.asc".
                     // Without a folder part, the folder is the working directory.
                     int ordnerende = ascii.LastIndexOfAny(new[] { '\\', '/' });
                     String path = ordnerende < 0 ? "." : ascii.Substring(0, ordnerende);
@@ -345,7 +345,7 @@ namespace PDFA3
                     // working directory is neither copied nor removed.
                     foreach (string att in asc2zugferd211.document)
                     {
-                        bool kopie = !Path.GetFullPath(att).Equals(Path.GetFullPath(Path.GetFileName(att)));
+                        bool kopie = !Path.GetFullPath(att).Equals(Path.GetFullPath(Path.GetFileName(att)), StringComparison.OrdinalIgnoreCase);
                         if (kopie) File.Copy(att, System.Environment.CurrentDirectory + "\\" + Path.GetFileName(att));
                         zipFile.AddFile(Path.GetFileName(att));
                         zipFile.Save(ausname);

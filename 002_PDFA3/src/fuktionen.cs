@@ -360,13 +360,12 @@ namespace PDFA3
                 using (ZipFile zipFile = new Ionic.Zip.ZipFile())
                 {
                     string ausname = System.Environment.CurrentDirectory + "\\" + System.DateTime.Now.ToString("yyyyMMddHHmmssff") + ".zip";
-                    string xmlfileout = xmlfile;
                     if (!zippassw.Equals(""))
                     {
                         zipFile.Password = zippassw;
                     }
                     // The XML is added from where it was written, without its folders.
-                    zipFile.AddFile(xmlfileout, "");
+                    zipFile.AddFile(xmlfile, "");
                     zipFile.Save(ausname);
                 }
 
@@ -427,13 +426,12 @@ namespace PDFA3
                     using (ZipFile zipFile = new Ionic.Zip.ZipFile())
                     {
                         string ausname = System.Environment.CurrentDirectory + "\\" + System.DateTime.Now.ToString("yyyyMMddHHmmssff") + ".zip";
-                        string outfile = file1;
                         if (!zippassw.Equals(""))
                         {
                             zipFile.Password = zippassw;
                         }
                         // The PDF is added from its folder, without its folders.
-                        zipFile.AddFile(outfile, "");
+                        zipFile.AddFile(file1, "");
                         zipFile.Save(ausname);
                     }
                 }
